@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+using Brimeto.AuthAPI.View;
+
+
+namespace Brimeto.faCADes_lib.View {
+    /// <summary>
+    /// Interaction logic for FacadeInformation.xaml
+    /// </summary>
+    public partial class FacadeInformation : UserControl {
+        /// <summary>
+        /// Resources are filled before InitializeComponent so that resource keys the XAML looks up
+        /// while loading already exist.
+        /// </summary>
+        public FacadeInformation() {
+            NORRALINResources.InitialiseResources(Resources);
+            InitializeComponent();
+        }
+    }
+}

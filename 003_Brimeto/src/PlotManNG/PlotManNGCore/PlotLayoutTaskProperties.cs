@@ -1,0 +1,92 @@
+using System;
+
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+
+namespace Brimeto.PlotManNG.PlotManNGCore
+{
+    public class PlotLayoutTaskProperties : PlotTaskProperties
+    {
+        public PlotLayoutTaskProperties(DwgData.LayoutData LayoutData)
+        {
+            LayoutName = LayoutData.LayoutName;
+        }
+        public PlotLayoutTaskProperties(DwgData.LayoutData LayoutData, PlotProperties parent) : base(parent)
+        {
+            LayoutName = LayoutData.LayoutName;
+
+        }
+        /// <summary>
+        /// Plots the whole drawing extents of the layout's space. Model uses Extmin/Extmax and
+        /// paper uses Pextmin/Pextmax, both converted into the current view's coordinates.
+        /// </summary>
+        protected override bool UpdateViewAndGeometryData(Document acDoc)
+        {
+            var acCurDb = acDoc.Database;
+            PlotOrigin = new Point2d(0, 0);
+            using (Transaction _ = acCurDb.TransactionManager.StartTransaction())
+            {
+                // We need to update the extents to account for the trans within the current space.
+                acCurDb.UpdateExt(true);
+                var wcs2DCS = WCS2DCS(acDoc);
+                Point3d ext_min, ext_max;
+
+                if (Layout.ModelType)
+                {
+                    ext_min = acDoc.Database.Extmin;
+                    ext_max = acDoc.Database.Extmax;
+                }
+                else
+                {
+                    ext_min = acDoc.Database.Pextmin;
+                    ext_max = acDoc.Database.Pextmax;
+                }
+                var center = new Point3d(0, 0, 0).TransformBy(wcs2DCS);
+                ext_min = ext_min.TransformBy(wcs2DCS);
+                ext_max = ext_max.TransformBy(wcs2DCS);
+                PlotOrigin = new Point2d(center.X, center.Y);
+                // After the transform the corners can swap, so min and max are taken again on each
+                // axis.
+                PlotExtents = new Extents2d(Math.Min(ext_min.X, ext_max.X),
+                                            Math.Min(ext_min.Y, ext_max.Y),
+                                            Math.Max(ext_min.X, ext_max.X),
+                                            Math.Max(ext_min.Y, ext_max.Y));
+                _.Commit();
+            }
+            return true;
+        }
+
+        
+        /// <summary>
+        /// Builds a matrix that maps the world axes onto a plane through the current view's target,
+        /// normal to its view direction.
+        /// </summary>
+        private Matrix3d WCS2DCS(Document acDoc)
+        {
+            Matrix3d mat = Matrix3d.Identity;
+            var db = acDoc.Database;
+            using (var tr = db.TransactionManager.StartTransaction())
+            {
+                using (var view = acDoc.Editor.GetCurrentView())
+                {
+                    var plane = new Plane(view.Target, view.ViewDirection);
+                    var coordSys = plane.GetCoordinateSystem();
+                    mat = Matrix3d.AlignCoordinateSystem(
+                        new Point3d(0, 0, 0), new Vector3d(1, 0, 0), new Vector3d(0, 1, 0), new Vector3d(0, 0, 1),
+                        coordSys.Origin, coordSys.Xaxis, coordSys.Yaxis, coordSys.Zaxis
+                        );
+                }
+            }
+            return mat;
+        }
+
+        /// <summary>
+        /// Every layout passes this filter.
+        /// </summary>
+        internal static bool PassAllFilter(PlotLayoutTaskProperties layout)
+        {
+            return true;
+        }
+    }
+}

@@ -170,12 +170,12 @@ namespace faCADes {
                         0,
                         3 + (hasCutLoss ? 2 : 0)));
                 InsertTableRow(
-                    View.Texts.FactoryProfileId,
-                    View.Texts.FactoryProfileUsedLength,
-                    View.Texts.FactoryProfileCutCount,
-                    View.Texts.FactoryProfileCutLength,
-                    View.Texts.FactoryProfileWastedLength,
-                    View.Texts.FactoryProfileUsePercentage);
+                    Brimeto.faCADes_lib.View.Texts.FactoryProfileId,
+                    Brimeto.faCADes_lib.View.Texts.FactoryProfileUsedLength,
+                    Brimeto.faCADes_lib.View.Texts.FactoryProfileCutCount,
+                    Brimeto.faCADes_lib.View.Texts.FactoryProfileCutLength,
+                    Brimeto.faCADes_lib.View.Texts.FactoryProfileWastedLength,
+                    Brimeto.faCADes_lib.View.Texts.FactoryProfileUsePercentage);
 
                 foreach (var sp in kv.Value) {
                     var xz = 0.0;
@@ -308,7 +308,7 @@ namespace faCADes {
                     new decimal(100 * sum / wasteTotal),
                     2).ToString();
                 InsertTableRow(
-                    View.Texts.Total
+                    Brimeto.faCADes_lib.View.Texts.Total
                         .ToUpperInvariant(),
                     Math.Round(
                         sum,

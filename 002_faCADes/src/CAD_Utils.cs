@@ -9,8 +9,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Brimeto.faCADes_lib;
-using Brimeto.faCADes_lib.CADSettings;
-using PlotManNGCore;
+using Layer = Brimeto.faCADes_lib.CADSettings.Layer;
+using Point = Brimeto.faCADes_lib.Point;
 using Newtonsoft.Json;
 using Autodesk.AutoCAD.Runtime;
 

@@ -125,11 +125,10 @@ public class ALREDEXStartWholeTopCompanySettings : GenericCompanySettings
         new(UsesSOVClamps ? ls.ByType(AccessoryTypes.Clamp).Where(a => a.ClientCode.EndsWith("P-100")) : ls.Clamp_Single_Middle.AllCandidates);
 
     /// <summary>
-    /// Without SOV the shared top stop takes the single middle candidates, not the single stop
-    /// ones.
+    /// Without SOV the shared top stop takes the single top stop candidates.
     /// </summary>
     public override ListingAccessoryCandidates Clamp_Shared_Stop_Top(SystemConfiguration system, ListingVariantSettings ls) =>
-        new(UsesSOVClamps ? ls.ByType(AccessoryTypes.Clamp).Where(a => a.ClientCode.EndsWith("T-100")) : ls.Clamp_Single_Middle.AllCandidates);
+        new(UsesSOVClamps ? ls.ByType(AccessoryTypes.Clamp).Where(a => a.ClientCode.EndsWith("T-100")) : ls.Clamp_Single_Stop_Top.AllCandidates);
 
     /// <summary>
     /// Both shared stops always offer the same candidates, matching the shared stop codes in the

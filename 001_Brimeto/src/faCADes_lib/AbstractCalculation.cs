@@ -35,15 +35,10 @@ public abstract class AbstractCalculation
         SetPieces(other.OptimisedPieces);
     }
 
-    [DependsOn(nameof(IsManual))]
-    [DependsOn(nameof(IsManualTwoMeasures))]
-    [DependsOn(nameof(IsManualThreeMeasures))]
+    [DependsOn(nameof(IsManual), nameof(IsManualTwoMeasures), nameof(IsManualThreeMeasures))]
     public CalculationType CalculationType { get; set; } = CalculationType.Automatic;
 
-    [DependsOn(nameof(IsManualTwoMeasures))]
-    [DependsOn(nameof(IsManualThreeMeasures))]
-    [DependsOn(nameof(UsesMultipleMeasures))]
-    [DependsOn(nameof(UsesThreeMeasures))]
+    [DependsOn(nameof(IsManualTwoMeasures), nameof(IsManualThreeMeasures), nameof(UsesMultipleMeasures), nameof(UsesThreeMeasures))]
     public CalculationMeasures CalculationMeasures { get; set; } = CalculationMeasures.One;
 
     [DependsOn(nameof(CalculationType))]
@@ -52,29 +47,19 @@ public abstract class AbstractCalculation
         get => CalculationType == CalculationType.Manual;
     }
 
-    [DependsOn(nameof(StandardPiece))]
-    [DependsOn(nameof(DesignLengthX))]
-    [DependsOn(nameof(DesignLengthY))]
-    [DependsOn(nameof(TotalPieces1))]
-    [DependsOn(nameof(TotalWholePieces1))]
+    [DependsOn(nameof(StandardPiece), nameof(DesignLengthX), nameof(DesignLengthY), nameof(TotalPieces1), nameof(TotalWholePieces1))]
     public Piece StandardPiece { get; private set; } = new Piece();
 
-    [DependsOn(nameof(CalculationType))]
-    [DependsOn(nameof(CalculationMeasures))]
+    [DependsOn(nameof(CalculationType), nameof(CalculationMeasures))]
     public bool IsManualTwoMeasures
     {
         get => CalculationType == CalculationType.Manual && CalculationMeasures != CalculationMeasures.One;
     }
 
-    [DependsOn(nameof(StandardPiece2))]
-    [DependsOn(nameof(DesignLengthX))]
-    [DependsOn(nameof(DesignLengthY))]
-    [DependsOn(nameof(TotalPieces2))]
-    [DependsOn(nameof(TotalWholePieces2))]
+    [DependsOn(nameof(StandardPiece2), nameof(DesignLengthX), nameof(DesignLengthY), nameof(TotalPieces2), nameof(TotalWholePieces2))]
     public Piece StandardPiece2 { get; private set; } = new Piece();
 
-    [DependsOn(nameof(CalculationType))]
-    [DependsOn(nameof(CalculationMeasures))]
+    [DependsOn(nameof(CalculationType), nameof(CalculationMeasures))]
     public bool IsManualThreeMeasures
     {
         get => CalculationType == CalculationType.Manual && CalculationMeasures == CalculationMeasures.Three;
@@ -103,8 +88,7 @@ public abstract class AbstractCalculation
 
     private bool _equidistantDistributionX = false;
 
-    [DependsOn(nameof(EquidistantDistribution))]
-    [DependsOn(nameof(EquidistantDistributionX))]
+    [DependsOn(nameof(EquidistantDistribution), nameof(EquidistantDistributionX))]
     public bool EquidistantDistributionX
     {
         get
@@ -127,8 +111,7 @@ public abstract class AbstractCalculation
 
     private bool _equidistantDistributionY = false;
 
-    [DependsOn(nameof(EquidistantDistribution))]
-    [DependsOn(nameof(EquidistantDistributionY))]
+    [DependsOn(nameof(EquidistantDistribution), nameof(EquidistantDistributionY))]
     public bool EquidistantDistributionY
     {
         get
@@ -148,11 +131,7 @@ public abstract class AbstractCalculation
         }
     }
 
-    [DependsOn(nameof(StandardPiece3))]
-    [DependsOn(nameof(DesignLengthX))]
-    [DependsOn(nameof(DesignLengthY))]
-    [DependsOn(nameof(TotalPieces3))]
-    [DependsOn(nameof(TotalWholePieces3))]
+    [DependsOn(nameof(StandardPiece3), nameof(DesignLengthX), nameof(DesignLengthY), nameof(TotalPieces3), nameof(TotalWholePieces3))]
     public Piece StandardPiece3 { get; private set; } = new Piece();
 
     /// <summary>
@@ -179,52 +158,34 @@ public abstract class AbstractCalculation
     [DependsOn(nameof(SinglePieces))]
     public long TotalPieces { get => SinglePieces.Count(); }
 
-    [DependsOn(nameof(OptimisedPieces))]
-    [DependsOn(nameof(StandardPiece))]
+    [DependsOn(nameof(OptimisedPieces), nameof(StandardPiece))]
     public long TotalPieces1 { get => PieceRecount(StandardPiece); }
 
-    [DependsOn(nameof(OptimisedPieces))]
-    [DependsOn(nameof(StandardPiece2))]
+    [DependsOn(nameof(OptimisedPieces), nameof(StandardPiece2))]
     public long TotalPieces2 { get => PieceRecount(StandardPiece2); }
 
-    [DependsOn(nameof(OptimisedPieces))]
-    [DependsOn(nameof(StandardPiece3))]
+    [DependsOn(nameof(OptimisedPieces), nameof(StandardPiece3))]
     public long TotalPieces3 { get => PieceRecount(StandardPiece3); }
 
     [DependsOn(nameof(OptimisedPieces))]
     public long TotalWholePieces { get => OptimisedPieces.Count(); }
 
-    [DependsOn(nameof(OptimisedPieces))]
-    [DependsOn(nameof(StandardPiece))]
+    [DependsOn(nameof(OptimisedPieces), nameof(StandardPiece))]
     public long TotalWholePieces1 { get => WholePieceRecount(StandardPiece); }
 
-    [DependsOn(nameof(OptimisedPieces))]
-    [DependsOn(nameof(StandardPiece2))]
+    [DependsOn(nameof(OptimisedPieces), nameof(StandardPiece2))]
     public long TotalWholePieces2 { get => WholePieceRecount(StandardPiece2); }
 
-    [DependsOn(nameof(OptimisedPieces))]
-    [DependsOn(nameof(StandardPiece3))]
+    [DependsOn(nameof(OptimisedPieces), nameof(StandardPiece3))]
     public long TotalWholePieces3 { get => WholePieceRecount(StandardPiece3); }
 
-    [DependsOn(nameof(OptimisedPieces))]
-    [DependsOn(nameof(StandardPiece))]
-    [DependsOn(nameof(StandardPiece2))]
-    [DependsOn(nameof(StandardPiece3))]
-    [DependsOn(nameof(TotalPieces1))]
-    [DependsOn(nameof(TotalPieces2))]
-    [DependsOn(nameof(TotalPieces3))]
+    [DependsOn(nameof(OptimisedPieces), nameof(StandardPiece), nameof(StandardPiece2), nameof(StandardPiece3), nameof(TotalPieces1), nameof(TotalPieces2), nameof(TotalPieces3))]
     public double DesignLengthX
     {
         get => TotalPieces1 * StandardPiece.DesignWidth + TotalPieces2 * StandardPiece2.DesignWidth + TotalPieces3 * StandardPiece3.DesignWidth;
     }
 
-    [DependsOn(nameof(OptimisedPieces))]
-    [DependsOn(nameof(StandardPiece))]
-    [DependsOn(nameof(StandardPiece2))]
-    [DependsOn(nameof(StandardPiece3))]
-    [DependsOn(nameof(TotalPieces1))]
-    [DependsOn(nameof(TotalPieces2))]
-    [DependsOn(nameof(TotalPieces3))]
+    [DependsOn(nameof(OptimisedPieces), nameof(StandardPiece), nameof(StandardPiece2), nameof(StandardPiece3), nameof(TotalPieces1), nameof(TotalPieces2), nameof(TotalPieces3))]
     public double DesignLengthY
     {
         get => TotalPieces1 * StandardPiece.DesignHeight + TotalPieces2 * StandardPiece2.DesignHeight + TotalPieces3 * StandardPiece3.DesignHeight;
@@ -259,8 +220,7 @@ public abstract class AbstractCalculation
         get => OptimisedPieces.Sum(piece => piece.CutArea) / 10000F / 100F;
     }
 
-    [DependsOn(nameof(CutSurface))]
-    [DependsOn(nameof(DesignSurface))]
+    [DependsOn(nameof(CutSurface), nameof(DesignSurface))]
     public double CutSurfacePercentage
     {
         // Rounded to two decimals: e.g. cut 3 and design 40 give 750 after scaling, reported as
@@ -339,26 +299,7 @@ public abstract class AbstractCalculation
         }
     }
 
-    [DependsOn(nameof(SinglePieces))]
-    [DependsOn(nameof(DesignLengthX))]
-    [DependsOn(nameof(DesignLengthY))]
-    [DependsOn(nameof(TotalPieces1))]
-    [DependsOn(nameof(TotalPieces2))]
-    [DependsOn(nameof(TotalPieces3))]
-    [DependsOn(nameof(TotalWholePieces))]
-    [DependsOn(nameof(TotalWholePieces1))]
-    [DependsOn(nameof(TotalWholePieces2))]
-    [DependsOn(nameof(TotalWholePieces3))]
-    [DependsOn(nameof(DesignSurface))]
-    [DependsOn(nameof(CutSurfacePercentage))]
-    [DependsOn(nameof(CutSurface))]
-    [DependsOn(nameof(SinglePieces))]
-    [DependsOn(nameof(TotalPieces))]
-    [DependsOn(nameof(CutPiecesX))]
-    [DependsOn(nameof(LongPiecesX))]
-    [DependsOn(nameof(CutPiecesY))]
-    [DependsOn(nameof(SpecialPieces))]
-    [DependsOn(nameof(ExtraLengthX))]
+    [DependsOn(nameof(SinglePieces), nameof(DesignLengthX), nameof(DesignLengthY), nameof(TotalPieces1), nameof(TotalPieces2), nameof(TotalPieces3), nameof(TotalWholePieces), nameof(TotalWholePieces1), nameof(TotalWholePieces2), nameof(TotalWholePieces3), nameof(DesignSurface), nameof(CutSurfacePercentage), nameof(CutSurface), nameof(TotalPieces), nameof(CutPiecesX), nameof(LongPiecesX), nameof(CutPiecesY), nameof(SpecialPieces), nameof(ExtraLengthX))]
     internal List<OptimisedPiece> OptimisedPieces { get; set; } = new List<OptimisedPiece>(); // Try to avoid using it outside of derived classes - use SinglePieces instead.
 
     public long PieceRecount(Piece referencePiece)

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using Brimeto.faCADes_lib.View;
 using MaterialDesignThemes.Wpf;
 using Newtonsoft.Json;
+using static Brimeto.faCADes_lib.DummyGUI;
 
 namespace Brimeto.faCADes_lib
 {
@@ -433,7 +434,7 @@ namespace Brimeto.faCADes_lib
                 // UseJambs is set before the definition lines and defaults, since later steps may
                 // depend on it.
                 newFacade.UseJambs = UseJambs;
-                newFacade.SetDefinitionLines(newFacade.CleanupDefinitionLines(guiData.DefinitionLines, computeCeramics: true));
+                newFacade.SetDefinitionLines(newFacade.CleanupDefinitionLines(guiData.DefinitionLines, true));
                 newFacade.ResetGeometricDefaults();
                 GUI.GetFacadeData(this, newFacade);
                 // Each structure accessory type found in the façade is registered as a listing
@@ -450,7 +451,7 @@ namespace Brimeto.faCADes_lib
                 // façades.
                 foreach (var it in readColours)
                 {
-                    var elms = Colours.Where(c => c.ShowName == it.Key);
+                    var elms = Colours.Where(c => c.Name == it.Key);
                     if (elms.Count() > 0)
                     {
                         foreach (var elm in elms) elm.SystemName = it.Value;

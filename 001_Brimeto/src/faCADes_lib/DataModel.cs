@@ -144,8 +144,8 @@ namespace Brimeto.faCADes_lib
 
         /// <summary>
         /// Runs at most once at a time within the process (semaphore) and across processes (named
-        /// mutex). Each path out of the first try must release the semaphore by hand, because the
-        /// finally block only covers the sync itself.
+        /// mutex). Each path out of the first try must release the semaphore (and, once taken, the
+        /// mutex) by hand, because the finally block only covers the sync itself.
         /// </summary>
         private async Task SyncConfigs()
         {
@@ -167,6 +167,7 @@ namespace Brimeto.faCADes_lib
             // download.
             if (ConfigsSynchronised != null && ConfigsSynchronised.Item1 && ConfigsSynchronised.Item2 == AppInfo.Client)
             {
+                ConfigsLock.ReleaseMutex();
                 ConfigsSemaphore.Release();
                 return;
             }
@@ -185,6 +186,7 @@ namespace Brimeto.faCADes_lib
             }
             finally
             {
+                ConfigsLock.ReleaseMutex();
                 ConfigsSemaphore.Release();
             }
         }
@@ -705,9 +707,8 @@ namespace Brimeto.faCADes_lib
                         foreach (var kv in replacements)
                         {
                             // Plain text replacement on the raw part XML. A placeholder that Word
-                            // split across runs is not matched, and values are inserted without
-                            // XML escaping.
-                            data = data.Replace(kv.Key, kv.Value);
+                            // split across runs is not matched; values are XML-escaped.
+                            data = data.Replace(kv.Key, System.Security.SecurityElement.Escape(kv.Value));
                         }
                         // FileMode.Create truncates the part before writing, so shorter content
                         // leaves no old bytes behind.
@@ -792,7 +793,7 @@ namespace Brimeto.faCADes_lib
                 // 1 to 2^n-1, and only subsets of size CalculationMeasures are kept. With 3
                 // dimensions and 2 measures the masks 3, 5 and 6 remain. The order of the subsets
                 // after AsParallel is not guaranteed.
-                var pcs = Enumerable.Range(1, (1 << ds.Count) - 1).AsParallel().Select(index => ds.Where((item, idx) => ((1 << idx) & index) != 0).ToList()).Where(it => it.Count == Calculation.CalculationMeasures).ToList();
+                var pcs = Enumerable.Range(1, (1 << ds.Count) - 1).AsParallel().Select(index => ds.Where((item, idx) => ((1 << idx) & index) != 0).ToList()).Where(it => it.Count == (int)Calculation.CalculationMeasures).ToList();
                 foreach (var measures in pcs)
                 {
                     int index = 0;

@@ -4,24 +4,6 @@ using System.ComponentModel;
 
 namespace Brimeto.faCADes_lib;
 
-public enum ProfileCutType
-{
-    /// <summary>
-    /// The Description symbol is the short label for each cut type.
-    /// </summary>
-    [Description("-")]
-    None,
-
-    [Description("▤")]
-    Both,
-
-    [Description("◧")]
-    Left,
-
-    [Description("◨")]
-    Right
-}
-
 public class ProfileRecountItem : INotifyPropertyChanged
 {
     private ProfileCutType profileType;
@@ -90,4 +72,20 @@ public class SimpleFacade : INotifyPropertyChanged
     public long CountAccessory(string accessory, string variant, long count = 1) { if (!StructureAccessoryRecount.ContainsKey(accessory)) StructureAccessoryRecount.Add(accessory, []); if (!StructureAccessoryRecount[accessory].ContainsKey(variant)) StructureAccessoryRecount[accessory].Add(variant, 0); return StructureAccessoryRecount[accessory][variant] += count; }
 
     protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs) => PropertyChanged?.Invoke(this, eventArgs);
+}
+
+/// <summary>Cached change arguments, one per property name, for AbstractFacade.</summary>
+internal static class Property
+{
+    internal static readonly PropertyChangedEventArgs Contour = new(nameof(Contour)), DefinitionLines = new(nameof(DefinitionLines)), DraftCount = new(nameof(DraftCount)),
+        Holes = new(nameof(Holes)), HorizontalStructure = new(nameof(HorizontalStructure)), JambSettings = new(nameof(JambSettings)), Jambs = new(nameof(Jambs)),
+        Lintels = new(nameof(Lintels)), PaperOrientation = new(nameof(PaperOrientation)), PaperSize = new(nameof(PaperSize)), ProfileCuttingLines = new(nameof(ProfileCuttingLines)),
+        Scale = new(nameof(Scale)), SlabLines = new(nameof(SlabLines)), StructureCountourLines = new(nameof(StructureCountourLines)), VerticalStructure = new(nameof(VerticalStructure));
+}
+
+/// <summary>Cached change arguments, one per property name, for HoleCovering.</summary>
+internal static class jh
+{
+    internal static readonly PropertyChangedEventArgs AnchoredLProfiles = new(nameof(AnchoredLProfiles)), Hole = new(nameof(Hole)), Length = new(nameof(Length)),
+        Position = new(nameof(Position)), SupportLProfiles = new(nameof(SupportLProfiles)), SupportLProfilesLength = new(nameof(SupportLProfilesLength));
 }

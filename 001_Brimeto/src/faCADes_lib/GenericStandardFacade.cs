@@ -47,7 +47,7 @@ namespace Brimeto.faCADes_lib
 					{
 						continue; //Invalid piece; ignore it
 					}
-					System.Diagnostics.Debug.Assert(pol.IsClosed() == true);
+					System.Diagnostics.Debug.Assert(pol.IsClosed == true);
 
 					//Pair up the points with the same X and generate VerticalRuns between every pair
 					Point lastPoint = pol.Points.Last();

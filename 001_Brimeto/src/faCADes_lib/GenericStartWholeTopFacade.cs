@@ -124,7 +124,7 @@ namespace Brimeto.faCADes_lib
             BoundingBox facadeBBox = this.Contour.BoundingBox;
             foreach (VerticalStructureRun run in structureRunsContainer.VerticalStructureRuns)
             {
-                double X = run.ProfileCut == Profiles.Cuts.Cut.CutType.J ? run.DesignX : run.X;
+                double X = run.ProfileCut == ProfileCutType.J ? run.DesignX : run.X;
                 if (!slabs.ContainsKey(X))
                     slabs[X] = GetSlabsAtX(X);
                 List<double> innerSlabs = slabs[X].Where(h => Utils.IsLTE(run.Y1, h) && Utils.IsLTE(h, run.Y2)).OrderByDescending(h => h).ToList();
@@ -313,7 +313,7 @@ namespace Brimeto.faCADes_lib
                 if (nRun.CornerSolution == CornerSolutionType.Extended)
                 {
                     nRun.IsForcedProfileCut = true;
-                    nRun.ForcedProfileCut = Profiles.Cuts.Cut.CutType.J;
+                    nRun.ForcedProfileCut = ProfileCutType.J;
                     nRun.X = oldX + prolongDir * distanceToEnd;
                     nRun.DesignX = nRun.BuildingX + prolongDir * distanceToEnd;
                 }

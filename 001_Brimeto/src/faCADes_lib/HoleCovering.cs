@@ -29,7 +29,7 @@ namespace Brimeto.faCADes_lib
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private long supportLProfiles = 0;
         public long SupportLProfiles { get => supportLProfiles; set { if (supportLProfiles == value) return; supportLProfiles = value; OnPropertyChanged(jh.SupportLProfiles); } }
-        public Profiles.Cuts.Cut.CutType MainProfileCutType = Profiles.Cuts.Cut.CutType.L;
+        public ProfileCutType MainProfileCutType = ProfileCutType.L;
 
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -54,15 +54,15 @@ namespace Brimeto.faCADes_lib
             InitialJambWidth = facade.InitialJambWidth;
             ExtraJambWidth = facade.ExtraJambWidth;
             string positionText = Texts.Lintel;
-            Profiles.Cuts.Cut.CutType profileCut = Profiles.Cuts.Cut.CutType.L;
+            ProfileCutType profileCut = ProfileCutType.L;
             switch (position)
             {
                 case PositionType.TOP:
                     // A lintel spans the hole width and uses a T cut for its main profile; jambs
                     // span the hole height and keep the L cut.
                     Length = Hole.BoundingBox.Width;
-                    MainProfileCutType = Profiles.Cuts.Cut.CutType.T;
-                    profileCut = Profiles.Cuts.Cut.CutType.T;
+                    MainProfileCutType = ProfileCutType.T;
+                    profileCut = ProfileCutType.T;
                     break;
                 case PositionType.LEFT:
                     Length = Hole.BoundingBox.Height;
@@ -111,10 +111,10 @@ namespace Brimeto.faCADes_lib
             // = 3.
             SupportLProfiles = Utils.d2i(Math.Ceiling(1d * Length / supportSeparation));
             // The Length entry starts at 0 and is counted only by the anchoring profiles further
-            // down. When the two lengths are equal this Add throws on the duplicate key.
-            StructureProfileRecount.Add(Profiles.Cuts.Cut.CutType.L, new Dictionary<double, long> {
-                { SupportLProfilesLength, SupportLProfiles }
-                , { Length, 0 }
+            // down. When the two lengths are equal the entry starts at the support count.
+            StructureProfileRecount.Add(ProfileCutType.L, new Dictionary<double, long> {
+                [Length] = 0
+                , [SupportLProfilesLength] = SupportLProfiles
             });
 
             for (int i = 0; i < SupportLProfiles; i++)
@@ -124,7 +124,7 @@ namespace Brimeto.faCADes_lib
                 double startX = (Length % supportSeparation) / 2d + i * supportSeparation;
                 StructureProfiles.Add(new ProfileRecountItem
                 {
-                    ProfileType = Profiles.Cuts.Cut.CutType.L,
+                    ProfileType = ProfileCutType.L,
                     Start = new Point(startX, 0d, 0d),
                     End = new Point(startX, 0d, -SupportLProfilesLength),
                     InModel = false
@@ -150,13 +150,13 @@ namespace Brimeto.faCADes_lib
                 if (Utils.IsLTE(anchorySeparation, InitialJambWidth))
                 {
                     AnchoredLProfiles++;
-                    StructureProfileRecount[Profiles.Cuts.Cut.CutType.L][Length]++;
+                    StructureProfileRecount[ProfileCutType.L][Length]++;
                     // The anchoring line is placed at Y, but its value is clamped by Length, not
                     // by the jamb width.
                     double y = Math.Min(anchorySeparation, Length);
                     StructureProfiles.Add(new ProfileRecountItem
                     {
-                        ProfileType = Profiles.Cuts.Cut.CutType.L,
+                        ProfileType = ProfileCutType.L,
                         Start = new Point(0d, y, 0d),
                         End = new Point(Length, y, 0d),
                         InModel = false

@@ -167,8 +167,9 @@ namespace Brimeto.faCADes_lib
         {
             get
             {
-                // With no points, FirstOrDefault yields null, so the box is seeded from a null
-                // point. Otherwise it starts at the first vertex and is widened by each point.
+                // With no points the box is empty at the origin. Otherwise it starts at the first
+                // vertex and is widened by each point.
+                if (Points.Count == 0) return new BoundingBox();
                 BoundingBox retval = new BoundingBox
                 {
                     Min = new Point(Points.FirstOrDefault()),

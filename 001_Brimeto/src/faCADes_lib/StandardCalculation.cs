@@ -51,14 +51,14 @@ namespace Brimeto.faCADes_lib
                 // The first line at the position is the fallback; a LINE pointing UP is preferred
                 // as the band's upper limit when one exists.
                 DefinitionLine topLine = prevHorizontalLines.First();
-                List<DefinitionLine> topLines = prevHorizontalLines.Where(dl => dl.LineType == LineType.LINE && dl.Direction == Direction.UP).ToList();
+                List<DefinitionLine> topLines = prevHorizontalLines.Where(dl => dl.LineType == LineType.START && dl.Direction == Direction.UP).ToList();
                 if (topLines.Count > 0)
                     topLine = topLines.First();
 
                 // A LINE pointing DOWN is preferred for the band's lower limit, otherwise the
                 // first line found there.
                 DefinitionLine bottomLine = horizontalLines.First();
-                List<DefinitionLine> bottomLines = horizontalLines.Where(dl => dl.LineType == LineType.LINE && dl.Direction == Direction.DOWN).ToList();
+                List<DefinitionLine> bottomLines = horizontalLines.Where(dl => dl.LineType == LineType.START && dl.Direction == Direction.DOWN).ToList();
                 if (bottomLines.Count > 0)
                     bottomLine = bottomLines.First();
 
@@ -143,12 +143,12 @@ namespace Brimeto.faCADes_lib
                         }
 
                         DefinitionLine leftLine = prevVerticalLines.First();
-                        List<DefinitionLine> leftLines = prevVerticalLines.Where(dl => dl.LineType == LineType.LINE && dl.Direction == Direction.RIGHT).ToList();
+                        List<DefinitionLine> leftLines = prevVerticalLines.Where(dl => dl.LineType == LineType.START && dl.Direction == Direction.RIGHT).ToList();
                         if (leftLines.Count > 0)
                             leftLine = leftLines.First();
 
                         DefinitionLine rightLine = verticalLines.First();
-                        List<DefinitionLine> rightLines = verticalLines.Where(dl => dl.LineType == LineType.LINE && dl.Direction == Direction.LEFT).ToList();
+                        List<DefinitionLine> rightLines = verticalLines.Where(dl => dl.LineType == LineType.START && dl.Direction == Direction.LEFT).ToList();
                         if (rightLines.Count > 0)
                             rightLine = rightLines.First();
 

@@ -77,6 +77,8 @@ namespace Brimeto.faCADes_lib
             MobileBracket,
             UnionElement,
             UnionElementOnNextProfile,
+            SharedFixation,
+            Fixation,
 
 
             FirstClamp = 10,
@@ -88,6 +90,7 @@ namespace Brimeto.faCADes_lib
             VerticalLeftMiddleClamp,
             VerticalRightMiddleClamp,
             VecticalTopCutClamp,
+            VerticalSharedBracket,
 
             FirstReinforcement = 20,
             LProfileReinforcedCornerHolder = FirstReinforcement,
@@ -99,6 +102,11 @@ namespace Brimeto.faCADes_lib
 
             FirstScrewSet = 30,
             ProfileCrossingScrews = FirstScrewSet,
+            RubberProfile,
+            SealingProfile,
+
+            Deviato = 40,
+            BackVent,
 
 
         }

@@ -64,33 +64,33 @@ namespace Brimeto.faCADes_lib
             // here and no configuration is returned.
             var s = new SystemConfiguration() { Name = Path.GetFileName(systemDir), AppConfigLocation = Path.GetDirectoryName(Path.GetDirectoryName(systemDir)), SystemLocation = systemDir, Dimensions = ReadDimensionsFromTSVFile(Path.Combine(systemDir, "dimensions.tsv")) };
             // Variables are looked up only in the system directory; if none is found, the default
-            // SystemVariables and CADSettings are kept.
+            // SystemVariables are kept.
             var p = s.GetResource("variables.yaml", true);
             if (!string.IsNullOrWhiteSpace(p))
             {
                 Logger.Trace("Variables: Reading yaml for {System}", s?.FullName);
                 s.Variables = SystemVariables.FromYAMLFile(p);
                 Logger.Debug("Variables: Read yaml for {System}. {@Variables}", s?.FullName, s?.Variables);
-                // A variables file without an AutoCAD section falls back to cad_settings.yaml from
-                // any resource directory, and then to built-in defaults.
-                if (s.Variables.AutoCAD == null)
-                {
-                    var p2 = s.GetResource("cad_settings.yaml");
-                    if (string.IsNullOrWhiteSpace(p2))
-                    {
-                        s.Variables.AutoCAD = new CADSettings();
-                        Logger.Debug("CADSettings: Using default for {System}.  {@VariablesAutoCAD}", s?.FullName, s?.Variables?.AutoCAD);
-                    }
-                    else
-                    {
-                        s.Variables.AutoCAD = CADSettings.FromYAMLFile(p2);
-                        Logger.Debug("CADSettings: Read from yaml for {System}. {@VariablesAutoCAD}", s?.FullName, s?.Variables?.AutoCAD);
-                    }
-                }
-                // After this, CADSettings and Variables.AutoCAD point to the same object, so a
-                // change made through either one is seen by both.
-                s.CADSettings = s.Variables.AutoCAD;
             }
+            // Without variables or without an AutoCAD section in them, the settings come from
+            // cad_settings.yaml in any resource directory, and then from built-in defaults.
+            if (s.Variables.AutoCAD == null)
+            {
+                var p2 = s.GetResource("cad_settings.yaml");
+                if (string.IsNullOrWhiteSpace(p2))
+                {
+                    s.Variables.AutoCAD = new CADSettings();
+                    Logger.Debug("CADSettings: Using default for {System}.  {@VariablesAutoCAD}", s?.FullName, s?.Variables?.AutoCAD);
+                }
+                else
+                {
+                    s.Variables.AutoCAD = CADSettings.FromYAMLFile(p2);
+                    Logger.Debug("CADSettings: Read from yaml for {System}. {@VariablesAutoCAD}", s?.FullName, s?.Variables?.AutoCAD);
+                }
+            }
+            // After this, CADSettings and Variables.AutoCAD point to the same object, so a
+            // change made through either one is seen by both.
+            s.CADSettings = s.Variables.AutoCAD;
             // Company settings are resolved after the variables, because the candidate class names
             // include General.FacadeStrategy.
             var t = GetCompanySettings(s);

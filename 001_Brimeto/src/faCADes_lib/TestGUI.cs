@@ -65,31 +65,32 @@ namespace Brimeto.faCADes_lib
 
             GenericCompanySettings companySettings = dataModel.SystemConfiguration.CompanySettings;
 
-            Dictionary<string, int> amounts = new Dictionary<string, int>();
+            // A list, not a dictionary: several settings may name the same block.
+            List<(string Key, int Value)> amounts = new List<(string Key, int Value)>();
 
             // Clamp, slab bracket and union element counts are only added when the configuration
             // uses clamps.
             if (dataModel.SystemConfiguration.Variables.General.UsesClamps)
             {
-                amounts.Add(companySettings.ClampBlock_Shared_Middle, 10);
-                amounts.Add(companySettings.ClampBlock_Shared_Stop_Top, 5);
-                amounts.Add(companySettings.ClampBlock_Shared_Stop_Bottom, 5);
+                amounts.Add((companySettings.ClampBlock_Shared_Middle, 10));
+                amounts.Add((companySettings.ClampBlock_Shared_Stop_Top, 5));
+                amounts.Add((companySettings.ClampBlock_Shared_Stop_Bottom, 5));
 
-                amounts.Add(companySettings.ClampBlock_Single_Middle, 10);
-                amounts.Add(companySettings.ClampBlock_Single_Stop_Top, 5);
-                amounts.Add(companySettings.ClampBlock_Single_Stop_Bottom, 5);
+                amounts.Add((companySettings.ClampBlock_Single_Middle, 10));
+                amounts.Add((companySettings.ClampBlock_Single_Stop_Top, 5));
+                amounts.Add((companySettings.ClampBlock_Single_Stop_Bottom, 5));
 
-                amounts.Add(companySettings.BracketBlock_SlabFixPoint, 5);
+                amounts.Add((companySettings.BracketBlock_SlabFixPoint, 5));
 
-                amounts.Add(companySettings.BracketBlock_SlabFixPoint, 10);
+                amounts.Add((companySettings.BracketBlock_SlabFixPoint, 10));
 
-                amounts.Add(companySettings.VerticalUnionElementBlock, 10);
-                amounts.Add(companySettings.HorizontalUnionElementBlock, 5);
+                amounts.Add((companySettings.VerticalUnionElementBlock, 10));
+                amounts.Add((companySettings.HorizontalUnionElementBlock, 5));
             }
 
-            amounts.Add(companySettings.BracketBlock_WallFixPoint, 10);
+            amounts.Add((companySettings.BracketBlock_WallFixPoint, 10));
 
-            amounts.Add(companySettings.BracketBlock_Support, 10);
+            amounts.Add((companySettings.BracketBlock_Support, 10));
 
 
             // Each entry counts as one accessory call with an empty second argument.
@@ -103,7 +104,7 @@ namespace Brimeto.faCADes_lib
 
         public override void DrawProfileDetails(DataModel dataModel, Dictionary<ListingAccessory, IEnumerable<FactoryProfile>> factoryProfiles)
         {
-            MessageBox.Show(string.Join("\n", factoryProfiles.Select(it => $"{it.Key}: {it.Value.Count()} Uts ({it.Value.Sum(p => p.PlacedLength)}mm)")), "Factory Profiles");
+            System.Windows.MessageBox.Show(string.Join("\n", factoryProfiles.Select(it => $"{it.Key}: {it.Value.Count()} Uts ({it.Value.Sum(p => p.PlacedLength)}mm)")), "Factory Profiles");
         }
     }
 }

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 
-namespace Brimeto.faCADes_lib.Utils
+namespace Brimeto.faCADes_lib.View
 {
     public class MinLongValue : ValidationRule, INotifyPropertyChanged
     {

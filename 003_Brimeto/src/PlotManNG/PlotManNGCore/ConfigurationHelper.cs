@@ -16,7 +16,7 @@ namespace Brimeto.PlotManNG.PlotManNGCore
         /// </summary>
         public static bool InstallResourceFiles(PlotProperties plot)
         {
-            dynamic acPref = Application.Preferences;
+            dynamic acPref = Autodesk.AutoCAD.ApplicationServices.Application.Preferences;
             var printerPath = acPref.Files.PrinterConfigPath;
             var printerDescPath = acPref.Files.PrinterDescPath;
             var my = Assembly.GetExecutingAssembly();

@@ -530,12 +530,11 @@ namespace Brimeto.AuthAPI
                         if (SubscriptionIsOpenEnd) return PackIconKind.Infinity;
                         int sliceDays = 180;
                         // Maps 0 to 180 days onto eighths, rounded to the nearest. For example, 90
-                        // days gives 8 + round(-4) = 4, so CircleSlice4. 16 days gives 8 +
-                        // round(-0.71) = 7. About 169 days or more gives 0 or less, so a full
-                        // Circle.
-                        int frontEighth = 8 + (int)Math.Round(-8.0 * daysLeft / sliceDays);
-                        if (frontEighth < 1) return PackIconKind.Circle;
-                        if (frontEighth > 7) return PackIconKind.CircleOutline;
+                        // days gives round(4) = 4, so CircleSlice4. 16 days gives round(0.71) = 1.
+                        // About 169 days or more gives 8 or more, so a full Circle.
+                        int frontEighth = (int)Math.Round(8.0 * daysLeft / sliceDays);
+                        if (frontEighth > 7) return PackIconKind.Circle;
+                        if (frontEighth < 1) return PackIconKind.CircleOutline;
                         try
                         {
                             return (PackIconKind)Enum.Parse(iconKindType, $"CircleSlice{frontEighth}");
@@ -811,7 +810,7 @@ namespace Brimeto.AuthAPI
                         // Names that would resolve outside this app's config folder (for example
                         // "..\x") are skipped. Every accepted name is later joined into delete and
                         // extract paths.
-                        if (configName != null && !IsInsideAppConfigFolder(configName))
+                        if (!IsInsideAppConfigFolder(configName))
                         {
                             Logger.Warn("Skipping Config with invalid name {ConfigName}", configName);
                             continue;

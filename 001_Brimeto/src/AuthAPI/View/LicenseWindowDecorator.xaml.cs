@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using static Brimeto.UserStatus.Status;
+using static Brimeto.AuthAPI.UserStatus.Status;
 
 namespace Brimeto.AuthAPI.View
 {

@@ -29,7 +29,7 @@ namespace faCADes.AutoCAD
         /// </summary>
         internal static Assembly ResolveAssembly(System.Object sender, ResolveEventArgs args)
         {
-            return AssemblyResolver.ResolveBrimetoAssembly(args, productStarted: false);
+            return AssemblyResolver.ResolveBrimetoAssembly(args, loadSatellites: false);
         }
 
         /// <summary>

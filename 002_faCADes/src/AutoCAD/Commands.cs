@@ -9,6 +9,7 @@ using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
+using Exception = System.Exception;
 
 namespace faCADes.AutoCAD
 {
@@ -137,5 +138,13 @@ namespace faCADes.AutoCAD
         {
             ReporterDialog.ReportException(ex, null);
         }
+    }
+
+    /// <summary>The ribbon's About button; it lives here to share Commands.AboutCDCCommand.</summary>
+    public class AboutCDCCommandHandler : System.Windows.Input.ICommand
+    {
+        public event EventHandler CanExecuteChanged;
+        public bool CanExecute(object parameter) => true;
+        public void Execute(object parameter) => Commands.AboutCDCCommand();
     }
 }

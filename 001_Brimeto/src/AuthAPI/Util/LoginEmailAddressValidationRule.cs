@@ -1,0 +1,6 @@
+namespace Brimeto.AuthAPI.Util
+{
+    public class LoginEmailAddressValidationRule : GenericEmailAddressValidationRule
+    {
+    }
+}

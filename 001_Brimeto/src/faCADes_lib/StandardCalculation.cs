@@ -48,14 +48,14 @@ namespace Brimeto.faCADes_lib
                     continue;
                 }
 
-                // The first line at the position is the fallback; a LINE pointing UP is preferred
+                // The first line at the position is the fallback; a START line pointing UP is preferred
                 // as the band's upper limit when one exists.
                 DefinitionLine topLine = prevHorizontalLines.First();
                 List<DefinitionLine> topLines = prevHorizontalLines.Where(dl => dl.LineType == LineType.START && dl.Direction == Direction.UP).ToList();
                 if (topLines.Count > 0)
                     topLine = topLines.First();
 
-                // A LINE pointing DOWN is preferred for the band's lower limit, otherwise the
+                // A START line pointing DOWN is preferred for the band's lower limit, otherwise the
                 // first line found there.
                 DefinitionLine bottomLine = horizontalLines.First();
                 List<DefinitionLine> bottomLines = horizontalLines.Where(dl => dl.LineType == LineType.START && dl.Direction == Direction.DOWN).ToList();

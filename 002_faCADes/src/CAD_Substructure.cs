@@ -31,13 +31,11 @@ namespace faCADes {
             var verticalOffset = 50L;
             foreach (var kv in factoryProfiles) {
                 foreach (var sp in kv.Value) {
-                    // The numbering restarts at 1 for each stock bar and counts only sub-profiles
-                    // in the model, so the labels can differ from the numbering in the details
-                    // block, which counts every sub-profile.
-                    long i = 0;
+                    // The numbering restarts at 1 for each stock bar and counts every sub-profile,
+                    // as the details block does, though only those in the model are labelled.
                     foreach (var item in sp.SubProfiles.Where(p => p.InModel)) {
                         var layer = dataModel.SystemConfiguration.Variables.AutoCAD.GetBeamTextLayer(item.ProfileType);
-                        var label = $"{sp}-{++i} ({Math.Round(item.Length, 0)})";
+                        var label = $"{sp}-{sp.SubProfiles.IndexOf(item) + 1} ({Math.Round(item.Length, 0)})";
                         var pos = CAD_Utils.ToAcPoint(item.Middle);
                         var dv = CAD_Utils.ToAcPoint(item.End) - pos;
                         // Normalising assumes End differs from Middle; a zero-length item would
@@ -302,10 +300,10 @@ namespace faCADes {
 
                 var sum = kv.Value.Select(sp => sp.PlacedLength).Sum();
                 var wasteTotal = kv.Value.Select(sp => sp.FullLength).Sum();
-                // This is the used percentage of stock, despite the name. For example, 9000 placed
-                // over 12000 full gives 75.00. It assumes the total length is non-zero.
+                // This is the used percentage of stock, despite the name, counted as the rows
+                // count it: all but the leftover lengths. It assumes the total length is non-zero.
                 var totalWastePer = decimal.Round(
-                    new decimal(100 * sum / wasteTotal),
+                    new decimal(100 * (1 - kv.Value.Select(sp => sp.AvailableLength).Sum() / wasteTotal)),
                     2).ToString();
                 InsertTableRow(
                     Brimeto.faCADes_lib.View.Texts.Total

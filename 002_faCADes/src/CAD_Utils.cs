@@ -456,20 +456,21 @@ namespace faCADes
 
             Point3dCollection pts = new Point3dCollection();
             acCurve.GetStretchPoints(pts);
-            // Add stretch points. Note that for a closed curve, first and last points are the same.
+            // Add stretch points.
             foreach (Point3d p in pts)
             {
                 polygon.Points.Add(FromAcPoint(p));
             }
-            // Closed curves repeat the first point at the end; it is dropped so each vertex
-            // appears once. Other polygons are marked open.
+            // A curve that ends on its first point has that point dropped so each vertex appears
+            // once. Otherwise the curve's own Closed flag decides, since a closed polyline lists
+            // each vertex only once.
             if (polygon.Points.Count > 2 && polygon.Points.First().IsEqual(polygon.Points.Last()))
             {
                 polygon.Points.RemoveAt(polygon.Points.Count - 1);
             }
             else
             {
-                polygon.IsClosed = false;
+                polygon.IsClosed = acCurve.Closed;
             }
             return polygon;
         }

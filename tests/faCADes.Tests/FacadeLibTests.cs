@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Brimeto.faCADes_lib;
+using ClipperLib;
+using Xunit;
+
+namespace faCADes.Tests;
+
+public class FacadeLibTests
+{
+    static readonly string SystemDir = Path.Combine(AppContext.BaseDirectory, "Config", "Generic", "Systems", "Standard");
+
+    static Polygon Rect(double x1, double y1, double x2, double y2)
+    {
+        var p = new Polygon();
+        foreach (var pt in new[] { new Point(x1, y1), new Point(x2, y1), new Point(x2, y2), new Point(x1, y2) }) p.Points.Add(pt);
+        return p;
+    }
+
+    [Fact]
+    public void CalculationOnTheShippedSystemAndTestDrawing()
+    {
+        SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);
+        List<AbstractFacade> facades = sc.GetFacades(new TestGUI().GetDataFromSelection(sc).Polygons);
+        AbstractFacade facade = Assert.Single(facades);
+        Assert.Single(facade.Holes);
+        facade.SetDefinitionLines(facade.CandidateDefinitionLines());
+        // The piece takes the system's values as the DataModel.SystemConfiguration setter sets them.
+        var g = sc.Variables.General;
+        var calc = new StandardCalculation { LengthenPiecesHorizontally = g.LengthenPiecesHorizontally, LengthenPiecesVertically = g.LengthenPiecesVertically, CutPiecesHorizontally = g.CutPiecesHorizontally, CutPiecesVertically = g.CutPiecesVertically };
+        Piece.CutTolerance = g.PieceCutTolerance_mm;
+        Piece p = calc.StandardPiece;
+        (p.MinNominalWidth, p.MinNominalHeight, p.JointHorizontal, p.JointVertical, p.NominalSize) = (g.MinCutHorizontal_mm, g.MinCutVertical_mm, g.JointHorizontal_mm, g.JointVertical_mm, g.NominalSizes);
+        (p.NominalHeight, p.NominalWidth) = sc.Dimensions.Single();
+
+        calc.Calculate(facades);
+
+        // 600x1200 pieces with 8 mm joints take 608x1208 cells. The 5136x2432 façade gives 4 rows,
+        // and columns 1208 | 1208 (hole edges) | 1208 + 304 + 1208 (cut one centred in 2720):
+        // 20 cells, minus 2 inside the 1208x1216 hole, 4 of them cut to 296 mm.
+        Assert.Equal(18, calc.TotalPieces);
+        Assert.Equal(4, calc.CutPiecesX);
+        Assert.Equal(0, calc.CutPiecesY);
+        // Two cut pieces share one whole piece: 14 + 2 whole pieces, each shared one losing
+        // 1200*600 - 2*296*600 = 364800 mm2.
+        Assert.Equal(16, calc.TotalWholePieces);
+        Assert.Equal(0.7296, calc.CutSurface, 4);
+    }
+
+    [Fact]
+    public void ListingSelectionsFromTheShippedListingData()
+    {
+        SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);
+        ListingVariantSettings main = new ListingSettingsContainer(sc, sc.GetResource("listing_data.tsv")).MainVariant;
+        Assert.Equal(new[] { "L40", "T100", "B-GP", "B-FP", "B-DFP", "B-DFP", "single_middle", "single_stop", "shared_middle", "shared_stop", "shared_stop", "S48", "A8" },
+            new[] { main.GetProfileByCut(ProfileCutType.L), main.GetProfileByCut(ProfileCutType.T), main.Support_Bracket, main.Wall_Bracket, main.Slab_Bracket, main.Vertical_Union_Element,
+                main.Clamp_Single_Middle, main.Clamp_Single_Stop_Top, main.Clamp_Shared_Middle, main.Clamp_Shared_Stop_Top, main.Clamp_Shared_Stop_Bottom, main.Clamp_Screws, main.Wall_Bracket_Anchor }
+            .Select(c => c.Selected?.Code));
+        Assert.Null(main.GetProfileByCut(ProfileCutType.J).Selected);
+    }
+
+    [Fact]
+    public void OffsetClipperGrowsAndShrinksAnLShapedPathPerAxis()
+    {
+        // Arms [0,300]x[0,100] and [0,100]x[0,200].
+        var l = new List<IntPoint> { new(0, 0), new(300, 0), new(300, 100), new(100, 100), new(100, 200), new(0, 200) };
+        double Area(List<List<IntPoint>> paths) => paths.Sum(p => Clipper.Area(p));
+
+        var grown = Polygon.OffsetClipper(l, 10, 20);
+        Assert.Single(grown);
+        IntRect b = Clipper.GetBounds(grown);
+        Assert.Equal((-10L, -20L, 310L, 220L), (b.left, b.top, b.right, b.bottom));
+        Assert.Equal(320 * 140 + 120 * 240 - 120 * 140, Area(grown));
+        Assert.Equal(280 * 60 + 80 * 160 - 80 * 60, Area(Polygon.OffsetClipper(l, -10, -20)));
+        // Only the tall arm is more than 120 high: [10,90]x[60,140] is left.
+        Assert.Equal(80 * 80, Area(Polygon.OffsetClipper(l, -10, -60)));
+        Assert.Empty(Polygon.OffsetClipper(l, -150, 0));
+        Assert.Same(l, Assert.Single(Polygon.OffsetClipper(l, 0, 0)));
+    }
+
+    [Fact]
+    public void GeometryChecksOfLoadGUIData()
+    {
+        Polygon facade = Rect(0, 0, 1000, 1000);
+        // A hole sticking out of its façade leaves an area outside it; one inside leaves none.
+        Assert.Equal(100 * 100, Rect(900, 100, 1100, 200).Substract(facade).GetArea());
+        Assert.Equal(0, Rect(100, 100, 200, 200).Substract(facade).GetArea());
+        Polygon overlapping = Rect(500, 500, 1500, 1500);
+        Assert.Same(overlapping, Polygon.FirstPairwiseIntersection(new[] { Rect(2000, 0, 3000, 1000), overlapping, facade }));
+        // Façades or holes that only share an edge do not overlap.
+        Assert.Null(Polygon.FirstPairwiseIntersection(new[] { facade, Rect(1000, 0, 2000, 1000), Rect(0, 1000, 1000, 2000) }));
+    }
+}

@@ -243,7 +243,7 @@ namespace faCADes
                     if (def.HasErrors) Add(tr, ms, CAD_Utils.AcPointsToAcPoly(line), cad.StructureIssues.Name);
                     foreach (var acc in def.AllAccessories())
                     {
-                        var (block, layer) = Accessory(dataModel.SystemConfiguration.CompanySettings, cad, run.AxisPlacedBetweenPieces, acc.Type);
+                        var (block, layer) = Accessory(dataModel.SystemConfiguration.CompanySettings, cad, run, acc.Type);
                         if (block != null) Insert(tr, bt, ms, block, CAD_Utils.ToAcPoint(run.AccessoryInsertionPoint(acc)), layer.Name, rotation: acc.Orientation ? Math.PI : 0);
                     }
                 }
@@ -273,14 +273,15 @@ namespace faCADes
         /// Block and layer of a structure accessory; shared clamps sit on runs between pieces.
         /// Types without a block give null.
         /// </summary>
-        private static (string, Layer) Accessory(GenericCompanySettings cs, CADSettings cad, bool shared, PieceType type)
+        private static (string, Layer) Accessory(GenericCompanySettings cs, CADSettings cad, AbstractStructureRun run, PieceType type)
         {
+            var shared = run.AxisPlacedBetweenPieces;
             switch (type)
             {
                 case PieceType.SlabBracket: return (cs.BracketBlock_SlabFixPoint, cad.StructureSlabFixPoints);
                 case PieceType.WallBracket: return (cs.BracketBlock_WallFixPoint, cad.StructureWallFixPoints);
-                case PieceType.UnionElement: return (cs.VerticalUnionElementBlock, cad.StructureProfileUnions);
-                case PieceType.UnionElementOnNextProfile: return (cs.HorizontalUnionElementBlock, cad.StructureProfileUnions);
+                case PieceType.UnionElement: case PieceType.UnionElementOnNextProfile:
+                    return (run is HorizontalStructureRun ? cs.HorizontalUnionElementBlock : cs.VerticalUnionElementBlock, cad.StructureProfileUnions);
                 case PieceType.ProfileCrossingScrews: return (cs.ScrewBlock_ProfileCrossing, cad.StructureProfileUnions);
                 case PieceType.VerticalExtremeBottomClamp: return shared ? (cs.ClampBlock_Shared_Stop_Bottom, cad.SharedStopBottom_Clamps) : (cs.ClampBlock_Single_Stop_Bottom, cad.SingleStopBottom_Clamps);
                 case PieceType.VerticalExtremeTopClamp: return shared ? (cs.ClampBlock_Shared_Stop_Top, cad.SharedStopTop_Clamps) : (cs.ClampBlock_Single_Stop_Top, cad.SingleStopTop_Clamps);

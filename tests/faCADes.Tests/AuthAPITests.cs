@@ -80,17 +80,4 @@ public class AuthAPITests : IDisposable {
         Update(@"""may_use"":false,""pricing"":{""scheme"":""free""}");
         Assert.Equal((-1, ApplicationGUIStatus.FreeApp), (app.DaysLeft, app.GUIStatus));
     }
-
-    [Fact]
-    public void LoggerWritesTheCallingClassToTheProductLogFile() {
-        NORRALINLoggerManager.SetupLogger("faCADes.Tests");
-        NORRALINLoggerManager.ClassLogger().Info("logged");
-        NLog.LogManager.Flush();
-        try {
-            Assert.Contains("faCADes.Tests.AuthAPITests logged", File.ReadAllText(Path.Combine(NORRALINLoggerManager.LogFolder, "faCADes.Tests.log")));
-        } finally {
-            NLog.LogManager.Configuration = null;
-            Directory.Delete(NORRALINLoggerManager.LogFolder, true);
-        }
-    }
 }

@@ -5,6 +5,9 @@ using Brimeto.Ribbon;
 using Xunit;
 using CoreApplication = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
+// Loading the plug-in sets up the global logger and the active document, so this runs alone.
+[CollectionDefinition(nameof(RibbonTests), DisableParallelization = true)]
+[Collection(nameof(RibbonTests))]
 public class RibbonTests
 {
     [Fact]

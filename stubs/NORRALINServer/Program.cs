@@ -1,3 +1,4 @@
+// Stand-in for the licensing and sign-in service: starts LicenceServer on the loopback port given as the argument.
 using System;
 using System.Threading;
 

@@ -22,11 +22,11 @@ public class CadTests
         return p;
     }
 
-    /// <summary>A DataModel with only what the CAD front end reads: its constructor needs WPF.</summary>
-    static DataModel Model()
+    /// <summary>A DataModel with what the CAD front end reads, plus the given fields: its constructor needs WPF.</summary>
+    internal static DataModel Model(params (string, object)[] more)
     {
         var dm = (DataModel)RuntimeHelpers.GetUninitializedObject(typeof(DataModel));
-        foreach (var (field, value) in new (string, object)[] { ("_systemConfiguration", Sc), ("_calculation", new StandardCalculation()), ("_facades", new ObservableCollection<AbstractFacade>()), ("_draftingSettings", new DraftingSettings()) })
+        foreach (var (field, value) in new (string, object)[] { ("_systemConfiguration", Sc), ("_calculation", new StandardCalculation()), ("_facades", new ObservableCollection<AbstractFacade>()), ("_draftingSettings", new DraftingSettings()) }.Concat(more))
             typeof(DataModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dm, value);
         return dm;
     }

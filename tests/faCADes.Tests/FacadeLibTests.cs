@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Brimeto.faCADes_lib;
 using ClipperLib;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
 
 namespace faCADes.Tests;
@@ -59,6 +64,40 @@ public class FacadeLibTests
                 main.Clamp_Single_Middle, main.Clamp_Single_Stop_Top, main.Clamp_Shared_Middle, main.Clamp_Shared_Stop_Top, main.Clamp_Shared_Stop_Bottom, main.Clamp_Screws, main.Wall_Bracket_Anchor }
             .Select(c => c.Selected?.Code));
         Assert.Null(main.GetProfileByCut(ProfileCutType.J).Selected);
+    }
+
+    class ReportGUI : TestGUI
+    {
+        public string Report;
+        public override string GetReportFilePath(string extension) => Report = base.GetReportFilePath(extension);
+    }
+
+    [Fact]
+    public void SubstructureListingMapsBlocksToArticlesAndMergesByCode()
+    {
+        SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);
+        var gui = new ReportGUI();
+        DataModel dm = CadTests.Model(("_systemConfiguration", sc), ("_gui", gui), ("_colours", new ObservableCollection<Colour>()),
+            ("_listingSettingsContainer", new ListingSettingsContainer(sc, sc.GetResource("listing_data.tsv"))));
+        AbstractFacade facade = sc.GetFacades(gui.GetDataFromSelection(sc).Polygons).Single();
+        dm.Facades.Add(facade);
+        gui.GetFacadeData(dm, facade);
+
+        // The workbook is written before it is opened, which needs a desktop.
+        try { new ListingReport(dm).GenerateSubstructureListing(); } catch (Win32Exception) { }
+
+        using var doc = SpreadsheetDocument.Open(gui.Report, false);
+        var total = (WorksheetPart)doc.WorkbookPart.GetPartById(doc.WorkbookPart.Workbook.Sheets.Elements<Sheet>().Last().Id);
+        var rows = total.Worksheet.Descendants<Row>().Select(r => r.Elements<Cell>().Select(c => c.InnerText).ToArray()).Where(r => r.Length == 7).Skip(1)
+            .ToDictionary(r => r[1], r => (double.Parse(r[4], CultureInfo.InvariantCulture), double.Parse(r[6], CultureInfo.InvariantCulture)));
+        // TestGUI's blocks: 10 of each clamp, 5+10 slab brackets, 10+5 union elements (the block
+        // shared with the crossing screws counts as union element), 10 wall and 10 support
+        // brackets; profiles 7.5 m per type. Slab brackets and union elements are both B-DFP.
+        // Screws: clamps 2*10 + 1*10 + 2*10 + 2*10 (bottom stops share the top block), union
+        // 2*15 + 1*15, slab, wall, support 2 each: 185. Anchors: 2*15 + 2*15 + 2*10 + 1*10 = 90.
+        Assert.Equal(new Dictionary<string, (double, double)> {
+            ["T100"] = (7.5, 67.5), ["L40"] = (7.5, 37.5), ["shared_middle"] = (10, 10), ["shared_stop"] = (10, 10), ["single_middle"] = (10, 10), ["single_stop"] = (10, 10),
+            ["B-DFP"] = (30, 180), ["B-FP"] = (10, 40), ["B-GP"] = (10, 30), ["S48"] = (185, 185), ["A8"] = (90, 90) }, rows);
     }
 
     [Fact]

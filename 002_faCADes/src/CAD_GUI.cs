@@ -222,6 +222,14 @@ namespace faCADes
             }
         }
 
+        /// <summary>
+        /// Regenerates the drawing, so references to blocks PrepareData redefined show the new definitions.
+        /// </summary>
+        public override void ReleaseData(DataModel dataModel)
+        {
+            RegenAll();
+        }
+
         public override void InitialSetup(DataModel dataModel)
         {
             Layers(dataModel.SystemConfiguration.Variables.AutoCAD.AllLayers(dataModel));

@@ -26,7 +26,6 @@ namespace NORRALINServer
 
         public LicenceServer(int port)
         {
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Prefixes.Add($"http://localhost:{port}/");
             listener.Start();
             _ = Serve();

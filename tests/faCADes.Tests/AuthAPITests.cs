@@ -18,7 +18,7 @@ public class AuthAPITests : IDisposable {
         int port = ((IPEndPoint) probe.LocalEndpoint).Port;
         probe.Stop();
         server = new LicenceServer(port);
-        Brimeto.AuthAPI.WebClient.LicensingHost = $"127.0.0.1:{port}";
+        Brimeto.AuthAPI.WebClient.LicensingHost = $"localhost:{port}";
     }
 
     public void Dispose() => server.Dispose();

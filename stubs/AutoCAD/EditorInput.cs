@@ -78,7 +78,6 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         readonly TypedValue[] values;
         public SelectionFilter(TypedValue[] value) { values = value; }
-        public TypedValue[] GetFilter() => values;
 
         internal bool Matches(Entity e)
         {

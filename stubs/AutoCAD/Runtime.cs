@@ -16,12 +16,9 @@ namespace Autodesk.AutoCAD.Runtime
     {
         public CommandMethodAttribute(string groupName, string globalName, string localizedNameId, CommandFlags flags)
         {
-            GroupName = groupName; GlobalName = globalName; LocalizedNameId = localizedNameId; Flags = flags;
+            GlobalName = globalName;
         }
-        public string GroupName { get; }
         public string GlobalName { get; }
-        public string LocalizedNameId { get; }
-        public CommandFlags Flags { get; }
 
         /// <summary>The static [CommandMethod] of the loaded assemblies with this global name, as AutoCAD registers them on load.</summary>
         internal static MethodInfo Find(string globalName) => AppDomain.CurrentDomain.GetAssemblies()

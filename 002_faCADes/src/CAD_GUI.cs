@@ -10,6 +10,7 @@ using Layer = Brimeto.faCADes_lib.CADSettings.Layer;
 using PlotType = Brimeto.PlotManNG.PlotManNGCore.PlotType;
 using Polygon = Brimeto.faCADes_lib.Polygon;
 using PieceType = Brimeto.faCADes_lib.StructurePiece.PieceType;
+using Point = Brimeto.faCADes_lib.Point;
 
 namespace faCADes
 {
@@ -142,7 +143,13 @@ namespace faCADes
             var layer = dataModel.SystemConfiguration.Variables.AutoCAD.Dimensions;
             var ds = dataModel.DraftingSettings;
             Layers(new[] { layer });
-            foreach (var f in dataModel.Facades) CAD_Utils.CleanLayer(acDoc, layer.Name, f.Contour);
+            // The sheets reach past the façade by their margins, where the legends sit: all of that is cleaned.
+            foreach (var f in dataModel.Facades)
+            {
+                double s = f.Scale.InverseValue, vx = f.PaperSize.ViewPortBase(f.PaperOrientation).X * s, vy = f.PaperSize.ViewPortBase(f.PaperOrientation).Y * s;
+                var b = f.Contour.BoundingBox;
+                CAD_Utils.CleanLayer(acDoc, layer.Name, new BoundingBox { Min = new Point(b.Min.X - vx, b.Min.Y - vy), Max = new Point(b.Max.X + f.PaperSize.WorkingWidth(f.PaperOrientation) * s - vx, b.Max.Y + f.PaperSize.WorkingHeight(f.PaperOrientation) * s - vy) }.Polygon);
+            }
             InModel((tr, bt, ms) =>
             {
                 foreach (var f in dataModel.Facades)

@@ -130,7 +130,7 @@ public class CadTests
     }
 
     [Fact]
-    public void DraftFramesArePlottedToOnePdfEachBesideTheReport()
+    public void RedrawnDraftsArePlottedToOnePdfEachBesideTheReport()
     {
         var doc = new Document(new Database(true, true), "t.dwg");
         var gui = new CAD_GUI(doc);
@@ -140,6 +140,7 @@ public class CadTests
         dm.Facades.Add(facade);
         gui.PrepareData(dm);
         gui.GenerateDrafts(dm, false);
+        gui.GenerateDrafts(dm, true);
         var report = gui.GetReportFilePath("docx");
 
         var folder = gui.ProducePDFs(dm);
@@ -147,5 +148,6 @@ public class CadTests
         Assert.Equal(Path.ChangeExtension(report, null), folder);
         Assert.Equal(facade.DraftCount, Directory.GetFiles(folder, "*.pdf").Length);
         Assert.Equal(2, facade.DraftCount);
+        Assert.Equal(2, ModelSpace<BlockReference>(doc.Database).Count(r => r.Name == DummyGUI.frameTXTBlockName));
     }
 }

@@ -101,7 +101,8 @@ namespace faCADes
         {
             var cad = dataModel.SystemConfiguration.Variables.AutoCAD;
             Layers(cad.AllBeamLayers());
-            foreach (var f in dataModel.Facades) CAD_Utils.CleanLayers(acDoc, cad.BeamLayers.Keys.Select(t => cad.GetBeamTextLayer(t).Name), f.Contour);
+            // Labels lie up to 50 + 75 units beside their bars (CAD_Substructure.LabelProfiles), so past the façade's edge.
+            foreach (var f in dataModel.Facades) CAD_Utils.CleanLayers(acDoc, cad.BeamLayers.Keys.Select(t => cad.GetBeamTextLayer(t).Name), f.Contour.BoundingBox.OffsetBy(125).Polygon);
             var style = CAD_Utils.SetupTextStyle(acDoc.Database, "faCADes", "Arial");
             InModel((tr, bt, ms) =>
             {

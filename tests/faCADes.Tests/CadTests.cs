@@ -115,14 +115,17 @@ public class CadTests
     }
 
     [Fact]
-    public void ProfileDetailsLabelTheCutsAsTheCutPlanNumbersThem()
+    public void RedrawnProfileDetailsLabelTheCutsAsTheCutPlanNumbersThem()
     {
         var doc = new Document(new Database(true, true), "t.dwg");
+        var (gui, dm) = (new CAD_GUI(doc), Model());
+        dm.Facades.Add(Sc.GetFacades(new[] { Rect(0, 0, 1200, 2500, Cad.Facade.Name) }).Single());
         var bar = new FactoryProfile { TypeCode = "A", Code = 1, FullLength = 6000, LossOnCut = 5 };
-        bar.SubProfiles.Add(new ProfileRecountItem { ProfileType = ProfileCutType.L, Start = new Point(0, 0), End = new Point(0, 2500), InModel = false });
-        bar.SubProfiles.Add(new ProfileRecountItem { ProfileType = ProfileCutType.L, Start = new Point(600, 0), End = new Point(600, 2500) });
+        bar.SubProfiles.Add(new ProfileRecountItem { ProfileType = ProfileCutType.L, Start = new Point(600, 0), End = new Point(600, 2500), InModel = false });
+        bar.SubProfiles.Add(new ProfileRecountItem { ProfileType = ProfileCutType.L, Start = new Point(0, 0), End = new Point(0, 2500) });
 
-        new CAD_GUI(doc).DrawProfileDetails(Model(), new() { [new ListingAccessory("Profiles\tProfile L Xml")] = new[] { bar } });
+        gui.DrawProfileDetails(dm, new() { [new ListingAccessory("Profiles\tProfile L Xml")] = new[] { bar } });
+        gui.DrawProfileDetails(dm, new() { [new ListingAccessory("Profiles\tProfile L Xml")] = new[] { bar } });
 
         Assert.Equal("A-00001-2 (2500)", Assert.Single(ModelSpace<DBText>(doc.Database)).TextString);
         var cells = Assert.Single(ModelSpace<Table>(doc.Database, CAD_GUI.ProfileDetailsBlockName)).Cells;

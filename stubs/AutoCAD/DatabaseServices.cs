@@ -229,16 +229,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    /// <summary>Keeps the drawing order (last drawn on top); it renders nothing.</summary>
+    /// <summary>Nothing is rendered, so the drawing order is not kept.</summary>
     public partial class DrawOrderTable : DBObject
     {
-        readonly List<ObjectId> order = new List<ObjectId>();
-
-        public void SetRelativeDrawOrder(ObjectIdCollection ids)
-        {
-            order.RemoveAll(ids.Contains);
-            order.AddRange(ids);
-        }
+        public void SetRelativeDrawOrder(ObjectIdCollection ids) { }
     }
 
     public partial class ViewTableRecord : SymbolTableRecord

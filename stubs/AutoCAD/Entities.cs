@@ -85,13 +85,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         readonly List<ObjectId> loops = new List<ObjectId>();
         public Vector3d Normal { get; set; } = new Vector3d(0, 0, 1);
         public double Elevation { get; set; }
-        public HatchPatternType PatternType { get; private set; }
-        public string PatternName { get; private set; }
         public double PatternAngle { get; set; }
         public double PatternScale { get; set; } = 1;
         public bool Associative { get; set; }
 
-        public void SetHatchPattern(HatchPatternType patType, string patName) { PatternType = patType; PatternName = patName; }
+        /// <summary>Nothing is rendered, so the pattern is not kept.</summary>
+        public void SetHatchPattern(HatchPatternType patType, string patName) { }
         public void AppendLoop(HatchLoopTypes loopType, ObjectIdCollection dbObjIds) => loops.AddRange(dbObjIds);
         public void EvaluateHatch(bool underEstimateNumLines) { }
         public ObjectIdCollection GetAssociatedObjectIds() => new ObjectIdCollection(Associative ? loops.ToArray() : new ObjectId[0]);
@@ -191,7 +190,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         internal readonly List<List<Cell>> rows = new List<List<Cell>>();
         readonly List<double> heights = new List<double>(), widths = new List<double>();
-        internal readonly List<CellRange> merged = new List<CellRange>();
         public ObjectId TableStyle { get; set; }
         public Point3d Position { get; set; }
         public CellRange Cells => new CellRange(this, 0, 0, rows.Count - 1, widths.Count - 1);
@@ -206,7 +204,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             for (int i = 0; i < columns; i++) { widths.Insert(col, width); rows.ForEach(r => r.Insert(col, new Cell())); }
         }
 
-        public void MergeCells(CellRange range) => merged.Add(range);
+        /// <summary>Nothing is rendered, so merging changes nothing.</summary>
+        public void MergeCells(CellRange range) { }
         internal override IEnumerable<Point3d> RawPoints => new[] { Position, Position + new Vector3d(widths.Sum(), -heights.Sum(), 0) };
     }
 

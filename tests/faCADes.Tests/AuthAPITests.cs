@@ -48,6 +48,7 @@ public class AuthAPITests : IDisposable {
         Assert.False(answer["session"].IsNullOrEmpty());
         server.Dispose();
         Assert.Empty(await Status.RequestToken("user@example.com"));
+        Assert.Null(await Status.AttemptLogin("user@example.com", token));
     }
 
     [Fact]

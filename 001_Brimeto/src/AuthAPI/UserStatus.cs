@@ -31,15 +31,15 @@ namespace Brimeto.AuthAPI.UserStatus
             return $"http://{WebClient.LicensingHost}{(api ? "/api" : "")}{path}";
         }
 
-        public static Task<JObject> RequestToken(string email)
+        public static async Task<JObject> RequestToken(string email)
         {
-            return Post("/login/token", new JObject { ["email"] = email });
+            return await Post("/login/token", new JObject { ["email"] = email }) ?? new JObject();
         }
 
         public static async Task<JObject> AttemptLogin(string email, string token)
         {
             var answer = await Post("/login", new JObject { ["email"] = email, ["token"] = token });
-            if (!answer["session"].IsNullOrEmpty())
+            if (answer != null && !answer["session"].IsNullOrEmpty())
                 Session = (string)answer["session"];
             return answer;
         }
@@ -58,8 +58,8 @@ namespace Brimeto.AuthAPI.UserStatus
         }
 
         /// <summary>
-        /// Posts JSON and answers the parsed reply, or an empty object when the host cannot be
-        /// reached or refuses.
+        /// Posts JSON and answers the parsed reply, or null when the host cannot be reached or
+        /// refuses.
         /// </summary>
         private static async Task<JObject> Post(string path, JObject body)
         {
@@ -72,7 +72,7 @@ namespace Brimeto.AuthAPI.UserStatus
             catch (Exception ex)
             {
                 NORRALINApplication.Logger.Error(ex, "Exception posting to {Path}", path);
-                return new JObject();
+                return null;
             }
         }
     }

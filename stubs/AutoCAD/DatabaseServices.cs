@@ -1,9 +1,9 @@
 // Stands in for AutoCAD's Autodesk.AutoCAD.DatabaseServices: an in-memory drawing database with its symbol tables,
 // block records and objects by ObjectId, and transactions. There is no undo: an uncommitted transaction keeps its changes.
 //
-// Block files (Database.ReadDwgFile) are placeholders: an empty file is an empty block; otherwise each line is
-//   POLY x,y x,y ... [CLOSED]          a 2D polyline on layer 0
-//   ATTDEF TAG x,y height [default]    an attribute definition
+// Drawing and block files (Database.ReadDwgFile) are placeholders: an empty file is empty; otherwise each line is
+//   POLY x,y x,y ... [CLOSED] [LAYER name]   a 2D polyline on that layer (made if missing), else on layer 0
+//   ATTDEF TAG x,y height [default]          an attribute definition
 // and lines starting with # are comments.
 using System.Globalization;
 using Autodesk.AutoCAD.Colors;
@@ -104,7 +104,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (ext.HasValue) { Extmin = ext.Value.MinPoint; Extmax = ext.Value.MaxPoint; }
         }
 
-        /// <summary>Reads a placeholder block file (format at the top of this file) into model space.</summary>
+        /// <summary>Reads a placeholder drawing or block file (format at the top of this file) into model space.</summary>
         public void ReadDwgFile(string fileName, FileOpenMode mode, bool allowCPConversion, string password)
         {
             Point3d P(string s) { var v = s.Split(',').Select(d => double.Parse(d, CultureInfo.InvariantCulture)).ToArray(); return new Point3d(v[0], v[1], 0); }
@@ -112,7 +112,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 var w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (w[0] == "POLY")
-                    ModelSpace.AppendEntity(new Polyline2d(Poly2dType.SimplePoly, new Point3dCollection(w.Skip(1).Where(s => s != "CLOSED").Select(P).ToArray()), 0, w.Last() == "CLOSED", 0, 0, null));
+                {
+                    var at = Array.IndexOf(w, "LAYER");
+                    var layer = at > 0 ? w[at + 1] : "0";
+                    if (!Get<LayerTable>(LayerTableId).Has(layer)) Get<LayerTable>(LayerTableId).Add(new LayerTableRecord { Name = layer });
+                    var points = w.Take(at > 0 ? at : w.Length).Skip(1).Where(s => s != "CLOSED").Select(P).ToArray();
+                    ModelSpace.AppendEntity(new Polyline2d(Poly2dType.SimplePoly, new Point3dCollection(points), 0, w.Contains("CLOSED"), 0, 0, null) { Layer = layer });
+                }
                 else if (w[0] == "ATTDEF")
                     ModelSpace.AppendEntity(new AttributeDefinition { Tag = w[1], AlignmentPoint = P(w[2]), Height = double.Parse(w[3], CultureInfo.InvariantCulture), TextString = string.Join(" ", w.Skip(4)) });
                 else throw new Runtime.Exception("eBadDwgHeader: " + fileName);

@@ -11,7 +11,6 @@ namespace Autodesk.AutoCAD.EditorInput
     {
         readonly Document document;
         ViewTableRecord view = new ViewTableRecord { Width = 1000, Height = 1000 };
-        ObjectId[] implied = new ObjectId[0];
         internal Editor(Document document) { this.document = document; }
 
         public ViewTableRecord GetCurrentView() => view.Copy();
@@ -29,9 +28,8 @@ namespace Autodesk.AutoCAD.EditorInput
 
         public void Regen() { }
 
-        /// <summary>What the user picked before the command (PICKFIRST).</summary>
-        public void SetImpliedSelection(ObjectId[] selectedObjects) => implied = selectedObjects;
-        public PromptSelectionResult GetSelection(SelectionFilter filter) => Select(filter, e => implied.Contains(e.ObjectId));
+        /// <summary>Nothing is picked before a command here, so the prompt is answered as a user typing ALL: all that the filter passes.</summary>
+        public PromptSelectionResult GetSelection(SelectionFilter filter) => Select(filter, e => true);
 
         public PromptSelectionResult SelectAll(SelectionFilter filter) => Select(filter, e => true);
 
@@ -69,6 +67,10 @@ namespace Autodesk.AutoCAD.EditorInput
         static bool Intersect((double X, double Y) a, (double X, double Y) b, (double X, double Y) c, (double X, double Y) d)
         {
             double Cross((double X, double Y) o, (double X, double Y) p, (double X, double Y) q) => (p.X - o.X) * (q.Y - o.Y) - (p.Y - o.Y) * (q.X - o.X);
+            // Collinear segments cross only where they overlap.
+            if (Cross(a, b, c) == 0 && Cross(a, b, d) == 0)
+                return Math.Max(Math.Min(a.X, b.X), Math.Min(c.X, d.X)) <= Math.Min(Math.Max(a.X, b.X), Math.Max(c.X, d.X))
+                    && Math.Max(Math.Min(a.Y, b.Y), Math.Min(c.Y, d.Y)) <= Math.Min(Math.Max(a.Y, b.Y), Math.Max(c.Y, d.Y));
             return Cross(a, b, c) * Cross(a, b, d) <= 0 && Cross(c, d, a) * Cross(c, d, b) <= 0;
         }
     }

@@ -83,6 +83,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public partial class Hatch : Entity
     {
         readonly List<ObjectId> loops = new List<ObjectId>();
+        readonly List<Point3d> boundary = new List<Point3d>();
         public Vector3d Normal { get; set; } = new Vector3d(0, 0, 1);
         public double Elevation { get; set; }
         public double PatternAngle { get; set; }
@@ -91,10 +92,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         /// <summary>Nothing is rendered, so the pattern is not kept.</summary>
         public void SetHatchPattern(HatchPatternType patType, string patName) { }
-        public void AppendLoop(HatchLoopTypes loopType, ObjectIdCollection dbObjIds) => loops.AddRange(dbObjIds);
+        /// <summary>The hatch keeps the geometry its loops have now, also when they are erased later.</summary>
+        public void AppendLoop(HatchLoopTypes loopType, ObjectIdCollection dbObjIds)
+        {
+            loops.AddRange(dbObjIds);
+            boundary.AddRange(dbObjIds.SelectMany(id => Database.Get<Entity>(id).Points));
+        }
         public void EvaluateHatch(bool underEstimateNumLines) { }
         public ObjectIdCollection GetAssociatedObjectIds() => new ObjectIdCollection(Associative ? loops.ToArray() : new ObjectId[0]);
-        internal override IEnumerable<Point3d> RawPoints => loops.Where(id => !id.IsErased).SelectMany(id => Database.Get<Entity>(id).Points);
+        internal override IEnumerable<Point3d> RawPoints => boundary;
     }
 
     /// <summary>Its extents are its alignment point: text is not laid out.</summary>

@@ -40,7 +40,12 @@ namespace faCADes
                 foreach (var p in ents.OfType<Curve>().Select(c => ToPolygon(cad, c)))
                 {
                     if (p.LayerName != cad.DefinitionLines.Name) data.Polygons.Add(p);
-                    else foreach (var dl in DefinitionLine.FromPoints(p.Points.First(), p.Points.Last())) data.DefinitionLines.Add(dl);
+                    // A drawn line keeps its extent, so only the façades it spans take it.
+                    else foreach (var dl in DefinitionLine.FromPoints(p.Points.First(), p.Points.Last()))
+                    {
+                        var (b, vertical) = (p.BoundingBox, dl.Orientation == Brimeto.faCADes_lib.Orientation.VERTICAL);
+                        data.DefinitionLines.Add(new ExtendedDefinitionLine { LineType = dl.LineType, Orientation = dl.Orientation, Direction = dl.Direction, Position = dl.Position, Min = vertical ? b.Min.Y : b.Min.X, Max = vertical ? b.Max.Y : b.Max.X });
+                    }
                 }
             });
             return data;
@@ -218,8 +223,7 @@ namespace faCADes
         }
 
         /// <summary>
-        /// Loads the configuration's blocks into the drawing; each call finishes its own work, so
-        /// no ReleaseData has to follow.
+        /// Loads the configuration's blocks into the drawing; ReleaseData regenerates after it.
         /// </summary>
         public override void PrepareData(DataModel dataModel)
         {

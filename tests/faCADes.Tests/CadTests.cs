@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.ApplicationServices;
@@ -22,14 +23,35 @@ public class CadTests
         return p;
     }
 
-    /// <summary>A DataModel with what the CAD front end reads, plus the given fields: its constructor needs WPF.</summary>
+    /// <summary>A DataModel with what the CAD front end and the commands read, plus the given fields: its constructor needs WPF.</summary>
     internal static DataModel Model(params (string, object)[] more)
     {
         var dm = (DataModel)RuntimeHelpers.GetUninitializedObject(typeof(DataModel));
-        foreach (var (field, value) in new (string, object)[] { ("_systemConfiguration", Sc), ("_calculation", new StandardCalculation()), ("_facades", new ObservableCollection<AbstractFacade>()), ("_draftingSettings", new DraftingSettings()) }.Concat(more))
+        foreach (var (field, value) in new (string, object)[] { ("_systemConfiguration", Sc), ("_calculation", new StandardCalculation()), ("_facades", new ObservableCollection<AbstractFacade>()),
+            ("_draftingSettings", new DraftingSettings()), ("_colours", new ObservableCollection<Colour>()), ("readColours", new Dictionary<string, string>()),
+            ("_listingSettingsContainer", new ListingSettingsContainer(Sc, Sc.GetResource("listing_data.tsv"))), ("_listingReport", new ListingReport(dm)) }.Concat(more))
             typeof(DataModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dm, value);
         return dm;
     }
+
+    /// <summary>Runs a command's private Do* method; opening the file it wrote needs a desktop.</summary>
+    internal static void Run(DataModel dm, string method, params object[] args)
+    {
+        try { typeof(DataModel).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dm, args); }
+        catch (TargetInvocationException e) when (e.InnerException is Win32Exception) { }
+    }
+
+    /// <summary>A drawing opened from the stand-in's text format, as the host opens one.</summary>
+    static Document Open(params string[] lines)
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllLines(path, lines);
+        var db = new Database(true, true);
+        db.ReadDwgFile(path, FileOpenMode.OpenForReadAndAllShare, false, null);
+        return new Document(db, path);
+    }
+
+    static string ReportOf(CAD_GUI gui) => (string)typeof(CAD_GUI).GetField("reportPath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gui);
 
     static List<T> ModelSpace<T>(Database db, string block = null)
     {
@@ -69,42 +91,69 @@ public class CadTests
     }
 
     [Fact]
-    public void DrawnFacadesHolesAndDefinitionLinesReadBackFromTheDrawing()
+    public void SelectDataReadsEachFacadeWithItsHolesAndOwnDefinitionLines()
     {
-        var doc = new Document(new Database(true, true), "t.dwg");
+        var doc = Open($"POLY 0,0 2400,0 2400,1200 0,1200 CLOSED LAYER {Cad.Facade.Name}", $"POLY 100,100 300,100 300,300 100,300 CLOSED LAYER {Cad.FacadeHoles.Name}",
+            $"POLY 5000,0 8624,0 8624,2432 5000,2432 CLOSED LAYER {Cad.Facade.Name}");
         var gui = new CAD_GUI(doc);
-        var dm = Model();
-        var facade = Sc.GetFacades(new[] { Rect(0, 0, 2400, 1200, Cad.Facade.Name) }).Single();
-        facade.SetDefinitionLines(DefinitionLine.FromPoints(new Point(600, 0), new Point(600, 1200)));
-        gui.DrawFacades(dm, new[] { facade.Contour }, new[] { Rect(100, 100, 300, 300) });
-        gui.DrawDefinitionLines(dm, facade);
+        var dm = Model(("_gui", gui));
+        Run(dm, "DoSelectFacades", new object[] { null });
+        foreach (var f in dm.Facades) f.SetDefinitionLines(f.CandidateDefinitionLines());
+        var drawn = dm.Facades.ToDictionary(f => f.Contour.BoundingBox.Min.X, f => f.DefinitionLines.Select(d => (d.Orientation, d.Position)).Distinct().OrderBy(d => d).ToList());
+        gui.DrawDefinitionLines(dm);
+        gui.DrawDefinitionLines(dm);
 
-        var data = gui.GetDataFromSelection(Sc, true);
+        Run(dm, "DoSelectFacades", new object[] { null });
 
-        var back = Sc.GetFacades(data.Polygons).Single();
-        Assert.True(back.Contour.IsClosed);
-        Assert.Equal(facade.Contour.Points.OrderBy(p => (p.X, p.Y)).Select(p => (p.X, p.Y)), back.Contour.Points.OrderBy(p => (p.X, p.Y)).Select(p => (p.X, p.Y)));
-        Assert.Equal(Cad.FacadeHoles.Name, Assert.Single(back.Holes).LayerName);
-        Assert.True(data.DefinitionLines.SetEquals(facade.DefinitionLines));
+        Assert.Equal(drawn.Values.Sum(l => l.Count), ModelSpace<Curve>(doc.Database).Count(c => c.Layer == Cad.DefinitionLines.Name));
+        Assert.Equal(2, dm.Facades.Count);
+        foreach (var f in dm.Facades)
+        {
+            Assert.True(f.Contour.IsClosed);
+            Assert.Equal(drawn[f.Contour.BoundingBox.Min.X], f.DefinitionLines.Select(d => (d.Orientation, d.Position)).Distinct().OrderBy(d => d));
+        }
+        Assert.Equal(Cad.FacadeHoles.Name, Assert.Single(dm.Facades.Single(f => f.Contour.BoundingBox.Min.X == 0).Holes).LayerName);
     }
 
     [Fact]
-    public void DrawnPiecesProfilesAndAccessoriesReadBackIntoTheFacade()
+    public void ImportPiecesJoinsTheDrawnPiecesIntoFacadesWithHoles()
+    {
+        // Eight 400x400 pieces round an empty middle.
+        var doc = Open(Enumerable.Range(0, 9).Where(i => i != 4).Select(i => $"POLY {i % 3 * 400},{i / 3 * 400} {i % 3 * 400 + 400},{i / 3 * 400} {i % 3 * 400 + 400},{i / 3 * 400 + 400} {i % 3 * 400},{i / 3 * 400 + 400} CLOSED").ToArray());
+        var dm = Model(("_gui", new CAD_GUI(doc)));
+
+        Run(dm, "DoImportPieces", new object[] { null });
+
+        var drawn = ModelSpace<Curve>(doc.Database);
+        Assert.Equal((0.0, 1200.0), Assert.Single(drawn, c => c.Layer == Cad.Facade.Name).Bounds.Value is var f ? (f.MinPoint.X, f.MaxPoint.Y) : default);
+        Assert.Equal((400.0, 800.0), Assert.Single(drawn, c => c.Layer == Cad.FacadeHoles.Name).Bounds.Value is var h ? (h.MinPoint.X, h.MaxPoint.X) : default);
+        Assert.Equal(8, drawn.Count(c => c.Layer == Cad.Pieces.Name));
+    }
+
+    [Fact]
+    public void RedrawnPiecesProfilesAndAccessoriesReadBackIntoTheirFacadeAlone()
     {
         var doc = new Document(new Database(true, true), "t.dwg");
         var gui = new CAD_GUI(doc);
         var dm = Model();
         var sp = dm.Calculation.StandardPiece;
         (sp.NominalSize, sp.JointHorizontal, sp.JointVertical) = (true, 8, 8);
-        var contour = Rect(0, 0, 1200, 2400, Cad.Facade.Name);
-        var facade = Sc.GetFacades(new[] { contour }).Single();
-        dm.Facades.Add(facade);
-        facade.VerticalStructure.Add(new VerticalStructureDefinition { StructureRun = new VerticalStructureRun { X = 600, Y1 = 0, Y2 = 2400 }, Fixation = new StructurePiece { Type = StructurePiece.PieceType.SlabBracket, Position = 2300 } });
+        // A neighbour on the same ground line, with a piece and a profile of its own.
+        var contours = new[] { Rect(0, 0, 1200, 2400, Cad.Facade.Name), Rect(5000, 0, 6200, 1200, Cad.Facade.Name) };
+        foreach (var f in Sc.GetFacades(contours))
+        {
+            dm.Facades.Add(f);
+            var x = f.Contour.BoundingBox.Min.X + 600;
+            f.VerticalStructure.Add(new VerticalStructureDefinition { StructureRun = new VerticalStructureRun { X = x, Y1 = 0, Y2 = f.Contour.BoundingBox.Max.Y }, Fixation = new StructurePiece { Type = StructurePiece.PieceType.SlabBracket, Position = 100 } });
+        }
         gui.PrepareData(dm);
-        gui.DrawPieces(dm, new[] { new Piece(sp) { ClipShape = Rect(0, 0, 600, 1200) } });
+        var pieces = contours.Select(c => new Piece(sp) { ClipShape = Rect(c.BoundingBox.Min.X, 0, c.BoundingBox.Min.X + 600, 1200) }).ToList();
+        gui.DrawPieces(dm, pieces);
+        gui.DrawPieces(dm, pieces);
+        gui.DrawStructure(dm);
         gui.DrawStructure(dm);
 
-        var back = Sc.GetFacades(new[] { contour }).Single();
+        var back = Sc.GetFacades(new[] { contours[0] }).Single();
         gui.GetFacadeData(dm, back);
 
         var piece = Assert.Single(back.Pieces);
@@ -112,6 +161,8 @@ public class CadTests
         var profile = Assert.Single(back.StructureProfiles);
         Assert.Equal((ProfileCutType.L, 2400.0), (profile.ProfileType, profile.Length));
         Assert.Equal(1, back.StructureAccessoryRecount[Sc.CompanySettings.BracketBlock_SlabFixPoint][""]);
+        Assert.Equal(2, ModelSpace<Hatch>(doc.Database).Count(h => h.Layer == Cad.PiecesHatch.Name));
+        Assert.Equal(2, ModelSpace<Curve>(doc.Database).Count(c => Cad.BeamLayerNames.Contains(c.Layer)));
     }
 
     [Fact]

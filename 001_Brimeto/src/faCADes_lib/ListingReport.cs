@@ -119,7 +119,7 @@ namespace Brimeto.faCADes_lib
                     new object[] { $"{kv.Key.Code} {kv.Key.ProfileString}" },
                     new object[] { Texts.FactoryProfileId, Texts.FactoryProfileLength, Texts.FactoryProfileCutCount, Texts.FactoryProfileResultingLengths, Texts.FactoryProfileUsedLength, Texts.FactoryProfileWastedLength, Texts.FactoryProfileUsePercentage } }
                 .Concat(kv.Value.Select(fp => new object[] { fp.ToString(), fp.FullLength / 1000, fp.TotalCuts, string.Join(" + ", fp.SubProfiles.Select(p => Math.Round(p.Length / 1000, 3))),
-                    fp.PlacedLength / 1000, (fp.FullLength - fp.PlacedLength) / 1000, (double)fp.UsedPercentage }))
+                    fp.PlacedLength / 1000, fp.AvailableLength / 1000, (double)fp.UsedPercentage }))
                 .Append(new object[] { Texts.ProfileCount, kv.Value.Count() })
                 .Append(new object[] { Texts.ProfileTotalLength, kv.Value.Sum(fp => fp.FullLength) / 1000 }))));
         }

@@ -220,7 +220,7 @@ namespace Brimeto.faCADes_lib
                 if (Utils.AreEqual(ClipperLib.Clipper.Area(otherCL), 0, 0))
                 {
                     // if other has no area, just check one of the points
-                    if (otherCL.Any(pt => ClipperLib.Clipper.PointInPolygon(pt, thisCL) > 0)) {
+                    if (otherCL.Any(pt => ClipperLib.Clipper.PointInPolygon(pt, thisCL) != 0)) {
                         return true; // overlap / containment
                     }
                 }

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using Brimeto.AuthAPI;
 using Brimeto.AuthAPI.UserStatus;
+using Brimeto.AuthAPI.View;
 using Newtonsoft.Json.Linq;
 using NORRALINServer;
 using Xunit;
@@ -36,6 +37,11 @@ public class AuthAPITests : IDisposable {
         Assert.False(lease.LeaseState.MayUse);
         Assert.Equal("faCADes", lease.Application.Name);
         Assert.Equal(ApplicationGUIStatus.Unlicensed, lease.Application.GUIStatus);
+    }
+
+    [Fact]
+    public async Task TrialIsRefusedByTheServer() {
+        Assert.False(await LeaseManagerGUIHelper.StartTrial("00000000-0000-0000-0000-000000000000"));
     }
 
     [Fact]

@@ -1,13 +1,17 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Brimeto.faCADes_lib;
+using Brimeto.faCADes_lib.View;
+using DocumentFormat.OpenXml.Packaging;
 using faCADes;
 using Xunit;
+using Paragraph = DocumentFormat.OpenXml.Wordprocessing.Paragraph;
 using Point = Brimeto.faCADes_lib.Point;
 using Polygon = Brimeto.faCADes_lib.Polygon;
 
@@ -49,6 +53,16 @@ public class CadTests
         var db = new Database(true, true);
         db.ReadDwgFile(path, FileOpenMode.OpenForReadAndAllShare, false, null);
         return new Document(db, path);
+    }
+
+    /// <summary>Select data on a drawing opened as the host opens one.</summary>
+    static (Document, CAD_GUI, DataModel) Selected(params string[] lines)
+    {
+        var doc = Open(lines);
+        var gui = new CAD_GUI(doc);
+        var dm = Model(("_gui", gui));
+        Run(dm, "DoSelectFacades", new object[] { null });
+        return (doc, gui, dm);
     }
 
     static string ReportOf(CAD_GUI gui) => (string)typeof(CAD_GUI).GetField("reportPath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gui);
@@ -93,11 +107,8 @@ public class CadTests
     [Fact]
     public void SelectDataReadsEachFacadeWithItsHolesAndOwnDefinitionLines()
     {
-        var doc = Open($"POLY 0,0 2400,0 2400,1200 0,1200 CLOSED LAYER {Cad.Facade.Name}", $"POLY 100,100 300,100 300,300 100,300 CLOSED LAYER {Cad.FacadeHoles.Name}",
+        var (doc, gui, dm) = Selected($"POLY 0,0 2400,0 2400,1200 0,1200 CLOSED LAYER {Cad.Facade.Name}", $"POLY 100,100 300,100 300,300 100,300 CLOSED LAYER {Cad.FacadeHoles.Name}",
             $"POLY 5000,0 8624,0 8624,2432 5000,2432 CLOSED LAYER {Cad.Facade.Name}");
-        var gui = new CAD_GUI(doc);
-        var dm = Model(("_gui", gui));
-        Run(dm, "DoSelectFacades", new object[] { null });
         foreach (var f in dm.Facades) f.SetDefinitionLines(f.CandidateDefinitionLines());
         var drawn = dm.Facades.ToDictionary(f => f.Contour.BoundingBox.Min.X, f => f.DefinitionLines.Select(d => (d.Orientation, d.Position)).Distinct().OrderBy(d => d).ToList());
         gui.DrawDefinitionLines(dm);
@@ -163,6 +174,100 @@ public class CadTests
         Assert.Equal(1, back.StructureAccessoryRecount[Sc.CompanySettings.BracketBlock_SlabFixPoint][""]);
         Assert.Equal(2, ModelSpace<Hatch>(doc.Database).Count(h => h.Layer == Cad.PiecesHatch.Name));
         Assert.Equal(2, ModelSpace<Curve>(doc.Database).Count(c => Cad.BeamLayerNames.Contains(c.Layer)));
+    }
+
+    [Fact]
+    public void FacadeListingOfTheSelectedFacades()
+    {
+        var (_, gui, dm) = Selected($"POLY 0,0 5000,0 5000,2000 0,2000 CLOSED LAYER {Cad.Facade.Name}", $"POLY 1000,500 2000,500 2000,1500 1000,1500 CLOSED LAYER {Cad.FacadeHoles.Name}",
+            $"POLY 8000,0 10000,0 10000,3000 8000,3000 CLOSED LAYER {Cad.Facade.Name}");
+
+        try { new ListingReport(dm).GenerateFacadeListing(); } catch (Win32Exception) { }
+
+        var rows = faCADes.Tests.FacadeLibTests.Sheets(ReportOf(gui)).Single().Skip(2).Select(r => string.Join(" ", r)).ToList();
+        Assert.Equal(new[] { "Façade 1 5000 2000 10 1 1 9", "Façade 2 2000 3000 6 0 0 6", $"{Texts.Total}   16 1 1 15" }, rows);
+    }
+
+    /// <summary>
+    /// Selects a 2416x1216 façade drawn with the system's 1200x600 pieces in their 8 mm joints: three
+    /// whole ones and, at the top right, one cut to a 600 wide cell.
+    /// </summary>
+    static (CAD_GUI, DataModel) SelectedPieces()
+    {
+        var gui = new CAD_GUI(new Document(new Database(true, true), "t.dwg"));
+        var dm = Model(("_gui", gui));
+        var (sp, g) = (dm.Calculation.StandardPiece, Sc.Variables.General);
+        (sp.NominalSize, sp.JointHorizontal, sp.JointVertical) = (g.NominalSizes, g.JointHorizontal_mm, g.JointVertical_mm);
+        (sp.NominalHeight, sp.NominalWidth) = Sc.Dimensions.Single();
+        gui.DrawFacades(dm, new[] { Rect(0, 0, 2416, 1216) }, new Polygon[0]);
+        gui.DrawPieces(dm, new[] { Rect(0, 0, 1208, 608), Rect(1208, 0, 2416, 608), Rect(0, 608, 1208, 1216), Rect(1208, 608, 1808, 1216) }.Select(r => new Piece(sp) { ClipShape = r }).ToList());
+        Run(dm, "DoSelectFacades", new object[] { null });
+        return (gui, dm);
+    }
+
+    [Fact]
+    public void CeramicListingListsTheDrawnPiecesWholeAndCut()
+    {
+        var (gui, dm) = SelectedPieces();
+
+        dm.Calculation.SetPieces(dm.Facades.SelectMany(f => f.Pieces));
+        try { new ListingReport(dm).GenerateCeramicListing(); } catch (Win32Exception) { }
+
+        var sheets = faCADes.Tests.FacadeLibTests.Sheets(ReportOf(gui));
+        // Four pieces of the 1200x600 size: three whole 1200x600 panels and one of 592x600.
+        Assert.Equal(new[] { "Façade 1" }, sheets[0][1]);
+        Assert.Equal(new[] { Sc.Variables.General.Color.ToString(), "1200", "600", "4", "2.515" }, sheets[0][3]);
+        Assert.Equal(new[] { "4", "1" }, new[] { Texts.PieceCount, Texts.CutPieceCount }.Select(t => sheets[1].Single(r => r[0] == t)[1]));
+    }
+
+    [Fact]
+    public void DesignOfTheSubstructureOnTheSelectedPieces()
+    {
+        var (_, dm) = SelectedPieces();
+
+        Run(dm, "DoDrawStructure", new object[] { null });
+
+        // An L 100 mm inside each outer edge of a piece, one more at the middle of a whole piece
+        // (its edge profiles stand further apart than 1000 mm), a shared T on the joint between
+        // pieces; runs at one x join across the rows.
+        Assert.Equal(new[] { (ProfileCutType.L, 100.0, 0.0, 1216.0), (ProfileCutType.L, 604, 0, 1216), (ProfileCutType.T, 1208, 0, 1216), (ProfileCutType.L, 1708, 608, 1216),
+                (ProfileCutType.L, 1812, 0, 608), (ProfileCutType.L, 2316, 0, 608) },
+            dm.Facades.Single().VerticalStructure.Select(v => (v.StructureRun.ProfileCut, v.StructureRun.X, v.StructureRun.Y1, v.StructureRun.Y2)).OrderBy(r => r.X));
+    }
+
+    [Fact]
+    public void ProfileCutPlanPacksTheDrawnProfilesIntoBarsThatAddUp()
+    {
+        var gui = new CAD_GUI(new Document(new Database(true, true), "t.dwg"));
+        var dm = Model(("_gui", gui));
+        var facade = Sc.GetFacades(new[] { Rect(0, 0, 2400, 3000, Cad.Facade.Name) }).Single();
+        foreach (var (x, y2) in new[] { (100.0, 3000.0), (1200, 2400), (2300, 2400) })
+            facade.VerticalStructure.Add(new VerticalStructureDefinition { StructureRun = new VerticalStructureRun { X = x, Y1 = 0, Y2 = y2 } });
+        dm.Facades.Add(facade);
+        gui.DrawFacades(dm, new[] { facade.Contour }, new Polygon[0]);
+        gui.DrawStructure(dm);
+        Run(dm, "DoSelectFacades", new object[] { null });
+
+        Run(dm, "DoGenerateProfileDetails");
+
+        // 6 m bars losing 5 mm a cut, longest first into the first bar with room: 3 + 2.4, then 2.4.
+        var bars = faCADes.Tests.FacadeLibTests.Sheets(ReportOf(gui)).Single().Where(r => r.Length == 7 && r[0].Contains('-')).ToList();
+        Assert.Equal(new[] { "3 + 2.4", "2.4" }, bars.Select(r => r[3]));
+        foreach (var bar in bars.Select(r => r.Skip(1).Select(c => double.Parse(c.Split(' ')[0], CultureInfo.InvariantCulture)).ToArray()))
+            Assert.Equal(100, 100 * bar[4] / bar[0] + bar[5], 2);
+    }
+
+    [Fact]
+    public void ReportFillsTheTemplateWithTheDraftingSettingsAsText()
+    {
+        var gui = new CAD_GUI(new Document(new Database(true, true), "t.dwg"));
+        var ds = new DraftingSettings { Project = "Tower <A> & B", Client = "C", Drafter = "D", Location1 = "L1", Location2 = "L2", Date = new DateTime(2026, 12, 1) };
+        var dm = Model(("_gui", gui), ("_draftingSettings", ds));
+
+        Run(dm, "DoGenerateReport", new object[] { null });
+
+        using var doc = WordprocessingDocument.Open(ReportOf(gui), false);
+        Assert.Equal(new[] { "Tower <A> & B", "CLIENT: C", "DRAFTER: D", "LOCATION", "L1", "L2", "Drafts", "00/12.26_00" }, doc.MainDocumentPart.Document.Body.Elements<Paragraph>().Select(p => p.InnerText));
     }
 
     [Fact]

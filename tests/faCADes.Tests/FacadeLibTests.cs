@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
@@ -72,13 +71,20 @@ public class FacadeLibTests
         public override string GetReportFilePath(string extension) => Report = base.GetReportFilePath(extension);
     }
 
+    /// <summary>Each sheet of a listing workbook as rows of cell texts.</summary>
+    internal static List<string[][]> Sheets(string xlsx)
+    {
+        using var doc = SpreadsheetDocument.Open(xlsx, false);
+        return doc.WorkbookPart.Workbook.Sheets.Elements<Sheet>().Select(s => ((WorksheetPart)doc.WorkbookPart.GetPartById(s.Id)).Worksheet.Descendants<Row>()
+            .Select(r => r.Elements<Cell>().Select(c => c.InnerText).ToArray()).ToArray()).ToList();
+    }
+
     [Fact]
     public void SubstructureListingMapsBlocksToArticlesAndMergesByCode()
     {
         SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);
         var gui = new ReportGUI();
-        DataModel dm = CadTests.Model(("_systemConfiguration", sc), ("_gui", gui), ("_colours", new ObservableCollection<Colour>()),
-            ("_listingSettingsContainer", new ListingSettingsContainer(sc, sc.GetResource("listing_data.tsv"))));
+        DataModel dm = CadTests.Model(("_systemConfiguration", sc), ("_gui", gui), ("_listingSettingsContainer", new ListingSettingsContainer(sc, sc.GetResource("listing_data.tsv"))));
         AbstractFacade facade = sc.GetFacades(gui.GetDataFromSelection(sc).Polygons).Single();
         dm.Facades.Add(facade);
         gui.GetFacadeData(dm, facade);
@@ -86,9 +92,7 @@ public class FacadeLibTests
         // The workbook is written before it is opened, which needs a desktop.
         try { new ListingReport(dm).GenerateSubstructureListing(); } catch (Win32Exception) { }
 
-        using var doc = SpreadsheetDocument.Open(gui.Report, false);
-        var total = (WorksheetPart)doc.WorkbookPart.GetPartById(doc.WorkbookPart.Workbook.Sheets.Elements<Sheet>().Last().Id);
-        var rows = total.Worksheet.Descendants<Row>().Select(r => r.Elements<Cell>().Select(c => c.InnerText).ToArray()).Where(r => r.Length == 7).Skip(1)
+        var rows = Sheets(gui.Report).Last().Where(r => r.Length == 7).Skip(1)
             .ToDictionary(r => r[1], r => (double.Parse(r[4], CultureInfo.InvariantCulture), double.Parse(r[6], CultureInfo.InvariantCulture)));
         // TestGUI's blocks: 10 of each clamp, 5+10 slab brackets, 10+5 union elements (the block
         // shared with the crossing screws counts as union element), 10 wall and 10 support

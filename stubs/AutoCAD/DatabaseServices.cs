@@ -114,8 +114,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (w[0] == "POLY")
                 {
                     var at = Array.IndexOf(w, "LAYER");
-                    var layer = at > 0 ? w[at + 1] : "0";
-                    if (!Get<LayerTable>(LayerTableId).Has(layer)) Get<LayerTable>(LayerTableId).Add(new LayerTableRecord { Name = layer });
+                    var (layer, layers) = (at > 0 ? w[at + 1] : "0", Get<LayerTable>(LayerTableId));
+                    if (!layers.Has(layer)) layers.Add(new LayerTableRecord { Name = layer });
                     var points = w.Take(at > 0 ? at : w.Length).Skip(1).Where(s => s != "CLOSED").Select(P).ToArray();
                     ModelSpace.AppendEntity(new Polyline2d(Poly2dType.SimplePoly, new Point3dCollection(points), 0, w.Contains("CLOSED"), 0, 0, null) { Layer = layer });
                 }

@@ -29,7 +29,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public void Regen() { }
 
         /// <summary>Nothing is picked before a command here, so the prompt is answered as a user typing ALL: all that the filter passes.</summary>
-        public PromptSelectionResult GetSelection(SelectionFilter filter) => Select(filter, e => true);
+        public PromptSelectionResult GetSelection(SelectionFilter filter) => SelectAll(filter);
 
         public PromptSelectionResult SelectAll(SelectionFilter filter) => Select(filter, e => true);
 

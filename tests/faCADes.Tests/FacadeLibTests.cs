@@ -54,6 +54,17 @@ public class FacadeLibTests
     }
 
     [Fact]
+    public void WindZonesGiveEachBandOfTheFacadeItsOwnSupportDistance()
+    {
+        DataModel dm = CadTests.Model();
+        dm.UseWindZones = true;
+        var bbox = new BoundingBox { Max = new Point(3624, 3000) };
+        var floors = new[] { new SystemVariables.WindStressFloor { Height_mm = 3000, LeftCaseMaxDistanceSupport_mm = 300, MiddleCaseMaxDistanceSupport_mm = 150, RightCaseMaxDistanceSupport_mm = 250 } };
+        // The shipped bands are 15, 70 and 15 % of the width.
+        Assert.Equal(new long[] { 300, 150, 250 }, new[] { 0.05, 0.5, 0.95 }.Select(f => AbstractFacade.MaxSupportSeparation(dm, bbox, floors, f * 3624, 1000)));
+    }
+
+    [Fact]
     public void ListingSelectionsFromTheShippedListingData()
     {
         SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);

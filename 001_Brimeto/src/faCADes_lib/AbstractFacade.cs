@@ -460,7 +460,7 @@ namespace Brimeto.faCADes_lib
             double Xp = (x - bbox.Min.X) * 100 / bbox.Width;
             if (Xp < dataModel.SystemConfiguration.Variables.General.WindLeftCasePercentageX)
                 return floor.LeftCaseMaxDistanceSupport_mm;
-            else if (IsLTE(dataModel.SystemConfiguration.Variables.General.WindLeftCasePercentageX + dataModel.SystemConfiguration.Variables.General.WindMiddleCasePercentageX, Xp))
+            else if (IsLTE(Xp, dataModel.SystemConfiguration.Variables.General.WindLeftCasePercentageX + dataModel.SystemConfiguration.Variables.General.WindMiddleCasePercentageX))
                 return floor.MiddleCaseMaxDistanceSupport_mm;
             return floor.RightCaseMaxDistanceSupport_mm;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
@@ -16,11 +17,23 @@ public class FacadeLibTests
 {
     static readonly string SystemDir = Path.Combine(AppContext.BaseDirectory, "Config", "Generic", "Systems", "Standard");
 
-    static Polygon Rect(double x1, double y1, double x2, double y2)
+    static Polygon Rect(double x1, double y1, double x2, double y2, string layer = null)
     {
-        var p = new Polygon();
+        var p = new Polygon { LayerName = layer };
         foreach (var pt in new[] { new Point(x1, y1), new Point(x2, y1), new Point(x2, y2), new Point(x1, y2) }) p.Points.Add(pt);
         return p;
+    }
+
+    /// <summary>A calculation whose piece takes the system's values as the DataModel.SystemConfiguration setter sets them: the setter needs WPF.</summary>
+    static StandardCalculation ShippedCalculation(SystemConfiguration sc)
+    {
+        var g = sc.Variables.General;
+        var calc = new StandardCalculation { LengthenPiecesHorizontally = g.LengthenPiecesHorizontally, LengthenPiecesVertically = g.LengthenPiecesVertically, CutPiecesHorizontally = g.CutPiecesHorizontally, CutPiecesVertically = g.CutPiecesVertically };
+        Piece.CutTolerance = g.PieceCutTolerance_mm;
+        Piece p = calc.StandardPiece;
+        (p.MinNominalWidth, p.MinNominalHeight, p.JointHorizontal, p.JointVertical, p.NominalSize) = (g.MinCutHorizontal_mm, g.MinCutVertical_mm, g.JointHorizontal_mm, g.JointVertical_mm, g.NominalSizes);
+        (p.NominalHeight, p.NominalWidth) = sc.Dimensions.Single();
+        return calc;
     }
 
     [Fact]
@@ -31,13 +44,7 @@ public class FacadeLibTests
         AbstractFacade facade = Assert.Single(facades);
         Assert.Single(facade.Holes);
         facade.SetDefinitionLines(facade.CandidateDefinitionLines());
-        // The piece takes the system's values as the DataModel.SystemConfiguration setter sets them.
-        var g = sc.Variables.General;
-        var calc = new StandardCalculation { LengthenPiecesHorizontally = g.LengthenPiecesHorizontally, LengthenPiecesVertically = g.LengthenPiecesVertically, CutPiecesHorizontally = g.CutPiecesHorizontally, CutPiecesVertically = g.CutPiecesVertically };
-        Piece.CutTolerance = g.PieceCutTolerance_mm;
-        Piece p = calc.StandardPiece;
-        (p.MinNominalWidth, p.MinNominalHeight, p.JointHorizontal, p.JointVertical, p.NominalSize) = (g.MinCutHorizontal_mm, g.MinCutVertical_mm, g.JointHorizontal_mm, g.JointVertical_mm, g.NominalSizes);
-        (p.NominalHeight, p.NominalWidth) = sc.Dimensions.Single();
+        StandardCalculation calc = ShippedCalculation(sc);
 
         calc.Calculate(facades);
 
@@ -51,6 +58,22 @@ public class FacadeLibTests
         // 1200*600 - 2*296*600 = 364800 mm2.
         Assert.Equal(16, calc.TotalWholePieces);
         Assert.Equal(0.7296, calc.CutSurface, 4);
+    }
+
+    [Fact]
+    public void ManualCalculationWithTwoMeasuresLaysTheSecondSize()
+    {
+        SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);
+        DataModel dm = CadTests.Model(("_calculation", ShippedCalculation(sc)), ("_calculations", new ObservableCollection<AbstractCalculation>()));
+        AbstractFacade facade = sc.GetFacades(new List<Polygon> { Rect(0, 0, 3016, 1216, sc.Variables.AutoCAD.Facade.Name) }).Single();
+        facade.SetDefinitionLines(facade.CandidateDefinitionLines());
+        dm.Facades.Add(facade);
+        (dm.Calculation.CalculationType, dm.Calculation.CalculationMeasures) = (CalculationType.Manual, CalculationMeasures.Two);
+        (dm.Calculation.StandardPiece2.NominalHeight, dm.Calculation.StandardPiece2.NominalWidth) = (600, 600);
+        CadTests.Run(dm, "DoPerformCalculation", new object[] { null });
+        AbstractCalculation calc = Assert.Single(dm.Calculations);
+
+        Assert.NotEqual(0, calc.TotalPieces2);
     }
 
     [Fact]

@@ -201,10 +201,9 @@ namespace faCADes
                         if (ent.Bounds is Extents3d b)
                         {
                             BoundingBox bbox = FromAcBoundingBox(b);
-                            // Entities are only erased when a contour is given, because this line
-                            // dereferences it; with a null contour every selected entity would
-                            // reach this call.
-                            if (contour.IntersectsWith(bbox.Polygon))
+                            // With a null contour every selected entity is erased, as the
+                            // selection then spans the whole drawing.
+                            if (contour == null || contour.IntersectsWith(bbox.Polygon))
                                 ent.Erase();
                         }
                     }

@@ -102,6 +102,10 @@ public class CadTests
 
         var picked = Assert.Single(ModelSpace<Curve>(doc.Database), c => res.Value.GetObjectIds().Contains(c.ObjectId));
         Assert.Equal((Cad.Facade.Name, 0.0), (picked.Layer, picked.Bounds.Value.MinPoint.X));
+
+        // With no contour, cleaning a layer erases all of it.
+        CAD_Utils.CleanLayer(doc, Cad.Facade.Name, null);
+        Assert.Equal(Cad.FacadeHoles.Name, Assert.Single(ModelSpace<Curve>(doc.Database)).Layer);
     }
 
     [Fact]

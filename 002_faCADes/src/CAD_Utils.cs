@@ -354,6 +354,8 @@ namespace faCADes
             foreach (ObjectId id in attrDefObjIds)
             {
                 AttributeDefinition attDef = acTrans.GetObject(id, OpenMode.ForRead) as AttributeDefinition;
+                // Constant attributes belong to the block definition and take no reference.
+                if (attDef.Constant) continue;
                 AttributeReference attRef = new AttributeReference();
                 // Uses the block transform after position, rotation and scale are set, so the
                 // attributes land correctly.

@@ -118,6 +118,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public partial class AttributeDefinition : DBText
     {
         public string Tag { get; set; }
+        public bool Constant { get; set; }
     }
 
     public partial class AttributeReference : DBText

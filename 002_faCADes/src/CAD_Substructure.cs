@@ -26,8 +26,8 @@ namespace faCADes {
             var modelSpace = (BlockTableRecord) acTrans.GetObject(
                 blockTable[BlockTableRecord.ModelSpace],
                 OpenMode.ForWrite);
-            // Labels sit 50 drawing units to the left of each bar's direction, measured from its
-            // midpoint.
+            // Labels sit 50 drawing units to the left of each bar's direction taken left to right,
+            // measured from its midpoint.
             var verticalOffset = 50L;
             foreach (var kv in factoryProfiles) {
                 foreach (var sp in kv.Value) {
@@ -41,6 +41,10 @@ namespace faCADes {
                         // Normalising assumes End differs from Middle; a zero-length item would
                         // divide by zero.
                         dv = dv / dv.Length;
+                        // A bar drawn right to left is turned to point left to right: the arcsine
+                        // below then gives its angle, and the offset falls on the side the text
+                        // grows toward.
+                        if (dv.X < 0) dv = dv * -1d;
                         // Rotating +90° about Z gives the left-hand normal. For example, a bar
                         // pointing along +X gets its label offset along +Y.
                         var v = dv.RotateBy(

@@ -21,6 +21,7 @@ namespace Autodesk.AutoCAD.Geometry
     public partial struct Point3d
     {
         public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public static Point3d Origin => new Point3d(0, 0, 0);
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
@@ -111,6 +112,21 @@ namespace Autodesk.AutoCAD.Geometry
         public static Matrix3d AlignCoordinateSystem(Point3d fromOrigin, Vector3d fromXAxis, Vector3d fromYAxis, Vector3d fromZAxis,
             Point3d toOrigin, Vector3d toXAxis, Vector3d toYAxis, Vector3d toZAxis) =>
             Frame(toOrigin, toXAxis, toYAxis, toZAxis) * Frame(fromOrigin, fromXAxis, fromYAxis, fromZAxis).Inverse();
+
+        /// <summary>Maps the XY plane onto the plane through the origin with this normal, by the arbitrary axis algorithm.</summary>
+        public static Matrix3d PlaneToWorld(Vector3d normal)
+        {
+            var c = new Plane(Point3d.Origin, normal).GetCoordinateSystem();
+            return Frame(c.Origin, c.Xaxis, c.Yaxis, c.Zaxis);
+        }
+
+        public static Matrix3d Displacement(Vector3d v) =>
+            Frame(Point3d.Origin + v, new Vector3d(1, 0, 0), new Vector3d(0, 1, 0), new Vector3d(0, 0, 1));
+
+        public static Matrix3d Rotation(double angle, Vector3d axis, Point3d center) =>
+            Displacement(center - Point3d.Origin) *
+            Frame(Point3d.Origin, new Vector3d(1, 0, 0).RotateBy(angle, axis), new Vector3d(0, 1, 0).RotateBy(angle, axis), new Vector3d(0, 0, 1).RotateBy(angle, axis)) *
+            Displacement(Point3d.Origin - center);
     }
 
     public partial class Plane

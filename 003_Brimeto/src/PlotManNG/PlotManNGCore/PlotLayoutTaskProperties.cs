@@ -59,8 +59,8 @@ namespace Brimeto.PlotManNG.PlotManNGCore
 
         
         /// <summary>
-        /// Builds a matrix that maps the world axes onto a plane through the current view's target,
-        /// normal to its view direction.
+        /// Builds the matrix that maps world coordinates into the current view's display coordinates,
+        /// from its target, view direction and twist.
         /// </summary>
         private Matrix3d WCS2DCS(Document acDoc)
         {
@@ -70,12 +70,9 @@ namespace Brimeto.PlotManNG.PlotManNGCore
             {
                 using (var view = acDoc.Editor.GetCurrentView())
                 {
-                    var plane = new Plane(view.Target, view.ViewDirection);
-                    var coordSys = plane.GetCoordinateSystem();
-                    mat = Matrix3d.AlignCoordinateSystem(
-                        new Point3d(0, 0, 0), new Vector3d(1, 0, 0), new Vector3d(0, 1, 0), new Vector3d(0, 0, 1),
-                        coordSys.Origin, coordSys.Xaxis, coordSys.Yaxis, coordSys.Zaxis
-                        );
+                    mat = (Matrix3d.Rotation(-view.ViewTwist, view.ViewDirection, view.Target) *
+                           Matrix3d.Displacement(view.Target - Point3d.Origin) *
+                           Matrix3d.PlaneToWorld(view.ViewDirection)).Inverse();
                 }
             }
             return mat;

@@ -52,7 +52,8 @@ namespace Brimeto.PlotManNG.PlotManNGCore
                 // File.Create truncates an existing file, so each call overwrites the installed
                 // copy.
                 using (var fileStream = System.IO.File.Create(filePath))
-                    my.GetManifestResourceStream(resourcePath).CopyTo(fileStream);
+                using (var resourceStream = my.GetManifestResourceStream(resourcePath))
+                    resourceStream.CopyTo(fileStream);
             }
             return fullSuccess;
         }

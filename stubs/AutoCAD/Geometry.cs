@@ -109,10 +109,6 @@ namespace Autodesk.AutoCAD.Geometry
         static Matrix3d Frame(Point3d o, Vector3d x, Vector3d y, Vector3d z) =>
             new Matrix3d(new[] { x.X, y.X, z.X, o.X, x.Y, y.Y, z.Y, o.Y, x.Z, y.Z, z.Z, o.Z, 0, 0, 0, 1 });
 
-        public static Matrix3d AlignCoordinateSystem(Point3d fromOrigin, Vector3d fromXAxis, Vector3d fromYAxis, Vector3d fromZAxis,
-            Point3d toOrigin, Vector3d toXAxis, Vector3d toYAxis, Vector3d toZAxis) =>
-            Frame(toOrigin, toXAxis, toYAxis, toZAxis) * Frame(fromOrigin, fromXAxis, fromYAxis, fromZAxis).Inverse();
-
         /// <summary>Maps the XY plane onto the plane through the origin with this normal, by the arbitrary axis algorithm.</summary>
         public static Matrix3d PlaneToWorld(Vector3d normal)
         {

@@ -88,6 +88,26 @@ public class FacadeLibTests
     }
 
     [Fact]
+    public void ClipShapesAnnounceTheirNewStateAndCopiesKeepAnUnsetSize()
+    {
+        // A 600x600 cell less its top right quarter.
+        var l = new Polygon();
+        foreach (var pt in new[] { new Point(0, 0), new Point(600, 0), new Point(600, 300), new Point(300, 300), new Point(300, 600), new Point(0, 600) }) l.Points.Add(pt);
+        foreach (Action<Piece> clip in new Action<Piece>[] { p => p.ClipShape = l, p => p.PieceClipShape = l })
+        {
+            var piece = new Piece();
+            var seen = new Dictionary<string, object>();
+            piece.PropertyChanged += (_, e) => seen[e.PropertyName] = e.PropertyName == nameof(Piece.PieceArea) ? piece.PieceArea : piece.IsClipped;
+            clip(piece);
+            Assert.Equal((piece.PieceArea, true), (seen[nameof(Piece.PieceArea)], seen[nameof(Piece.IsClipped)]));
+        }
+        // A copy of a piece with no size set follows its own design size.
+        var copy = new Piece(new Piece());
+        copy.NominalSize = true;
+        Assert.True(copy.IsWhole);
+    }
+
+    [Fact]
     public void ListingSelectionsFromTheShippedListingData()
     {
         SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);

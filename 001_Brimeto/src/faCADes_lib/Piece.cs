@@ -25,8 +25,8 @@ namespace Brimeto.faCADes_lib {
 			CopyFromPiece(o);
 		}
 		/// <summary>
-		/// Copies the backing values through the setters so listeners are notified; ClipShape and
-		/// Colour are not copied.
+		/// Copies the backing values through the setters so listeners are notified, an unset width
+		/// or height staying unset; ClipShape and Colour are not copied.
 		/// </summary>
 		public void CopyFromPiece(Piece o) {
 			NominalSize = o.NominalSize;
@@ -34,8 +34,8 @@ namespace Brimeto.faCADes_lib {
 			NominalHeight = o.NominalHeight;
 			JointHorizontal = o.JointHorizontal;
 			JointVertical = o.JointVertical;
-			Width = o.Width;
-			Height = o.Height;
+			Width = o._width;
+			Height = o._height;
 			MinNominalWidth = o.MinNominalWidth;
 			MinNominalHeight = o.MinNominalHeight;
 			Start = o.Start;
@@ -575,11 +575,6 @@ namespace Brimeto.faCADes_lib {
 						return;
 					}
 					_outerClipShape = value;
-					RaisePropertyChanged(nameof(IsClipped));
-					RaisePropertyChanged(nameof(IsCut));
-					RaisePropertyChanged(nameof(CutArea));
-					RaisePropertyChanged(nameof(PieceArea));
-					RaisePropertyChanged(nameof(ClipShape));
 					var tempPoly = _outerClipShape.ToScaledClipper();
 					// Clipper works on integers, so offsets are scaled by the same factor as the
 					// polygon.
@@ -587,11 +582,6 @@ namespace Brimeto.faCADes_lib {
 				}
 				else {
 					_outerClipShape = new Polygon();
-					RaisePropertyChanged(nameof(IsClipped));
-					RaisePropertyChanged(nameof(IsCut));
-					RaisePropertyChanged(nameof(CutArea));
-					RaisePropertyChanged(nameof(PieceArea));
-					RaisePropertyChanged(nameof(ClipShape));
 				}
 				// Only the first offset polygon is kept; if the shrink leaves nothing, the panel
 				// shape is empty.
@@ -599,6 +589,12 @@ namespace Brimeto.faCADes_lib {
 					_pieceClipShape = new Polygon(offsetPolys.First());
 				else
 					_pieceClipShape = new Polygon();
+				// Announced once both shapes are set, so listeners read the new areas.
+				RaisePropertyChanged(nameof(IsClipped));
+				RaisePropertyChanged(nameof(IsCut));
+				RaisePropertyChanged(nameof(CutArea));
+				RaisePropertyChanged(nameof(PieceArea));
+				RaisePropertyChanged(nameof(ClipShape));
 			}
 		}
 		Polygon _pieceClipShape = new Polygon();
@@ -620,29 +616,33 @@ namespace Brimeto.faCADes_lib {
 					if(value.Points.Count == 4 && value.IsOrthogonal) {
 						_outerClipShape = new Polygon();
 						_pieceClipShape = new Polygon();
+						RaisePropertyChanged(nameof(IsClipped));
+						RaisePropertyChanged(nameof(IsCut));
+						RaisePropertyChanged(nameof(ClipShape));
 						RaisePropertyChanged(nameof(PieceArea));
 						RaisePropertyChanged(nameof(CutArea));
 						RaisePropertyChanged(nameof(PieceClipShape));
 						return;
 					}
 					_pieceClipShape = value;
-					RaisePropertyChanged(nameof(PieceArea));
-					RaisePropertyChanged(nameof(CutArea));
-					RaisePropertyChanged(nameof(PieceClipShape));
 					var tempPoly = _pieceClipShape.ToScaledClipper();
 					// Grows the panel shape by half a joint to rebuild the outer shape.
 					offsetPolys = Polygon.OffsetClipper(tempPoly, JointHorizontal / 2.0 * Polygon.ClipperScalingFactor, JointVertical / 2.0 * Polygon.ClipperScalingFactor);
 				}
 				else {
 					_pieceClipShape = new Polygon();
-					RaisePropertyChanged(nameof(PieceArea));
-					RaisePropertyChanged(nameof(CutArea));
-					RaisePropertyChanged(nameof(PieceClipShape));
 				}
 				if(offsetPolys.Count > 0)
 					_outerClipShape = new Polygon(offsetPolys.First());
 				else
 					_outerClipShape = new Polygon();
+				// Announced once both shapes are set, so listeners read the new clipped state.
+				RaisePropertyChanged(nameof(IsClipped));
+				RaisePropertyChanged(nameof(IsCut));
+				RaisePropertyChanged(nameof(ClipShape));
+				RaisePropertyChanged(nameof(PieceArea));
+				RaisePropertyChanged(nameof(CutArea));
+				RaisePropertyChanged(nameof(PieceClipShape));
 			}
 		}
 		Colour _colour = new Colour();

@@ -108,6 +108,23 @@ public class FacadeLibTests
     }
 
     [Fact]
+    public void CompanySettingsTellHplProfilesByMarkerAndGiveASharedBlockItsAccessoriesOnce()
+    {
+        SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);
+        var settings = new CydaRaStandardCompanySettings();
+        typeof(SystemConfiguration).GetProperty(nameof(SystemConfiguration.CompanySettings)).SetValue(sc, settings);
+        string tsv = Path.GetTempFileName();
+        File.WriteAllLines(tsv, File.ReadAllLines(sc.GetResource("listing_data.tsv")).Concat(new[] { "HPL-P", "HPL-TI", "HPL-TS" }.Select(c => $"Profiles\t{c}\tGeneric\tHorizontal profile\t\t{c}")
+            .Append("Fixings\tWasher\tGeneric\tWasher\t\tW8").Append("Fixings\tScrew\tGeneric\tScrew\t\tDIN 571").Append("Fixings\tAnchor\tGeneric\tAnchor\t\tA8I\t\tINOX A2")));
+        var listing = new ListingSettingsContainer(sc, tsv);
+
+        Assert.Equal(new[] { "HPL-P" }, settings.HPL_P_Profiles(sc, listing.MainVariant).AllCandidates.Select(a => a.Code));
+        // The vertical union element shares its block with the slab bracket.
+        var extras = settings.GetExtraAccessories(CadTests.Model(("_systemConfiguration", sc), ("_listingSettingsContainer", listing)), "")[settings.BracketBlock_SlabFixPoint];
+        Assert.Equal(new[] { 1, 1 }, new[] { "W8", "DIN 571" }.Select(code => extras.Count(e => e.Item1?.Code == code)));
+    }
+
+    [Fact]
     public void ListingSelectionsFromTheShippedListingData()
     {
         SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);

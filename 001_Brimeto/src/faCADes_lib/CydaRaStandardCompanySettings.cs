@@ -112,7 +112,7 @@ namespace Brimeto.faCADes_lib
 
             #region Vertical Union Element
             // VerticalUnionElementBlock equals BracketBlock_SlabFixPoint here, so these rows and
-            // the structural slab bracket rows below all land under one key.
+            // the structural slab bracket anchor below land under one key.
             add(this.VerticalUnionElementBlock, dataModel.ListingSettingsContainer.GetVariant(variant).Slab_Bracket_Screws.Selected, 2);
 
             add(this.VerticalUnionElementBlock, dataModel.ListingSettingsContainer.GetVariant(variant).Vertical_Union_Element_Anchor.Selected, 1);
@@ -145,13 +145,18 @@ namespace Brimeto.faCADes_lib
             #endregion
 
             #region Structural Brackets
-            add(this.BracketBlock_SlabFixPoint, dataModel.ListingSettingsContainer.GetVariant(variant).Slab_Bracket_Screws.Selected, 2);
-
             add(this.BracketBlock_SlabFixPoint, dataModel.ListingSettingsContainer.GetVariant(variant).Slab_Bracket_Anchor.Selected, 1);
 
-            add(this.BracketBlock_SlabFixPoint, anillo_pvc, 1);
+            // The screws, washer and DIN 571 screw that the vertical union element already gave a
+            // shared block are not added to it again.
+            if (this.BracketBlock_SlabFixPoint != this.VerticalUnionElementBlock)
+            {
+                add(this.BracketBlock_SlabFixPoint, dataModel.ListingSettingsContainer.GetVariant(variant).Slab_Bracket_Screws.Selected, 2);
 
-            add(this.BracketBlock_SlabFixPoint, tornillo, 1);
+                add(this.BracketBlock_SlabFixPoint, anillo_pvc, 1);
+
+                add(this.BracketBlock_SlabFixPoint, tornillo, 1);
+            }
 
             add(this.BracketBlock_WallFixPoint, dataModel.ListingSettingsContainer.GetVariant(variant).Wall_Bracket_Screws.Selected, 2);
 

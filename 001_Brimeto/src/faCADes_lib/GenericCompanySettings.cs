@@ -397,13 +397,14 @@ namespace Brimeto.faCADes_lib
         #endregion
         #region Available accessories
         /// <summary>
-        /// The HPL profile filters match by substring anywhere in the code, not by prefix.
+        /// The HPL profile filters match by substring anywhere in the code, not by prefix; the P
+        /// marker is looked for outside "HPL" itself.
         /// </summary>
         public virtual ListingAccessoryCandidates HPL_P_Profiles(SystemConfiguration system, ListingVariantSettings ls)
         {
             IEnumerable<ListingAccessory> all = ls.ByType(AccessoryTypes.HorizontalProfile);
             ListingAccessoryCandidates profileCandidates = new ListingAccessoryCandidates(
-                all.Where(a => a.Code.Contains("HPL") && a.Code.Contains("P"))
+                all.Where(a => a.Code.Contains("HPL") && a.Code.Replace("HPL", "").Contains("P"))
                 );
             return profileCandidates;
         }

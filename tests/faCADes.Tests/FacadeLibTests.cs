@@ -108,6 +108,16 @@ public class FacadeLibTests
     }
 
     [Fact]
+    public void JambSettingsTurnJambsOnWithTheirWidths()
+    {
+        SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);
+        AbstractFacade facade = sc.GetFacades(new List<Polygon> { Rect(0, 0, 3000, 3000, sc.Variables.AutoCAD.Facade.Name) }).Single();
+        facade.JambSettings = "";
+        facade.JambSettings = "J: 100 + 50";
+        Assert.Equal((true, 100L, 50L, "J: 100 + 50"), (facade.UseJambs, facade.InitialJambWidth, facade.ExtraJambWidth, facade.JambSettings));
+    }
+
+    [Fact]
     public void CompanySettingsTellHplProfilesByMarkerAndGiveASharedBlockItsAccessoriesOnce()
     {
         SystemConfiguration sc = SystemConfiguration.ReadSystemDirectory(SystemDir);

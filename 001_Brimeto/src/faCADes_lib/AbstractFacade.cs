@@ -932,8 +932,9 @@ namespace Brimeto.faCADes_lib
                     UseJambs = false;
                 else
                 {
-                    // Only the first two parts are read. A blank value, fewer than two parts, or a
-                    // value that fails to parse turns jambs off and keeps the old widths.
+                    // Only the first two parts are read, and turn jambs on. A blank value, fewer
+                    // than two parts, or a value that fails to parse turns jambs off and keeps the
+                    // old widths.
                     string[] chunks = value.Replace("J:", "").Trim().Split('+');
                     if (chunks.Length < 2)
                         UseJambs = false;
@@ -942,6 +943,7 @@ namespace Brimeto.faCADes_lib
                         {
                             InitialJambWidth = long.Parse(chunks[0]);
                             ExtraJambWidth = long.Parse(chunks[1]);
+                            UseJambs = true;
                         }
                         catch
                         {

@@ -196,10 +196,10 @@ public class CadTests
     /// Selects a 2416x1216 façade drawn with the system's 1200x600 pieces in their 8 mm joints: three
     /// whole ones and, at the top right, one cut to a 600 wide cell.
     /// </summary>
-    static (CAD_GUI, DataModel) SelectedPieces()
+    static (CAD_GUI, DataModel) SelectedPieces(SystemConfiguration sc = null, params string[] lines)
     {
-        var gui = new CAD_GUI(new Document(new Database(true, true), "t.dwg"));
-        var dm = Model(("_gui", gui));
+        var gui = new CAD_GUI(Open(lines));
+        var dm = Model(("_gui", gui), ("_systemConfiguration", sc ?? Sc));
         var (sp, g) = (dm.Calculation.StandardPiece, Sc.Variables.General);
         (sp.NominalSize, sp.JointHorizontal, sp.JointVertical) = (g.NominalSizes, g.JointHorizontal_mm, g.JointVertical_mm);
         (sp.NominalHeight, sp.NominalWidth) = Sc.Dimensions.Single();
@@ -237,6 +237,29 @@ public class CadTests
         Assert.Equal(new[] { (ProfileCutType.L, 100.0, 0.0, 1216.0), (ProfileCutType.L, 604, 0, 1216), (ProfileCutType.T, 1208, 0, 1216), (ProfileCutType.L, 1708, 608, 1216),
                 (ProfileCutType.L, 1812, 0, 608), (ProfileCutType.L, 2316, 0, 608) },
             dm.Facades.Single().VerticalStructure.Select(v => (v.StructureRun.ProfileCut, v.StructureRun.X, v.StructureRun.Y1, v.StructureRun.Y2)).OrderBy(r => r.X));
+    }
+
+    [Fact]
+    public void SubstructureReachesTheSlabPastAStructureLimitAndSplitsUnsharedClamps()
+    {
+        var sc = SystemConfiguration.ReadSystemDirectory(Path.Combine(AppContext.BaseDirectory, "Config", "Generic", "Systems", "Standard"));
+        sc.Variables.General.CanShareClampsHorizontally = false;
+        // Slabs below and above the façade at its left edge, and a structure contour whose top
+        // edge lies between the façade's top and the upper slab.
+        var (_, dm) = SelectedPieces(sc, $"POLY 0,-100 200,-100 200,100 LAYER {Cad.SlabLines.Name}", $"POLY 0,1400 200,1400 200,1100 LAYER {Cad.SlabLines.Name}",
+            $"POLY -500,-50 3000,-50 3000,1300 -500,1300 CLOSED LAYER {Cad.StructureContour.Name}");
+        var facade = dm.Facades.Single();
+
+        facade.DesignStructure(dm);
+
+        var runs = facade.VerticalStructure.ToDictionary(v => v.StructureRun.X);
+        // The run at the left edge is lengthened to the upper slab and fixed on it.
+        Assert.Equal((1400.0, true), (runs[100].StructureRun.Y2, runs[100].Fixation.OnSlab));
+        // Each clamp on the joint stands once on each side of it.
+        Assert.Equal(new[] { (0.0, -25.0), (0, 25), (608, -25), (608, 25), (1216, -25), (1216, 25) },
+            runs[1208].Accessories.Where(a => a.Type != StructurePiece.PieceType.MobileBracket).Select(a => (a.Position, a.AxisOffset)).OrderBy(a => a));
+        // A definition without a fixation mirrors too.
+        Assert.Null(new VerticalStructureDefinition { StructureRun = runs[100].StructureRun }.FlippedY().Fixation);
     }
 
     [Fact]

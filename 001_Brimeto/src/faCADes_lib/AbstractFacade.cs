@@ -619,11 +619,11 @@ namespace Brimeto.faCADes_lib
                     if (!dataModel.SystemConfiguration.Variables.General.CanShareClampsHorizontally)
                     {
                         // Iterating a snapshot is needed because clamps are appended inside the
-                        // loop. Each clamp is placed at +25 and a copy at -25 from the axis.
+                        // loop. Each clamp is placed at +25 and a copy at -25 from the axis; both
+                        // are added with the rest below.
                         foreach (StructurePiece cl in clampsPositions.ToArray())
                         {
                             cl.AxisOffset = 25;
-                            structure.Accessories.Add(cl);
                             clampsPositions.Add(new StructurePiece(cl) { AxisOffset = -25 });
                         }
                     }
@@ -771,7 +771,7 @@ namespace Brimeto.faCADes_lib
                     // shorter than the lesser of 75% of the slab span and the configured maximum,
                     // or no structure limit lies between the run end and the next slab up.
                     // Otherwise the run is extended to that slab.
-                    if (topSlabs.Count == 0 || bottomSlabs.Count == 0 || run.Y2 - run.Y1 < Math.Min((topSlabs.First() - bottomSlabs.First()) * 0.75, dataModel.SystemConfiguration.Variables.General.MaxProfileLengthWithoutSlab_mm) || securityLimits.Count(y => run.Y2 < y && y < topSlabs.First()) == 0)
+                    if (topSlabs.Count == 0 || bottomSlabs.Count == 0 || run.Y2 - run.Y1 < Math.Min((topSlabs.First() - bottomSlabs.First()) * 0.75, dataModel.SystemConfiguration.Variables.General.MaxProfileLengthWithoutSlab_mm) || limits.Count(y => run.Y2 < y && y < topSlabs.First()) == 0)
                     {
                         IEnumerable<double> referenceLimits = securityLimits.Where((h) => run.Y1 < h && IsLTE(h, run.Y2));
                         if (referenceLimits.Count() == 0)

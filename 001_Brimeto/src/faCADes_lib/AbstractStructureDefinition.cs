@@ -149,7 +149,7 @@ namespace Brimeto.faCADes_lib
             return new VerticalStructureDefinition()
             {
                 AbstractStructureRun = StructureRun.FlippedY(),
-                Fixation = Fixation.FlippedY(),
+                Fixation = Fixation?.FlippedY(),
                 Accessories = Accessories.Select(x => x.FlippedY()).ToList(),
                 MinViablePosition = -MaxViablePosition,
                 MaxViablePosition = -MinViablePosition,

@@ -282,6 +282,8 @@ public class CadTests
         Assert.Equal(new[] { "3 + 2.4", "2.4" }, bars.Select(r => r[3]));
         foreach (var bar in bars.Select(r => r.Skip(1).Select(c => double.Parse(c.Split(' ')[0], CultureInfo.InvariantCulture)).ToArray()))
             Assert.Equal(100, 100 * bar[4] / bar[0] + bar[5], 2);
+        // An empty bar loses nothing to cuts.
+        Assert.False(new FactoryProfile { FullLength = 6000, LossOnCut = 5 }.CanFitLength(6001));
     }
 
     [Fact]

@@ -427,10 +427,10 @@ namespace Brimeto.faCADes_lib
         {
             get
             {
-                // N pieces need N−1 cuts between them. One more cut is counted when a remainder is
-                // left after them. For a 6000 bar holding two 2500 pieces with a 5 loss, there are
-                // 2 cuts, 10 is lost and 990 is still available.
-                long result = SubProfiles.Count - 1;
+                // N pieces need N−1 cuts between them, and an empty bar none. One more cut is
+                // counted when a remainder is left after them. For a 6000 bar holding two 2500
+                // pieces with a 5 loss, there are 2 cuts, 10 is lost and 990 is still available.
+                long result = Math.Max(0, SubProfiles.Count - 1);
                 if (SubProfiles.Count > 0)
                 {
                     double availLength = FullLength - PlacedLength - result * LossOnCut;

@@ -62,16 +62,20 @@ namespace Brimeto.faCADes_lib
                     Calculation.CutPiecesVertically = _systemConfiguration.Variables.General.CutPiecesVertically;
                     // Compute available measures from configuration
                     List<Tuple<int, int>> measures = _systemConfiguration.Dimensions.OrderByDescending(it => it.Item1 * (long)87178291199 + 2 * it.Item2).ToList();
-                    // avoid exceptions when there are not enough measures as expected
+                    // avoid exceptions when there are not enough measures as expected; with none
+                    // the pieces keep their sizes
                     int i1 = Math.Min(0, measures.Count() - 1);
                     int i2 = Math.Min(1, measures.Count() - 1);
                     int i3 = Math.Min(2, measures.Count() - 1);
-                    Calculation.StandardPiece.NominalHeight = measures[i1].Item1;
-                    Calculation.StandardPiece.NominalWidth = measures[i1].Item2;
-                    Calculation.StandardPiece2.NominalHeight = measures[i2].Item1;
-                    Calculation.StandardPiece2.NominalWidth = measures[i2].Item2;
-                    Calculation.StandardPiece3.NominalHeight = measures[i3].Item1;                    
-                    Calculation.StandardPiece3.NominalWidth = measures[i3].Item2;
+                    if (measures.Count > 0)
+                    {
+                        Calculation.StandardPiece.NominalHeight = measures[i1].Item1;
+                        Calculation.StandardPiece.NominalWidth = measures[i1].Item2;
+                        Calculation.StandardPiece2.NominalHeight = measures[i2].Item1;
+                        Calculation.StandardPiece2.NominalWidth = measures[i2].Item2;
+                        Calculation.StandardPiece3.NominalHeight = measures[i3].Item1;                    
+                        Calculation.StandardPiece3.NominalWidth = measures[i3].Item2;
+                    }
 
                     MinLongValue.MinValues[nameof(Piece.JointHorizontal)] = _systemConfiguration.Variables.General.MinJointHorizontal_mm;
                     MinLongValue.MinValues[nameof(Piece.JointVertical)] = _systemConfiguration.Variables.General.MinJointVertical_mm;

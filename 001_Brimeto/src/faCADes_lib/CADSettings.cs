@@ -352,8 +352,8 @@ namespace Brimeto.faCADes_lib
         /// <returns></returns>
         public static CADSettings FromYAMLFile(string yamlPath)
         {
-            // The reader opened here is not disposed by this code.
-            return CADSettings.FromYAML(File.OpenText(yamlPath));
+            using var reader = File.OpenText(yamlPath);
+            return CADSettings.FromYAML(reader);
         }
         public class Layer
         {

@@ -106,7 +106,7 @@ namespace Brimeto.faCADes_lib
         /// </summary>
         /// <param name="tsvPath">path (and filename) of dimensions file (usually system/dimensions.tsv)</param>
         /// <returns>Returns tuples of  available panel dimensions from tsv file (x and y).</returns>
-        internal static List<Tuple<int, int>> ReadDimensionsFromTSVFile(string tsvPath) => ReadDimensionsFromTSV(File.OpenText(tsvPath));
+        internal static List<Tuple<int, int>> ReadDimensionsFromTSVFile(string tsvPath) { using var reader = File.OpenText(tsvPath); return ReadDimensionsFromTSV(reader); }
 
         /// <summary>
         /// Reads available panel dimensions from tsv file/stream.

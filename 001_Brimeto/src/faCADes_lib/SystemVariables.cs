@@ -46,9 +46,8 @@ namespace Brimeto.faCADes_lib
         /// </summary>
         public static SystemVariables FromYAMLFile(String yamlPath)
         {
-            // The reader opened from the path is passed on and is not disposed here, so the file
-            // handle stays open until it is collected.
-            return SystemVariables.FromYAML(File.OpenText(yamlPath));
+            using var reader = File.OpenText(yamlPath);
+            return SystemVariables.FromYAML(reader);
         }
 
 

@@ -86,6 +86,7 @@ namespace Brimeto.Utils
             // Looked up read-only first, because the writable lookup would create the very path
             // being checked.
             bool keyNotFound = registryKey == null || !registryKey.GetSubKeyNames().Contains(name);
+            registryKey?.Close();
 
 
             if (keyNotFound) // Key doesn't exist
@@ -93,6 +94,7 @@ namespace Brimeto.Utils
 
             registryKey = GetRegistryKey(path, writable: true);
             registryKey.DeleteSubKeyTree(name, throwOnMissingSubKey: false);
+            registryKey.Close();
             return true;
         }
 
@@ -153,9 +155,12 @@ namespace Brimeto.Utils
                 if (keyNotFound)
                 {
                     if (!writable)
+                    {
+                        registryKey.Close();
                         return null;
+                    }
 
-                    registryKey.CreateSubKey(keyName);
+                    registryKey.CreateSubKey(keyName).Close();
                 }
                 var newRegistryKey = registryKey.OpenSubKey(keyName, writable: writable);
                 // Each parent is closed once its child is open, so the caller owns only the

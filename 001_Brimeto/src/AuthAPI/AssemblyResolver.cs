@@ -20,7 +20,7 @@ namespace Brimeto.AuthAPI
         /// comes first so an exact file name wins. Example: "AuthAPI" with "Brimeto." gives
         /// "Brimeto.AuthAPI.dll".
         /// </summary>
-        static readonly string[] namespaces = { "", "Brimeto.", "RefMan.", "Brimeto.RefMan.", "AppRepo.", "Brimeto.AppRepo.", "BrimetoRibbon.", "MaterialDesignThemes.", "MaterialDesignThemes.Wpf" };
+        static readonly string[] namespaces = { "", "Brimeto.", "RefMan.", "Brimeto.RefMan.", "AppRepo.", "Brimeto.AppRepo.", "BrimetoRibbon.", "MaterialDesignThemes.", "MaterialDesignThemes.Wpf." };
 
         static public Assembly? ResolveBrimetoAssembly(ResolveEventArgs args, bool loadSatellites = false)
         {

@@ -140,9 +140,8 @@ namespace Brimeto.faCADes_lib
                 // 90; integer division truncates, so 80 and 101 also give 90.
                 get { return (this.MaxBottomDistanceSupportProfileExtreme_mm + this.MaxTopDistanceSupportProfileExtreme_mm) / 2; }
                 // Writing sets both maxima to the same value, so a value read back after a write
-                // equals it; the guard compares against that mean, so assigning the current mean
-                // when the maxima differ leaves them unequal.
-                set { if(DistanceSupportProfileExtreme_mm != value) { this.MaxBottomDistanceSupportProfileExtreme_mm = value;     this.MaxTopDistanceSupportProfileExtreme_mm = value;} }
+                // equals it; the guard skips only a write that would change neither maximum.
+                set { if(MaxBottomDistanceSupportProfileExtreme_mm != value || MaxTopDistanceSupportProfileExtreme_mm != value) { this.MaxBottomDistanceSupportProfileExtreme_mm = value;     this.MaxTopDistanceSupportProfileExtreme_mm = value;} }
             }
             [YamlMember(Alias = "min_top_distance_support_profile_extreme_mm", ApplyNamingConventions = false)]
             public int MinTopDistanceSupportProfileExtreme_mm { get; set; } = 50;

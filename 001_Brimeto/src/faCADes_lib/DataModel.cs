@@ -235,12 +235,12 @@ namespace Brimeto.faCADes_lib
                         continue;
                     }
                 }
-                // Systems whose AppConfig is "base" sort first and the rest sort by FullName. If
-                // two "base" entries are compared, the comparison gives -1 both ways.
+                // Systems whose AppConfig is "base" sort first and the rest sort by FullName, as
+                // do two "base" entries among themselves.
                 sl.Sort((l, r) =>
                 {
-                    if (l.AppConfig == "base") return -1;
-                    if (r.AppConfig == "base") return 1;
+                    if (l.AppConfig == "base" && r.AppConfig != "base") return -1;
+                    if (r.AppConfig == "base" && l.AppConfig != "base") return 1;
                     return l.FullName.CompareTo(r.FullName);
                 });
                 // New entries are appended first and the old ones then removed from the front, so
@@ -1004,8 +1004,9 @@ namespace Brimeto.faCADes_lib
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Logger.Warn(ex, "No factory profile length for {ProfileType}", it.beam_type);
                     continue;
                 }
                 List<FactoryProfile> assignedFactoryProfiles = new List<FactoryProfile>();

@@ -17,13 +17,13 @@ namespace Brimeto.faCADes_lib
         }
         #region Cleaning utils
         /// <summary>
-        /// Collapses each pair of spaces into one and trims the result. For example, "20x40  RAL"
+        /// Collapses each run of spaces into one and trims the result. For example, "20x40  RAL"
         /// becomes "20x40 RAL". If nothing is left after trimming, the accessory's own Description
         /// is returned, so a listing string is never blank unless the Description is blank too.
         /// </summary>
         internal string Clean(ListingAccessory a, string s)
         {
-            string clean = String.IsNullOrWhiteSpace(s) ? "" : s.Replace("  ", " ").Trim();
+            string clean = String.IsNullOrWhiteSpace(s) ? "" : System.Text.RegularExpressions.Regex.Replace(s, " {2,}", " ").Trim();
             if (String.IsNullOrWhiteSpace(clean))
                 clean = a.Description;
             return clean;

@@ -772,20 +772,28 @@ namespace Brimeto.AuthAPI
             {
                 var configUrl = GetConfigURL(name);
                 var tempDownloadPath = Path.GetTempFileName();
-                Logger.Debug("Downloading Config {ConfigName} [{ConfigVersion}]", name, version);
-                await wc.DownloadFileTaskAsync(configUrl, tempDownloadPath);
-                Logger.Debug("Downloaded Config {ConfigName} [{ConfigVersion}]", name, version);
-                var destinationFolder = SpecificAppConfigFolder(name);
-                // Clears a folder or a plain file with the same name first. ExtractToDirectory
-                // would fail on files that already exist in the target.
-                if (Directory.Exists(destinationFolder)) Directory.Delete(destinationFolder, true);
-                if (File.Exists(destinationFolder)) File.Delete(destinationFolder);
-                Directory.CreateDirectory(destinationFolder);
-                Logger.Debug("Extracting Config {ConfigName} [{ConfigVersion}]", name, version);
-                ZipFile.ExtractToDirectory(tempDownloadPath, destinationFolder);
-                Logger.Debug("Extracted Config {ConfigName} [{ConfigVersion}]", name, version);
-                File.WriteAllText(SpecificAppConfigVersionFile(name), version);
-                Logger.Debug("Wrote Config Version{ConfigName} [{ConfigVersion}]", name, version);
+                try
+                {
+                    Logger.Debug("Downloading Config {ConfigName} [{ConfigVersion}]", name, version);
+                    await wc.DownloadFileTaskAsync(configUrl, tempDownloadPath);
+                    Logger.Debug("Downloaded Config {ConfigName} [{ConfigVersion}]", name, version);
+                    var destinationFolder = SpecificAppConfigFolder(name);
+                    // Clears a folder or a plain file with the same name first. ExtractToDirectory
+                    // would fail on files that already exist in the target.
+                    if (Directory.Exists(destinationFolder)) Directory.Delete(destinationFolder, true);
+                    if (File.Exists(destinationFolder)) File.Delete(destinationFolder);
+                    Directory.CreateDirectory(destinationFolder);
+                    Logger.Debug("Extracting Config {ConfigName} [{ConfigVersion}]", name, version);
+                    ZipFile.ExtractToDirectory(tempDownloadPath, destinationFolder);
+                    Logger.Debug("Extracted Config {ConfigName} [{ConfigVersion}]", name, version);
+                    File.WriteAllText(SpecificAppConfigVersionFile(name), version);
+                    Logger.Debug("Wrote Config Version{ConfigName} [{ConfigVersion}]", name, version);
+                }
+                finally
+                {
+                    // The downloaded archive is removed whether or not the install succeeded.
+                    File.Delete(tempDownloadPath);
+                }
             }
         }
 

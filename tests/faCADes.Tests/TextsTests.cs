@@ -18,5 +18,5 @@ public class TextsTests {
     }
 
     private static string ResxPath([CallerFilePath] string here = "") =>
-        Path.Combine(Path.GetDirectoryName(here), "../../001_Brimeto/src/faCADes_lib/View/Texts.resx");
+        Path.Combine(Path.GetDirectoryName(here), "../../Brimeto/src/faCADes_lib/View/Texts.resx");
 }

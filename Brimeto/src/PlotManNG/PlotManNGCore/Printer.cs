@@ -89,7 +89,7 @@ namespace Brimeto.PlotManNG.PlotManNGCore
 
                     // Reads PlotTaskProperties.Layout, which PrintSetUp leaves null when the
                     // layout name is not found.
-                    var Layout = new ResultingPDF()
+                    var resultingPdf = new ResultingPDF()
                     {
                         Position = i,
                         LayoutName = PlotTaskProperties.Layout.LayoutName,
@@ -105,7 +105,7 @@ namespace Brimeto.PlotManNG.PlotManNGCore
                         // Begin and End calls must stay in this nesting order.
                         pe.BeginPlot(null, null);
                         //Begin new PDF
-                        pe.BeginDocument(pi, PlotTaskProperties.Layout.LayoutName, null, 1, true, Layout.Path);
+                        pe.BeginDocument(pi, PlotTaskProperties.Layout.LayoutName, null, 1, true, resultingPdf.Path);
 
                         //Begin first page
                         PlotPageInfo ppi = new PlotPageInfo();
@@ -127,7 +127,7 @@ namespace Brimeto.PlotManNG.PlotManNGCore
                     tr.Commit();
                     // Added only after the plot ends without an exception, so the list holds only
                     // tasks whose plot calls all completed.
-                    PrintedPdfLayouts.Add(Layout);
+                    PrintedPdfLayouts.Add(resultingPdf);
                 }
             }
             return PrintedPdfLayouts;

@@ -25,7 +25,7 @@ namespace Brimeto.PlotManNG.PlotManNGCore
         {
             var acCurDb = acDoc.Database;
             PlotOrigin = new Point2d(0, 0);
-            using (Transaction _ = acCurDb.TransactionManager.StartTransaction())
+            using (Transaction tr = acCurDb.TransactionManager.StartTransaction())
             {
                 // We need to update the extents to account for the trans within the current space.
                 acCurDb.UpdateExt(true);
@@ -52,7 +52,7 @@ namespace Brimeto.PlotManNG.PlotManNGCore
                                             Math.Min(ext_min.Y, ext_max.Y),
                                             Math.Max(ext_min.X, ext_max.X),
                                             Math.Max(ext_min.Y, ext_max.Y));
-                _.Commit();
+                tr.Commit();
             }
             return true;
         }

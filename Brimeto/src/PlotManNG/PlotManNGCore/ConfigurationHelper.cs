@@ -24,7 +24,7 @@ namespace Brimeto.PlotManNG.PlotManNGCore
             // Resources are matched by substring, so the first name containing both the host name
             // and the fragment wins.
             var pcLocalName = my.GetManifestResourceNames().FirstOrDefault(r => r.Contains(hostApp) && r.Contains("PlotMan.pc"));
-            var ctbLocalName = my.GetManifestResourceNames().FirstOrDefault(r => r.Contains(hostApp) && r.Contains("PlotMan.pmp"));
+            var pmpLocalName = my.GetManifestResourceNames().FirstOrDefault(r => r.Contains(hostApp) && r.Contains("PlotMan.pmp"));
             var pcFilePath = System.IO.Path.Combine(printerPath, plot.Device);
             // The paper description file takes the device name with its extension changed to pmp,
             // so "PlotMan.pc3" becomes "PlotMan.pmp".
@@ -33,7 +33,7 @@ namespace Brimeto.PlotManNG.PlotManNGCore
             var fullSuccess = true;
             var pathsToResources = new[] {
               new System.Tuple<string, string>(pcFilePath, pcLocalName),
-              new System.Tuple<string, string>(pmpFilePath, ctbLocalName)
+              new System.Tuple<string, string>(pmpFilePath, pmpLocalName)
             };
 
             foreach (var pathToResource in pathsToResources)

@@ -171,13 +171,13 @@ namespace Brimeto.PlotManNG.PlotManNGCore
             // null for the caller.
             if (Layout == null)
             {
-                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.GetString($"\n{"Error"}\tLayout {LayoutName} Not found in drawing!");
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.GetString($"\nError\tLayout {LayoutName} Not found in drawing!");
 
                 return;
             }
             if (!UpdateViewAndGeometryData(acDoc))
             {
-                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.GetString($"\n{"Error"}\tSomething went wrong in subclass!");
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.GetString("\nError\tSomething went wrong in subclass!");
 
                 return;
             }

@@ -25,12 +25,12 @@ namespace Brimeto.AuthAPI
         static public Assembly? ResolveBrimetoAssembly(ResolveEventArgs args, bool loadSatellites = false)
         {
             // For each prefix, the caller of this method is searched first, then this assembly.
-            var callingAssemby = Assembly.GetCallingAssembly();
-            var executingAssemby = Assembly.GetExecutingAssembly();
+            var callingAssembly = Assembly.GetCallingAssembly();
+            var executingAssembly = Assembly.GetExecutingAssembly();
 
             Assembly[] asms = new Assembly[] {
-                callingAssemby,
-                executingAssemby
+                callingAssembly,
+                executingAssembly
             };
 
             // Only the simple name is used; the requested version and culture do not affect which
@@ -67,10 +67,10 @@ namespace Brimeto.AuthAPI
                         {
                             byte[]? data = null;
 
-                            var assmresnames = curAssemblyOrNull.GetManifestResourceNames();
+                            var resourceNames = curAssemblyOrNull.GetManifestResourceNames();
                             // The resource name must equal the file name exactly, with no extra
                             // namespace prefix.
-                            if (assmresnames.Contains(filename))
+                            if (resourceNames.Contains(filename))
                             {
                                 using (Stream stream = curAssemblyOrNull.GetManifestResourceStream(filename))
                                 {

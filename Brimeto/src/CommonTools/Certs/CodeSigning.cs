@@ -45,10 +45,10 @@ namespace Brimeto.CommonTools.Certs
                 X509Store store = new X509Store(StoreName.TrustedPublisher, StoreLocation.CurrentUser);
                 store.Open(OpenFlags.ReadWrite);
                 // Unlike the intermediate loop, a failure here propagates out of the method.
-                foreach (var cert in certResource)
+                foreach (var certResourceName in certResource)
                 {
-                    X509Certificate2 cert2 = GetEmbeddedCert(cert);
-                    store.Add(cert2);
+                    X509Certificate2 cert = GetEmbeddedCert(certResourceName);
+                    store.Add(cert);
                 }
                 store.Close();
             }

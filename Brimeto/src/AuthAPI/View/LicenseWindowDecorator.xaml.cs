@@ -64,7 +64,7 @@ namespace Brimeto.AuthAPI.View
             // Marks the click handled so the overlay's click does not reach the application UI
             // underneath.
             e.Handled = true;
-            if ((HelpButton.TryFindResource("HelpMenuResource") as ContextMenu) is not ContextMenu menu)
+            if (HelpButton.TryFindResource("HelpMenuResource") is not ContextMenu menu)
                 return;
             // A context menu is not in the visual tree and does not inherit DataContext, so it is
             // copied from the button before the menu opens.

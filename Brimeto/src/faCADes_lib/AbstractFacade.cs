@@ -652,31 +652,31 @@ namespace Brimeto.faCADes_lib
                     if (IsLTE(fullRun.Y1, y) && (y < fullRun.Y2 || (AreEqual(y, fullRun.Y2) && !fullRun.HasCeramicTopRight)))
                     {
                         VerticalStructureRun subrun = new VerticalStructureRun { Y1 = Math.Min(currentY, y), Y2 = Math.Max(currentY, y) };
-                        List<VerticalStructureRun> neighbourRunsRigth = VerticalStructure
+                        List<VerticalStructureRun> neighbourRunsRight = VerticalStructure
                             .Select(s => s.StructureRun)
                             .Where(r => r.X > fullRun.X && r.HasCeramicLeft && (r.AxisPlacedAtExtreme || (r.HasCustomAxisPosition && !r.HasCeramicRight)) && subrun.PositionsIntersectAlongStripe(r, true))
                             .OrderBy(rrun => rrun.X).ToList();
-                        if (neighbourRunsRigth.Count < 1)
+                        if (neighbourRunsRight.Count < 1)
                         {
                             continue;
                         }
                         // The profile starts half a gap right of the axis; AxisOffset stores that
                         // relative to X.
-                        double SouthWEst = fullRun.DesignX + dataModel.SystemConfiguration.Variables.General.GapBetweenConsecutiveProfiles_mm / 2;
+                        double profileStartX = fullRun.DesignX + dataModel.SystemConfiguration.Variables.General.GapBetweenConsecutiveProfiles_mm / 2;
                         // The width runs from this axis to the nearest qualifying run to the
                         // right, less one profile gap. Axes at 0 and 600 with a gap of 10 give
                         // 590. Anything below the configured minimum is skipped.
-                        double maxKWidth = neighbourRunsRigth.First().DesignX - fullRun.DesignX - dataModel.SystemConfiguration.Variables.General.GapBetweenConsecutiveProfiles_mm;
-                        if (maxKWidth < dataModel.SystemConfiguration.Variables.General.MinCutHorizontal_mm)
+                        double profileLength = neighbourRunsRight.First().DesignX - fullRun.DesignX - dataModel.SystemConfiguration.Variables.General.GapBetweenConsecutiveProfiles_mm;
+                        if (profileLength < dataModel.SystemConfiguration.Variables.General.MinCutHorizontal_mm)
                         {
                             continue;
                         }
                         structure.Accessories.Add(new StructurePiece
                         {
                             Type = StructurePiece.PieceType.HorizontalProfiles,
-                            AxisOffset = SouthWEst - fullRun.X,
+                            AxisOffset = profileStartX - fullRun.X,
                             Position = y,
-                            Length = maxKWidth,
+                            Length = profileLength,
                         });
                     }
                     currentY = y;

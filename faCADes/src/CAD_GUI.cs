@@ -219,7 +219,7 @@ namespace faCADes
                 }
                 foreach (var br in ents.OfType<BlockReference>().Where(e => blocks.Contains(e.Name))) facade.CountAccessory(br.Name, "");
             });
-            facade.UpdateStrutureSimpleRecount();
+            facade.UpdateStructureSimpleRecount();
         }
 
         /// <summary>

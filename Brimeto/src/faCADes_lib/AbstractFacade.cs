@@ -126,7 +126,7 @@ namespace Brimeto.faCADes_lib
         /// This builds profile type → length → number of profiles of that length, rebuilt from
         /// scratch each time.
         /// </summary>
-        public void UpdateStrutureSimpleRecount()
+        public void UpdateStructureSimpleRecount()
         {
             StructureProfileRecount.Clear();
             foreach (IGrouping<ProfileCutType, ProfileRecountItem> g in StructureProfiles

@@ -59,7 +59,7 @@ namespace Brimeto.faCADes_lib
 
             }
 
-            facade.UpdateStrutureSimpleRecount();
+            facade.UpdateStructureSimpleRecount();
 
 
 

@@ -266,18 +266,6 @@ namespace Brimeto.faCADes_lib
 
 			var srdc = GetStructureRuns(dataModel);
 
-			bool isTraction = (dataModel.SupportStyle == SupportStyleType.Traction);
-
-			long minProfCerDistBottom = dataModel.MaxBottomDistanceSupportProfileExtreme_mm;
-			long minProfCerDistTop = dataModel.MaxTopDistanceSupportProfileExtreme_mm;
-			long mindProfCerDistBottom = dataModel.MinBottomDistanceSupportProfileExtreme_mm;
-			long mindProfCerDistTop = dataModel.MinTopDistanceSupportProfileExtreme_mm;
-
-			var profileCerGap = new Dictionary<double, SortedSet<double>>();
-			Dictionary<double, HashSet<double>> originalGapWidths = new Dictionary<double, HashSet<double>>();
-
-			var boundingBox = Contour.BoundingBox;
-
 			HorizontalStructure.Clear(); VerticalStructure.Clear();
 
 			List<SystemVariables.WindStressFloor> valuesForResize;

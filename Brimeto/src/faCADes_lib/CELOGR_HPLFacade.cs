@@ -268,9 +268,9 @@ namespace Brimeto.faCADes_lib
 
 			HorizontalStructure.Clear(); VerticalStructure.Clear();
 
-			List<SystemVariables.WindStressFloor> valuesForResize;
-			srdc.FlipY(dataModel, out valuesForResize);
-			CompleteVerticalStructure(dataModel, srdc, valuesForResize);
+			List<SystemVariables.WindStressFloor> windStressFloors;
+			srdc.FlipY(dataModel, out windStressFloors);
+			CompleteVerticalStructure(dataModel, srdc, windStressFloors);
 
 			HorizontalStructure.AddRange(srdc.HorizontalStructureRuns.Select(r =>
 			{

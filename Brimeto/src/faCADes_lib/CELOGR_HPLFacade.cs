@@ -17,7 +17,7 @@ namespace Brimeto.faCADes_lib
 
 			var facadeBoundingBox = Contour.BoundingBox;
 
-			int heightMax = dataModel.SystemConfiguration.Variables.General.MaxHorizontalDistanceSupportProfileExtreme_mm;
+			int maxHorizontalExtremeDistance = dataModel.SystemConfiguration.Variables.General.MaxHorizontalDistanceSupportProfileExtreme_mm;
 
 			var relevantXCoordinates = new SortedSet<double>(
 				new[] { Contour }.Concat(Holes).SelectMany(p => p.Points.Select(po => po.X)),
@@ -46,7 +46,7 @@ namespace Brimeto.faCADes_lib
 					continue;
 				}
 
-				var verticalPositions = DistributeSupports(first, nextXPosition, dataModel.SystemConfiguration.Variables.General.MaxDistanceBetweenProfiles_mm, heightMax).ToList();
+				var verticalPositions = DistributeSupports(first, nextXPosition, dataModel.SystemConfiguration.Variables.General.MaxDistanceBetweenProfiles_mm, maxHorizontalExtremeDistance).ToList();
 
 				// Both supports fell on the midpoint; spreading them 10 apart on either side keeps
 				// two distinct vertical runs instead of one doubled line.

@@ -19,13 +19,13 @@ namespace Brimeto.faCADes_lib
             {
                 //Insert staff to hook the last profiles of the corresponding floor level of the building, 
                 //due to the small tolerance on the slabs length
-                List<StructurePiece> orederedAccessories =
+                List<StructurePiece> orderedAccessories =
                     s.AllAccessories().Where(
                         a => a.Type >= StructurePiece.PieceType.Deviato && a.Type <= StructurePiece.PieceType.BackVent)
                         .OrderBy(p => p.Position)
                         .ToList();
                 // A run with no accessory in the Deviato to BackVent range gets no end brackets.
-                if (orederedAccessories.Count < 1)
+                if (orderedAccessories.Count < 1)
                 {
                     continue;
                 }
@@ -41,9 +41,9 @@ namespace Brimeto.faCADes_lib
                 // The start uses sign +1 and the end uses -1, so each insertion offset points back
                 // into the run.
                 addBracketsForIndependence(
-                    s.StructureRun.StartPosition, orederedAccessories.First().Position, 1);
+                    s.StructureRun.StartPosition, orderedAccessories.First().Position, 1);
                 addBracketsForIndependence(
-                    s.StructureRun.EndPosition, orederedAccessories.Last().Position, -1);
+                    s.StructureRun.EndPosition, orderedAccessories.Last().Position, -1);
 
                 void addBracketsForIndependence(double endPos, double accPos, int sign)
                 {
@@ -52,21 +52,21 @@ namespace Brimeto.faCADes_lib
                     if (!Utils.AreEqual(endPos, accPos, dataModel.SystemConfiguration.Variables.General.GapBetweenConsecutiveProfiles_mm))
                     {
                         var structurePieceType = StructurePiece.PieceType.MobileBracket;
-                        var variable = 30.0;
+                        var insertionOffset = 30.0;
                         // An end lying on a slab gets the deeper FirstBracket offset of 61.5
                         // instead of 30. For example, an end at 3000 with sign -1 gives an
                         // insertion at 2938.5.
                         if (slabHeights[s.AbstractStructureRun.AxisPosition].Contains(endPos))
                         {
                             structurePieceType = StructurePiece.PieceType.FirstBracket;
-                            variable = 61.5;
+                            insertionOffset = 61.5;
                         }
                         s.Accessories.Add(
                             new StructurePiece
                             {
                                 Type = structurePieceType,
                                 Position = endPos,
-                                InsertionPosition = endPos + sign * variable
+                                InsertionPosition = endPos + sign * insertionOffset
                             });
                     }
                 }

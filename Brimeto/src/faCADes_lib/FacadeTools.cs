@@ -84,7 +84,7 @@ internal static class Property
 }
 
 /// <summary>Cached change arguments, one per property name, for HoleCovering.</summary>
-internal static class jh
+internal static class HoleCoveringProperty
 {
     internal static readonly PropertyChangedEventArgs AnchoredLProfiles = new(nameof(AnchoredLProfiles)), Hole = new(nameof(Hole)), Length = new(nameof(Length)),
         Position = new(nameof(Position)), SupportLProfiles = new(nameof(SupportLProfiles)), SupportLProfilesLength = new(nameof(SupportLProfilesLength));

@@ -16,29 +16,29 @@ namespace Brimeto.faCADes_lib
         public enum PositionType { TOP, LEFT, RIGHT }
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Polygon hole = null;
-        public Polygon Hole { get => hole; set { if (object.Equals(hole, value)) return; hole = value; OnPropertyChanged(jh.Hole); } }
+        public Polygon Hole { get => hole; set { if (object.Equals(hole, value)) return; hole = value; OnPropertyChanged(HoleCoveringProperty.Hole); } }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private double length = 0;
-        public double Length { get => length; set { if (length == value) return; length = value; OnPropertyChanged(jh.Length); } }
+        public double Length { get => length; set { if (length == value) return; length = value; OnPropertyChanged(HoleCoveringProperty.Length); } }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private double supportLProfilesLength = 300d;
-        public double SupportLProfilesLength { get => supportLProfilesLength; set { if (supportLProfilesLength == value) return; supportLProfilesLength = value; OnPropertyChanged(jh.SupportLProfilesLength); } }
+        public double SupportLProfilesLength { get => supportLProfilesLength; set { if (supportLProfilesLength == value) return; supportLProfilesLength = value; OnPropertyChanged(HoleCoveringProperty.SupportLProfilesLength); } }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private long supportLProfiles = 0;
-        public long SupportLProfiles { get => supportLProfiles; set { if (supportLProfiles == value) return; supportLProfiles = value; OnPropertyChanged(jh.SupportLProfiles); } }
+        public long SupportLProfiles { get => supportLProfiles; set { if (supportLProfiles == value) return; supportLProfiles = value; OnPropertyChanged(HoleCoveringProperty.SupportLProfiles); } }
         public ProfileCutType MainProfileCutType = ProfileCutType.L;
 
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private long anchoredLProfiles = 0;
-        public long AnchoredLProfiles { get => anchoredLProfiles; set { if (anchoredLProfiles == value) return; anchoredLProfiles = value; OnPropertyChanged(jh.AnchoredLProfiles); } }
+        public long AnchoredLProfiles { get => anchoredLProfiles; set { if (anchoredLProfiles == value) return; anchoredLProfiles = value; OnPropertyChanged(HoleCoveringProperty.AnchoredLProfiles); } }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private PositionType position = PositionType.TOP;
-        public PositionType Position { get => position; set { if (position == value) return; position = value; OnPropertyChanged(jh.Position); } }
+        public PositionType Position { get => position; set { if (position == value) return; position = value; OnPropertyChanged(HoleCoveringProperty.Position); } }
 
         private static string HoleVariant = "hole";
 

@@ -146,14 +146,14 @@ namespace Brimeto.faCADes_lib
                 InModel = false
             });
             // Reinforcement to anchor the lower upright wings of the L profiles
-            foreach (int anchorySeparation in new int[] { 80, 600 })
-                if (Utils.IsLTE(anchorySeparation, InitialJambWidth))
+            foreach (int anchorSeparation in new int[] { 80, 600 })
+                if (Utils.IsLTE(anchorSeparation, InitialJambWidth))
                 {
                     AnchoredLProfiles++;
                     StructureProfileRecount[ProfileCutType.L][Length]++;
                     // The anchoring line is placed at Y, but its value is clamped by Length, not
                     // by the jamb width.
-                    double y = Math.Min(anchorySeparation, Length);
+                    double y = Math.Min(anchorSeparation, Length);
                     StructureProfiles.Add(new ProfileRecountItem
                     {
                         ProfileType = ProfileCutType.L,

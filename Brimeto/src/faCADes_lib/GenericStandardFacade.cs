@@ -441,12 +441,12 @@ namespace Brimeto.faCADes_lib
 		private void FitRunToStructure(VerticalStructureRun run, [System.Runtime.InteropServices.Optional] [System.Runtime.InteropServices.DefaultParameterValue(true)] bool relocateX, ref RunContext context)
 		{
 			bool incompleteRun = false;
-			bool outOfBuilding = false;
+			bool touchesBuilding = false;
 
 			// Squared run length in Clipper units, compared against the summed squared lengths of
 			// the clipped pieces; for a 2000 mm run at a scaling factor of 10 it is
 			// 2000*2000*10*10 = 400,000,000.
-			double outOfBoardLength = ((run.Y2 - run.Y1) * (run.Y2 - run.Y1)) * Polygon.ClipperScalingFactor * Polygon.ClipperScalingFactor;
+			double runSquareLength = ((run.Y2 - run.Y1) * (run.Y2 - run.Y1)) * Polygon.ClipperScalingFactor * Polygon.ClipperScalingFactor;
 
 			List<ClipperLib.IntPoint> lineToPath = run.ToScaledClipper();
 			ClipperLib.Clipper c = new ClipperLib.Clipper();
@@ -464,10 +464,10 @@ namespace Brimeto.faCADes_lib
 			// A run lying fully inside the contour clips to one piece of the same length, so any
 			// difference in squared length marks a run that is partly or wholly outside the
 			// building.
-			incompleteRun = !Utils.AreEqual(solutionSquareLength, outOfBoardLength);
+			incompleteRun = !Utils.AreEqual(solutionSquareLength, runSquareLength);
 			// Zero means nothing of the run survived the intersection; any positive sum means at
 			// least part of it lies inside the contour.
-			outOfBuilding = Utils.IsGT(solutionSquareLength, 0);
+			touchesBuilding = Utils.IsGT(solutionSquareLength, 0);
 			//Only relocate X axis if we need to (when one of the sides of the run falls out of the coveted polygon)
 
 			if (relocateX && incompleteRun) //incompleteRun true means atleast the partial run falls out of the building
@@ -518,7 +518,7 @@ namespace Brimeto.faCADes_lib
 							// on the run while the run still touches the building, or by lying
 							// closer in X than the current best; a same-X edge only replaces the
 							// best when ceramics flank both sides.
-							if (Utils.AreEqual(run.X, structureXMerge) && !collinearRun && outOfBuilding || Utils.IsLT(Math.Abs(structureXMerge - run.X), Math.Abs(newAxisXRun - run.X)) && (!Utils.AreEqual(run.X, structureXMerge) || (run.HasCeramicLeft && run.HasCeramicRight))) //If the distance between the new axis and ceramic edge is lower than the previous axis
+							if (Utils.AreEqual(run.X, structureXMerge) && !collinearRun && touchesBuilding || Utils.IsLT(Math.Abs(structureXMerge - run.X), Math.Abs(newAxisXRun - run.X)) && (!Utils.AreEqual(run.X, structureXMerge) || (run.HasCeramicLeft && run.HasCeramicRight))) //If the distance between the new axis and ceramic edge is lower than the previous axis
 							{
 								// Once the run sits on a collinear edge it is kept in place and
 								// merged directly below, so later edges cannot drag it elsewhere.

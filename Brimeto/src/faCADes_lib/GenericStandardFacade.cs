@@ -438,7 +438,7 @@ namespace Brimeto.faCADes_lib
 			runList.AddRange(candidates.Where(r => Utils.IsGT(r.Length, MinProfileLength)));
 		}
 
-		private void FitRunToStructure(VerticalStructureRun run, [System.Runtime.InteropServices.Optional] [System.Runtime.InteropServices.DefaultParameterValue(true)] bool relocateX, ref RunContext context)
+		private void FitRunToStructure(VerticalStructureRun run, bool relocateX, ref RunContext context)
 		{
 			bool incompleteRun = false;
 			bool touchesBuilding = false;

@@ -277,9 +277,9 @@ namespace Brimeto.faCADes_lib
 						{
 							posToExtend = 1;
 						}
-						double newAxisPosition = addedRun.AxisPosition;
+						double originalAxisPosition = addedRun.AxisPosition;
 						addedRun.AxisPosition += posToExtend * 100;
-						addedRun.DesignAxisPosition = newAxisPosition;
+						addedRun.DesignAxisPosition = originalAxisPosition;
 					}
 
 					simplifiedRuns.AddRange(addedRuns);

@@ -349,11 +349,11 @@ namespace Brimeto.faCADes_lib
 						}
 
 						//Number of spans needed from row1 to aboveRun
-						long totalSpanLength = Utils.d2i(Math.Max(1.0, Math.Ceiling((Utils.ZERO + Math.Abs((1.0 * aboveRun.AxisPosition) - row1.AxisPosition)) / maxSpanDims)));
+						long spanCount = Utils.d2i(Math.Max(1.0, Math.Ceiling((Utils.ZERO + Math.Abs((1.0 * aboveRun.AxisPosition) - row1.AxisPosition)) / maxSpanDims)));
 
-						double totalOffset = (1.0 * aboveRun.DesignAxisPosition - row1.DesignAxisPosition) / totalSpanLength;
+						double spanOffset = (1.0 * aboveRun.DesignAxisPosition - row1.DesignAxisPosition) / spanCount;
 
-						for (long span = 1; span < totalSpanLength; span++)
+						for (long span = 1; span < spanCount; span++)
 						{
 							AbstractStructureRun newSubRun  = (row1 is VerticalStructureRun) ? new VerticalStructureRun(row1 as VerticalStructureRun, false) { HasCeramicLeft = true, HasCeramicRight = true } : new HorizontalStructureRun(row1 as HorizontalStructureRun, false) { HasCeramicBottom = true, HasCeramicTop = true };
 
@@ -367,7 +367,7 @@ namespace Brimeto.faCADes_lib
 							// Intermediates are spaced evenly between the two design positions;
 							// with design positions 0 and 1500 and 3 bays they fall at 500 and
 							// 1000.
-							newSubRun.AxisPosition = row1.DesignAxisPosition + (span * totalOffset);                                      //Multiplied by the number of iterations
+							newSubRun.AxisPosition = row1.DesignAxisPosition + (span * spanOffset);                                      //Multiplied by the number of iterations
 							missingRuns.Add(newSubRun);
 						}
 					}

@@ -29,9 +29,6 @@ namespace Brimeto.faCADes_lib
 			//Clipper requires integer arithmetic
 			context.structureContour = ScaledClipperStructureContourWithOffset(1);
 
-			int maxProfileLength = context.dataModel.SystemConfiguration.Variables.General.MaxProfileLength_mm;
-			SupportStyleType supportStyle = context.dataModel.SupportStyle;
-
 			List<VerticalStructureRun> initialRuns = new List<VerticalStructureRun>(); //before simplification
 			context.secondStepRuns = new List<VerticalStructureRun>();
 
@@ -136,7 +133,6 @@ namespace Brimeto.faCADes_lib
 					calculatedRun.X = calculatedRun.BuildingX;
 				}
 
-				bool isCorner = false;
 				// Beyond the standard corner reach plus its extension no corner solution applies,
 				// and the run is flagged as an error; this check overrides the reinforced mark.
 				if (Utils.IsGT(externalCornerDistance, MaxDistanceStandardCornerSolution + CornerExtensionDistance))

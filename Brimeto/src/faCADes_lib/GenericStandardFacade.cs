@@ -83,9 +83,7 @@ namespace Brimeto.faCADes_lib
 			}
 
 			// Horizontal output is always empty, since its filter accepts nothing.
-			StructureRunDataContainer ret = new StructureRunDataContainer() { HorizontalStructureRuns = SimplifiedRuns(context.dataModel, context.secondStepRuns.Where(sr => false), true).Cast<HorizontalStructureRun>().ToList(), VerticalStructureRuns = SimplifiedRuns(context.dataModel, context.secondStepRuns.Where(sr => sr != null), true).Cast<VerticalStructureRun>().ToList() };
-
-			return ret;
+			return new StructureRunDataContainer() { HorizontalStructureRuns = SimplifiedRuns(context.dataModel, context.secondStepRuns.Where(sr => false), true).Cast<HorizontalStructureRun>().ToList(), VerticalStructureRuns = SimplifiedRuns(context.dataModel, context.secondStepRuns.Where(sr => sr != null), true).Cast<VerticalStructureRun>().ToList() };
 		}
 
 		internal virtual VerticalStructureRun GetCornerSolutionRun(DataModel dataModel, VerticalStructureRun run, double newXRun, double minY, double maxY)

@@ -115,8 +115,6 @@ namespace Brimeto.faCADes_lib
         internal virtual void CompleteVerticalStructure(DataModel dataModel, AbstractFacade.StructureRunDataContainer structureRunsContainer, List<SystemVariables.WindStressFloor> windStressFloors)
         {
             bool isTractionMode = dataModel.SupportStyle == SupportStyleType.Traction;
-            long maxBottomDistanceSupportProfileExtrem = dataModel.MaxBottomDistanceSupportProfileExtreme_mm;
-            long maxTopDistanceSupportProfileExtrem = dataModel.MaxTopDistanceSupportProfileExtreme_mm;
             long minBottomDistanceSupportProfileExtrem = dataModel.MinBottomDistanceSupportProfileExtreme_mm;
             long minTopDistanceSupportProfileExtrem = dataModel.MinTopDistanceSupportProfileExtreme_mm;
             Dictionary<double, SortedSet<double>> slabs = new Dictionary<double, SortedSet<double>>();
@@ -130,7 +128,6 @@ namespace Brimeto.faCADes_lib
                 List<double> innerSlabs = slabs[X].Where(h => Utils.IsLTE(run.Y1, h) && Utils.IsLTE(h, run.Y2)).OrderByDescending(h => h).ToList();
                 if (!limits.ContainsKey(X))
                     limits[X] = new HashSet<double>(GetStructureLimitsAtX(X).Select(h => (isTractionMode) ? h : -h), new DoubleEqualityComparer());
-                List<double> innerLimits = limits[X].Where(h => Utils.IsLTE(run.Y1, h) && Utils.IsLTE(h, run.Y2)).OrderBy(h => h).ToList();
                 VerticalStructureDefinition vsDef = new VerticalStructureDefinition
                 {
                     StructureRun = run

@@ -115,8 +115,8 @@ namespace Brimeto.faCADes_lib
         internal virtual void CompleteVerticalStructure(DataModel dataModel, AbstractFacade.StructureRunDataContainer structureRunsContainer, List<SystemVariables.WindStressFloor> windStressFloors)
         {
             bool isTractionMode = dataModel.SupportStyle == SupportStyleType.Traction;
-            long minBottomDistanceSupportProfileExtrem = dataModel.MinBottomDistanceSupportProfileExtreme_mm;
-            long minTopDistanceSupportProfileExtrem = dataModel.MinTopDistanceSupportProfileExtreme_mm;
+            long minBottomDistanceSupportProfileExtreme = dataModel.MinBottomDistanceSupportProfileExtreme_mm;
+            long minTopDistanceSupportProfileExtreme = dataModel.MinTopDistanceSupportProfileExtreme_mm;
             Dictionary<double, SortedSet<double>> slabs = new Dictionary<double, SortedSet<double>>();
             Dictionary<double, HashSet<double>> limits = new Dictionary<double, HashSet<double>>();
             BoundingBox facadeBBox = this.Contour.BoundingBox;
@@ -137,7 +137,7 @@ namespace Brimeto.faCADes_lib
                 {
                     // A slab gets a first bracket only when it leaves at least the minimum end
                     // distances to both ends of the run.
-                    if (Utils.IsLTE(minTopDistanceSupportProfileExtrem, run.Y2 - h) && Utils.IsLTE(minBottomDistanceSupportProfileExtrem, h - run.Y1))
+                    if (Utils.IsLTE(minTopDistanceSupportProfileExtreme, run.Y2 - h) && Utils.IsLTE(minBottomDistanceSupportProfileExtreme, h - run.Y1))
                     {
                         vsDef.Accessories.Add(new StructurePiece { Type = StructurePiece.PieceType.FirstBracket, Position = h });
                     }
@@ -200,22 +200,22 @@ namespace Brimeto.faCADes_lib
                 });
                 return;
             }
-            long maxBottomDistanceSupportProfileExtrem = dataModel.MaxBottomDistanceSupportProfileExtreme_mm;
-            long maxTopDistanceSupportProfileExtrem = dataModel.MaxTopDistanceSupportProfileExtreme_mm;
-            long minBottomDistanceSupportProfileExtrem = dataModel.MinBottomDistanceSupportProfileExtreme_mm;
-            long minTopDistanceSupportProfileExtrem = dataModel.MinTopDistanceSupportProfileExtreme_mm;
+            long maxBottomDistanceSupportProfileExtreme = dataModel.MaxBottomDistanceSupportProfileExtreme_mm;
+            long maxTopDistanceSupportProfileExtreme = dataModel.MaxTopDistanceSupportProfileExtreme_mm;
+            long minBottomDistanceSupportProfileExtreme = dataModel.MinBottomDistanceSupportProfileExtreme_mm;
+            long minTopDistanceSupportProfileExtreme = dataModel.MinTopDistanceSupportProfileExtreme_mm;
             double separation = AbstractFacade.MaxSupportSeparation(dataModel, bbox, windStressFloors, structure.StructureRun.X, structure.StructureRun.Y1);
             // When the run fits the two end allowances plus one spacing, exactly two supports are
             // placed, centred around one spacing but no nearer the ends than the minimum
             // distances. For 1000 mm with a spacing of 600, each support sits 200 mm in from its
             // end.
-            if (Utils.IsLTE(structure.StructureRun.Length, maxBottomDistanceSupportProfileExtrem + maxTopDistanceSupportProfileExtrem + separation))
+            if (Utils.IsLTE(structure.StructureRun.Length, maxBottomDistanceSupportProfileExtreme + maxTopDistanceSupportProfileExtreme + separation))
             {
                 // Caso sencillo - es distancia máxima en los dos extremos y, separación dentro y fuera
                 structure.Accessories.Clear();
                 double extraRun = (structure.StructureRun.Length - separation) / 2;
-                double top = Math.Max(minTopDistanceSupportProfileExtrem, extraRun);
-                double bottom = Math.Max(minBottomDistanceSupportProfileExtrem, extraRun);
+                double top = Math.Max(minTopDistanceSupportProfileExtreme, extraRun);
+                double bottom = Math.Max(minBottomDistanceSupportProfileExtreme, extraRun);
                 structure.Accessories.Add(new StructurePiece
                 {
                     Position = structure.StructureRun.Y2 - top,
@@ -247,15 +247,15 @@ namespace Brimeto.faCADes_lib
         /// </summary>
         internal void FillWithSupports(DataModel dataModel, BoundingBox bbox, IEnumerable<SystemVariables.WindStressFloor> windStressFloors, VerticalStructureDefinition structure, double startingSupportY, double endingSupportY)
         {
-            long maxBottomDistanceSupportProfileExtrem = dataModel.MaxBottomDistanceSupportProfileExtreme_mm;
-            long maxTopDistanceSupportProfileExtrem = dataModel.MaxTopDistanceSupportProfileExtreme_mm;
+            long maxBottomDistanceSupportProfileExtreme = dataModel.MaxBottomDistanceSupportProfileExtreme_mm;
+            long maxTopDistanceSupportProfileExtreme = dataModel.MaxTopDistanceSupportProfileExtreme_mm;
             long separation = AbstractFacade.MaxSupportSeparation(dataModel, bbox, windStressFloors, structure.StructureRun.X, startingSupportY);
             double startY = startingSupportY;
             bool startIsBottom = Utils.AreEqual(startY, structure.StructureRun.Y1, 0);
             double endY = endingSupportY;
             bool endIsTop = Utils.AreEqual(endY, structure.StructureRun.Y2, 0);
-            if (startIsBottom) startY += maxBottomDistanceSupportProfileExtrem;
-            if (endIsTop) endY -= maxTopDistanceSupportProfileExtrem;
+            if (startIsBottom) startY += maxBottomDistanceSupportProfileExtreme;
+            if (endIsTop) endY -= maxTopDistanceSupportProfileExtreme;
             double totalRun = Math.Abs(endY - startY);
             if (separation > 0 && Utils.IsGT(totalRun, separation))
             {

@@ -156,10 +156,9 @@ namespace Brimeto.faCADes_lib
         /// </summary>
         internal void AddUnionElements(DataModel dataModel, IEnumerable<AbstractStructureDefinition> structures, bool fixMissingGap = false)
         {
-            var sortedSlabs = structures;
-            foreach (var structure in sortedSlabs)
+            foreach (var structure in structures)
             {
-                List<AbstractStructureDefinition> adjacents = sortedSlabs.Where(r => structure.AbstractStructureRun.MayAddUnionElement(r.AbstractStructureRun, dataModel.SystemConfiguration.Variables.General.GapBetweenConsecutiveProfiles_mm))
+                List<AbstractStructureDefinition> adjacents = structures.Where(r => structure.AbstractStructureRun.MayAddUnionElement(r.AbstractStructureRun, dataModel.SystemConfiguration.Variables.General.GapBetweenConsecutiveProfiles_mm))
                     .ToList();
                 if (adjacents.Count > 0)
                 {

@@ -263,8 +263,7 @@ namespace Brimeto.faCADes_lib
                 long brackets = Utils.d2i(Math.Ceiling(totalRun * 1.0 / separation));
                 StructurePiece.PieceType type = GetSupportAccessoryType(structure.StructureRun);
                 double localSeparation = (endY - startY) * 1.0 / brackets;
-                long brForI = brackets;
-                for (int i = 0; i <= brForI; i++)
+                for (int i = 0; i <= brackets; i++)
                 {
                     double y = i == brackets ? endY : startY + localSeparation * i;
                     if (i == 0 && startIsBottom || i == brackets && endIsTop || 0 < i && i < brackets)

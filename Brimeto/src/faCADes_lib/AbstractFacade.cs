@@ -538,8 +538,8 @@ namespace Brimeto.faCADes_lib
                 double originToEndDistance = Math.Abs(lastPosition - startingSupportY);
                 // n is the number of equal spans that keeps every gap within maxDistance. A
                 // distance of 2500 with a maximum of 1000 gives n = 3 and a step of about 833.3.
-                long n = Utils.d2i(Math.Ceiling(originToEndDistance * 1 / maxDistance));
-                double step = (lastPosition - startingSupportY) * 1.0 / n;
+                long n = Utils.d2i(Math.Ceiling(originToEndDistance / maxDistance));
+                double step = (lastPosition - startingSupportY) / n;
                 for (int i = 1; i <= n; ++i)
                 {
                     // The last point uses lastPosition exactly, so rounding in step × n cannot

@@ -371,8 +371,8 @@ namespace Brimeto.faCADes_lib
 
 			// One support per maximum distance, rounded up; when the span is zero the count is
 			// forced to 1 so the division below stays defined.
-			long space_count = Utils.d2i(Math.Ceiling(Utils.AreEqual(0, targetDistance * maximumDistance, 0) ? 1 : targetDistance *1/ maximumDistance));
-			double delta = (supportEnd - supportStart) * 1/space_count;
+			long space_count = Utils.d2i(Math.Ceiling(Utils.AreEqual(0, targetDistance * maximumDistance, 0) ? 1 : targetDistance / maximumDistance));
+			double delta = (supportEnd - supportStart) / space_count;
 
 			// Yields space_count + 1 positions, and the last is set to supportEnd exactly so
 			// rounding in delta never shifts it. Example: 0 to 1000 with margin 100 and maximum

@@ -343,9 +343,9 @@ namespace Brimeto.faCADes_lib
 						}
 
 						//Number of spans needed from row1 to aboveRun
-						long spanCount = Utils.d2i(Math.Max(1.0, Math.Ceiling((Utils.ZERO + Math.Abs((1.0 * aboveRun.AxisPosition) - row1.AxisPosition)) / maxSpanDims)));
+						long spanCount = Utils.d2i(Math.Max(1.0, Math.Ceiling((Utils.ZERO + Math.Abs(aboveRun.AxisPosition - row1.AxisPosition)) / maxSpanDims)));
 
-						double spanOffset = (1.0 * aboveRun.DesignAxisPosition - row1.DesignAxisPosition) / spanCount;
+						double spanOffset = (aboveRun.DesignAxisPosition - row1.DesignAxisPosition) / spanCount;
 
 						for (long span = 1; span < spanCount; span++)
 						{

@@ -260,9 +260,9 @@ namespace Brimeto.faCADes_lib
             {
                 // For a 1500 mm span with a spacing of 600, ceil(2.5) = 3 intervals of 500 mm,
                 // giving points at 0, 500, 1000 and 1500 from the start.
-                long brackets = Utils.d2i(Math.Ceiling(totalRun * 1.0 / separation));
+                long brackets = Utils.d2i(Math.Ceiling(totalRun / separation));
                 StructurePiece.PieceType type = GetSupportAccessoryType(structure.StructureRun);
-                double localSeparation = (endY - startY) * 1.0 / brackets;
+                double localSeparation = (endY - startY) / brackets;
                 for (int i = 0; i <= brackets; i++)
                 {
                     double y = i == brackets ? endY : startY + localSeparation * i;

@@ -109,7 +109,7 @@ namespace Brimeto.faCADes_lib
             long supportSeparation = 600;
             // One short support L every 600 mm, rounded up: a 1300 mm lintel gets ceil(1300 / 600)
             // = 3.
-            SupportLProfiles = Utils.d2i(Math.Ceiling(1d * Length / supportSeparation));
+            SupportLProfiles = Utils.d2i(Math.Ceiling(Length / supportSeparation));
             // The Length entry starts at 0 and is counted only by the anchoring profiles further
             // down. When the two lengths are equal the entry starts at the support count.
             StructureProfileRecount.Add(ProfileCutType.L, new Dictionary<double, long> {

@@ -437,8 +437,8 @@ namespace Brimeto.faCADes_lib
         {
             // Without wind zones, or with no floors defined, the general maximum applies
             // everywhere.
-            bool success = dataModel.UseWindZones && windStressFloors.Count() > 0;
-            if (!success)
+            bool useWindFloors = dataModel.UseWindZones && windStressFloors.Count() > 0;
+            if (!useWindFloors)
                 return dataModel.SystemConfiguration.Variables.General.MaxSupportDistance_mm;
 
             long windFloorHeight = 0;

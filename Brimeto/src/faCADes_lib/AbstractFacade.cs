@@ -645,7 +645,7 @@ namespace Brimeto.faCADes_lib
             {
                 // currentY starts at the second edge. Each later piece spans from the previous
                 // edge reached to y.
-                double previousY = fullRun.CeramicEdgePositions.First(), currentY = fullRun.CeramicEdgePositions.Skip(1).First();
+                double currentY = fullRun.CeramicEdgePositions.Skip(1).First();
                 foreach (double y in fullRun.CeramicEdgePositions)
                 {
                     // The top edge only gets a cut when there is no ceramic above it on the right.

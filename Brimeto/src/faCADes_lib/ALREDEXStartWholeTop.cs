@@ -160,12 +160,12 @@ public class ALREDEXStartWholeTopCompanySettings : GenericCompanySettings
         {
             // The HashSet drops repeated block names, so a class that gives several positions the
             // same block adds one leveller per block, not one per position.
-            foreach (string paso in new HashSet<string> { ClampBlock_Single_Stop_Top, ClampBlock_Single_Stop_Bottom, ClampBlock_Single_Middle })
-                addExtraAccessory(paso, nivelador, 1);
+            foreach (string clampBlock in new HashSet<string> { ClampBlock_Single_Stop_Top, ClampBlock_Single_Stop_Bottom, ClampBlock_Single_Middle })
+                addExtraAccessory(clampBlock, nivelador, 1);
             // Shared clamps serve two panels, so each gets two levellers; same de-duplication as
             // above.
-            foreach (string paso in new HashSet<string> { ClampBlock_Shared_Stop_Top, ClampBlock_Shared_Stop_Bottom, ClampBlock_Shared_Middle })
-                addExtraAccessory(paso, nivelador, 2);
+            foreach (string clampBlock in new HashSet<string> { ClampBlock_Shared_Stop_Top, ClampBlock_Shared_Stop_Bottom, ClampBlock_Shared_Middle })
+                addExtraAccessory(clampBlock, nivelador, 2);
         }
 
         // Anchors are added from the current selections, one per block; Selected is passed on

@@ -214,7 +214,7 @@ namespace faCADes
                     else if (cad.BeamLayerNames.Contains(c.Layer))
                         facade.StructureProfiles.Add(new ProfileRecountItem { ProfileType = cad.BeamTypeFromLayer(c.Layer), Start = p.Points.First(), End = p.Points.Last() });
                     else if (c.Layer == cad.SlabLines.Name) facade.SlabLines.Add(p);
-                    else if (c.Layer == cad.StructureContour.Name) facade.StructureCountourLines.Add(p);
+                    else if (c.Layer == cad.StructureContour.Name) facade.StructureContourLines.Add(p);
                     else if (c.Layer == cad.ProfileCuttingLines.Name) facade.ProfileCuttingLines.Add(p);
                 }
                 foreach (var br in ents.OfType<BlockReference>().Where(e => blocks.Contains(e.Name))) facade.CountAccessory(br.Name, "");

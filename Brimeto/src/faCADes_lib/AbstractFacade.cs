@@ -70,16 +70,16 @@ namespace Brimeto.faCADes_lib
             }
         }
 
-        ObservableCollection<Polygon> _structureCountourLines = new ObservableCollection<Polygon>();
-        public ObservableCollection<Polygon> StructureCountourLines
+        ObservableCollection<Polygon> _structureContourLines = new ObservableCollection<Polygon>();
+        public ObservableCollection<Polygon> StructureContourLines
         {
-            get { return _structureCountourLines; }
+            get { return _structureContourLines; }
             private set
             {
-                if (Equals(_structureCountourLines, value))
+                if (Equals(_structureContourLines, value))
                     return;
-                _structureCountourLines = value;
-                OnPropertyChanged(Property.StructureCountourLines);
+                _structureContourLines = value;
+                OnPropertyChanged(Property.StructureContourLines);
             }
         }
 
@@ -273,7 +273,7 @@ namespace Brimeto.faCADes_lib
         {
             ClipperOffset co = new ClipperOffset();
             long offset = Polygon.ClipperScalingFactor * unscaledOffset;
-            foreach (List<IntPoint> c in StructureCountourLines.Select((pl) => pl.ToScaledClipper())) co.AddPath(c, JoinType.jtSquare, EndType.etClosedPolygon);
+            foreach (List<IntPoint> c in StructureContourLines.Select((pl) => pl.ToScaledClipper())) co.AddPath(c, JoinType.jtSquare, EndType.etClosedPolygon);
             List<List<IntPoint>> solution = [];
             co.Execute(ref solution, offset);
             return solution;
@@ -393,7 +393,7 @@ namespace Brimeto.faCADes_lib
         }
         private protected SortedSet<double> GetStructureLimitsAtX(double x)
         {
-            return GetXIntersections(x, StructureCountourLines);
+            return GetXIntersections(x, StructureContourLines);
         }
         private protected SortedSet<double> GetProfileCuttingsAtX(DataModel dataModel, double x)
         {

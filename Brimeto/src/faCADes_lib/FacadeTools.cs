@@ -80,7 +80,7 @@ internal static class Property
     internal static readonly PropertyChangedEventArgs Contour = new(nameof(Contour)), DefinitionLines = new(nameof(DefinitionLines)), DraftCount = new(nameof(DraftCount)),
         Holes = new(nameof(Holes)), HorizontalStructure = new(nameof(HorizontalStructure)), JambSettings = new(nameof(JambSettings)), Jambs = new(nameof(Jambs)),
         Lintels = new(nameof(Lintels)), PaperOrientation = new(nameof(PaperOrientation)), PaperSize = new(nameof(PaperSize)), ProfileCuttingLines = new(nameof(ProfileCuttingLines)),
-        Scale = new(nameof(Scale)), SlabLines = new(nameof(SlabLines)), StructureCountourLines = new(nameof(StructureCountourLines)), VerticalStructure = new(nameof(VerticalStructure));
+        Scale = new(nameof(Scale)), SlabLines = new(nameof(SlabLines)), StructureContourLines = new(nameof(StructureContourLines)), VerticalStructure = new(nameof(VerticalStructure));
 }
 
 /// <summary>Cached change arguments, one per property name, for HoleCovering.</summary>

@@ -475,7 +475,7 @@ namespace Brimeto.faCADes_lib
 				bool collinearRun = false;
 
 				//For each point of the structure border in both axis, compute the distance and return the line that falls out the less in regards of the center of our line
-				foreach (Polygon structure in StructureCountourLines)
+				foreach (Polygon structure in StructureContourLines)
 				{
 					Point previousPoint = structure.Points.Last();
 					foreach (Point currentPoint in structure.Points)

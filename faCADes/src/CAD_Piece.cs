@@ -77,53 +77,53 @@ namespace faCADes {
                         systemConfiguration.Variables.AutoCAD.PiecesHatch)
                 };
                 foreach (var tpl in hatches) {
-                    var (forPatternName, forLayer) = tpl;
-                    var isSolid = forPatternName == CAD_Utils.HatchSolid;
+                    var (patternName, layer) = tpl;
+                    var isSolid = patternName == CAD_Utils.HatchSolid;
                     // A whole piece that is not clipped gets only the solid hatch; the diagonal
                     // cut hatch marks pieces that were cut or clipped.
                     if (!isSolid && piece.IsWhole && !piece.IsClipped)
                         continue;
 
-                    var solid = new Hatch {
+                    var hatch = new Hatch {
                         Normal = new Autodesk.AutoCAD.Geometry.Vector3d(
                             0.0,
                             0.0,
                             1.0),
                         Elevation = 0.0
                     };
-                    solid.SetDatabaseDefaults();
-                    solid.SetHatchPattern(
+                    hatch.SetDatabaseDefaults();
+                    hatch.SetHatchPattern(
                         HatchPatternType.PreDefined,
-                        forPatternName);
-                    solid.PatternAngle = 0.0;
-                    solid.PatternScale = 10.0;
+                        patternName);
+                    hatch.PatternAngle = 0.0;
+                    hatch.PatternScale = 10.0;
                     // Throws if the configured hatch layer does not exist in the layer table.
-                    var solidLayer = (LayerTableRecord) acTrans.GetObject(
-                        acLyrTbl[forLayer.Name],
+                    var hatchLayer = (LayerTableRecord) acTrans.GetObject(
+                        acLyrTbl[layer.Name],
                         OpenMode.ForRead);
-                    solid.LayerId = solidLayer.Id;
+                    hatch.LayerId = hatchLayer.Id;
                     // The solid hatch takes the configured colour index, and GetPieceColour reads
                     // a piece's colour back from that non-ByLayer colour. The cut hatch follows
                     // its layer.
-                    if (isSolid) solid.ColorIndex = systemConfiguration.Variables.General.Color;
-                    else solid.Color = CAD_Utils.ColorByLayer;
-                    solid.SetHatchPattern(
+                    if (isSolid) hatch.ColorIndex = systemConfiguration.Variables.General.Color;
+                    else hatch.Color = CAD_Utils.ColorByLayer;
+                    hatch.SetHatchPattern(
                         HatchPatternType.PreDefined,
-                        forPatternName);
+                        patternName);
                     // The hatch has to be in the database before Associative is set and the loop
                     // is appended, since an associative loop links to database objects.
-                    model.AppendEntity(solid);
+                    model.AppendEntity(hatch);
                     acTrans.AddNewlyCreatedDBObject(
-                        solid,
+                        hatch,
                         true);
-                    result.Add(solid.ObjectId);
-                    solid.Associative = true;
-                    solid.AppendLoop(
+                    result.Add(hatch.ObjectId);
+                    hatch.Associative = true;
+                    hatch.AppendLoop(
                         HatchLoopTypes.Default,
                         new ObjectIdCollection(new[] {
                             outPoly.ObjectId
                         }));
-                    solid.EvaluateHatch(true);
+                    hatch.EvaluateHatch(true);
                 }
             }
 

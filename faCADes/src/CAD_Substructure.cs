@@ -116,9 +116,9 @@ namespace faCADes {
             }
 
             var extents = new Extents3d();
-            // i is the running Y of the current row. It decreases by rowHeight for each bar and by
+            // rowY is the running Y of the current row. It decreases by rowHeight for each bar and by
             // a further 800 between profile groups.
-            var i = 0L;
+            var rowY = 0L;
             var lineWidth = 50L;
             var cutLineLength = 75L;
             var textHeight = 50L;
@@ -140,7 +140,7 @@ namespace faCADes {
                 // bar's FullLength, plus 20 gaps (1200 units).
                 tb.Position = new Point3d(
                     kv.Value.First().FullLength + verticalOffset * 20,
-                    i + rowHeight * 2.5,
+                    rowY + rowHeight * 2.5,
                     0);
                 tb.InsertRows(
                     rowPos++,
@@ -180,10 +180,10 @@ namespace faCADes {
                     Brimeto.faCADes_lib.View.Texts.FactoryProfileUsePercentage);
 
                 foreach (var sp in kv.Value) {
-                    var xz = 0.0;
+                    var startX = 0.0;
                     var textPosition = new Point3d(
-                        xz - verticalOffset,
-                        i,
+                        startX - verticalOffset,
+                        rowY,
                         0);
                     CAD_Utils.InsertText(
                         acTrans,
@@ -197,22 +197,22 @@ namespace faCADes {
                         75);
                     long p = 0;
                     var nextLinePosition = new Point3d(
-                        xz,
-                        i,
+                        startX,
+                        rowY,
                         0);
-                    var firstItem = false;
-                    var nextCutLinePoint = CAD_GUI.layerZeroName;
-                    // firstItem is false only for the first sub-profile. Every later piece is
+                    var afterFirstItem = false;
+                    var itemLayer = CAD_GUI.layerZeroName;
+                    // afterFirstItem is false only for the first sub-profile. Every later piece is
                     // shifted right by LossOnCut, leaving a gap for the saw kerf, and a cut mark
                     // is drawn in that gap.
                     foreach (var item in sp.SubProfiles) {
-                        nextCutLinePoint = dataModel.SystemConfiguration.Variables.AutoCAD
+                        itemLayer = dataModel.SystemConfiguration.Variables.AutoCAD
                             .GetBeamTextLayer(item.ProfileType).Name;
                         var label = $"{sp}-{++p}";
                         var length = item.Length;
                         var halfLength = length / 2;
                         var prevLinePosition = nextLinePosition;
-                        if (firstItem) {
+                        if (afterFirstItem) {
                             //cut
                             nextLinePosition += new Vector3d(
                                 sp.LossOnCut,
@@ -222,7 +222,7 @@ namespace faCADes {
 
                         textPosition = new Point3d(
                             nextLinePosition.X + halfLength,
-                            i + verticalOffset,
+                            rowY + verticalOffset,
                             0);
                         CAD_Utils.InsertText(
                             acTrans,
@@ -233,7 +233,7 @@ namespace faCADes {
                                 verticalOffset,
                                 0),
                             textStyleId,
-                            nextCutLinePoint,
+                            itemLayer,
                             AttachmentPoint.BottomMid,
                             0d,
                             textHeight);
@@ -243,7 +243,7 @@ namespace faCADes {
                             $"({Utils.d2i(length)})",
                             textPosition,
                             textStyleId,
-                            nextCutLinePoint,
+                            itemLayer,
                             AttachmentPoint.BottomMid,
                             0d,
                             textHeight);
@@ -255,10 +255,10 @@ namespace faCADes {
                             btr,
                             nextLinePosition,
                             myEndPoint,
-                            nextCutLinePoint,
+                            itemLayer,
                             lineWidth);
-                        if (firstItem) DrawCutLine(btr, prevLinePosition, sp.LossOnCut);
-                        firstItem = true;
+                        if (afterFirstItem) DrawCutLine(btr, prevLinePosition, sp.LossOnCut);
+                        afterFirstItem = true;
                         nextLinePosition = myEndPoint;
                     }
 
@@ -280,12 +280,12 @@ namespace faCADes {
                             nextLinePosition,
                             new Point3d(
                                 sp.FullLength,
-                                i,
+                                rowY,
                                 0),
                             CAD_GUI.layerZeroName);
                     }
 
-                    i = i - rowHeight;
+                    rowY = rowY - rowHeight;
                     InsertTableRow(
                         sp.ToString(),
                         Math.Round(
@@ -324,25 +324,25 @@ namespace faCADes {
                     tb,
                     true);
                 extents.AddExtents(tb.GeometricExtents);
-                i = i - 800;
+                rowY = rowY - 800;
             }
 
             #region internal functions
             // The cut mark is a vertical line as wide as the kerf, centred in the gap, extending
             // cutLineLength above and below the bar.
-            Polyline2d DrawCutLine(BlockTableRecord bl, Point3d p, double c) {
+            Polyline2d DrawCutLine(BlockTableRecord bl, Point3d p, double lossOnCut) {
                 return DrawLine(
                     bl,
                     p + new Vector3d(
-                        c / 2,
+                        lossOnCut / 2,
                         -cutLineLength,
                         0),
                     p + new Vector3d(
-                        c / 2,
+                        lossOnCut / 2,
                         cutLineLength,
                         0),
                     layer : CAD_GUI.layerZeroName,
-                    width : c);
+                    width : lossOnCut);
             }
 
             // This writes a row at rowPos and advances rowPos. Without cut loss, waste moves from

@@ -303,11 +303,11 @@ namespace faCADes {
 
 
                 var sum = kv.Value.Select(sp => sp.PlacedLength).Sum();
-                var wasteTotal = kv.Value.Select(sp => sp.FullLength).Sum();
-                // This is the used percentage of stock, despite the name, counted as the rows
-                // count it: all but the leftover lengths. It assumes the total length is non-zero.
-                var totalWastePer = decimal.Round(
-                    new decimal(100 * (1 - kv.Value.Select(sp => sp.AvailableLength).Sum() / wasteTotal)),
+                var fullLengthTotal = kv.Value.Select(sp => sp.FullLength).Sum();
+                // This is the used percentage of stock, counted as the rows count it: all but the
+                // leftover lengths. It assumes the total length is non-zero.
+                var totalUsedPercentage = decimal.Round(
+                    new decimal(100 * (1 - kv.Value.Select(sp => sp.AvailableLength).Sum() / fullLengthTotal)),
                     2).ToString();
                 InsertTableRow(
                     Brimeto.faCADes_lib.View.Texts.Total
@@ -318,7 +318,7 @@ namespace faCADes {
                     kv.Value.Select(sp => sp.TotalCuts).Sum().ToString(),
                     Math.Round(kv.Value.Select(sp => sp.TotalLossOnCut).Sum()).ToString(),
                     Math.Round(kv.Value.Select(sp => sp.AvailableLength).Sum()).ToString(),
-                    totalWastePer);
+                    totalUsedPercentage);
                 btr.AppendEntity(tb);
                 acTrans.AddNewlyCreatedDBObject(
                     tb,
@@ -345,14 +345,14 @@ namespace faCADes {
                     width : lossOnCut);
             }
 
-            // This writes a row at rowPos and advances rowPos. Without cut loss, waste moves from
-            // columns 4–5 to columns 2–3, and the cut arguments are ignored.
+            // This writes a row at rowPos and advances rowPos. Without cut loss, the waste and use
+            // columns move from 4–5 to 2–3, and the cut arguments are ignored.
             int InsertTableRow(string id = "",
                 string usedL = "",
                 string cutCount = "",
                 string cutL = "",
                 string wasteL = "",
-                string waste = "") {
+                string usedPercentage = "") {
                 tb.InsertRows(
                     rowPos,
                     rowHeight,
@@ -367,7 +367,7 @@ namespace faCADes {
                 }
 
                 tb.Cells[rowPos, 2 + offset].TextString = wasteL;
-                tb.Cells[rowPos, 3 + offset].TextString = waste;
+                tb.Cells[rowPos, 3 + offset].TextString = usedPercentage;
 
                 //Set the height and alignment
                 for (var x = 0; x < 4 + offset; x++) {

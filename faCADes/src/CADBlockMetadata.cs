@@ -8,8 +8,7 @@ namespace faCADes {
             // The offset is scaled first by the metadata scale and then by the caller's scale,
             // then rotated about Z by the sum of both rotations.
             var v = new Vector3d(DeltaX * ScaleX * sp.X, DeltaY * ScaleY * sp.Y, DeltaZ * ScaleZ * sp.Z);
-            var r = v.RotateBy(Rotation + rotation, new Vector3d(0, 0, 1));
-            return r;
+            return v.RotateBy(Rotation + rotation, new Vector3d(0, 0, 1));
         }
 
         public Scale3d GetScaleFactors(Scale3d? scale3d) {

@@ -410,9 +410,7 @@ namespace faCADes {
             }
             #endregion
 
-            var result =
-                new Tuple<BlockTableRecord, Extents3d>(btr, extents);
-            return result;
+            return new Tuple<BlockTableRecord, Extents3d>(btr, extents);
         }
         #endregion
     }

@@ -4,16 +4,16 @@ namespace faCADes {
     public class CADBlockMetadata {
         public Vector3d GetPosition3d(Scale3d? scale3d = null, double rotation = 0) {
             // A null scale means unit scale.
-            var sp = scale3d ?? new Scale3d(1);
+            var scale = scale3d ?? new Scale3d(1);
             // The offset is scaled first by the metadata scale and then by the caller's scale,
             // then rotated about Z by the sum of both rotations.
-            var v = new Vector3d(DeltaX * ScaleX * sp.X, DeltaY * ScaleY * sp.Y, DeltaZ * ScaleZ * sp.Z);
+            var v = new Vector3d(DeltaX * ScaleX * scale.X, DeltaY * ScaleY * scale.Y, DeltaZ * ScaleZ * scale.Z);
             return v.RotateBy(Rotation + rotation, new Vector3d(0, 0, 1));
         }
 
         public Scale3d GetScaleFactors(Scale3d? scale3d) {
-            var sp = scale3d ?? new Scale3d(1);
-            return sp * new Scale3d(ScaleX, ScaleY, ScaleZ);
+            var scale = scale3d ?? new Scale3d(1);
+            return scale * new Scale3d(ScaleX, ScaleY, ScaleZ);
         }
 
 

@@ -60,14 +60,14 @@ namespace faCADes
                 }
                 // The record is reopened by name so existing and new layers get the same settings
                 // below.
-                var lt = acTrans.GetObject(acLyrTbl[layer.Name], OpenMode.ForWrite) as LayerTableRecord;
-                lt.IsOff = layer.IsOff;
-                lt.IsPlottable = layer.IsPlottable;
-                lt.Transparency = new Transparency(layer.TransparencyAlpha);
+                var ltr = acTrans.GetObject(acLyrTbl[layer.Name], OpenMode.ForWrite) as LayerTableRecord;
+                ltr.IsOff = layer.IsOff;
+                ltr.IsPlottable = layer.IsPlottable;
+                ltr.Transparency = new Transparency(layer.TransparencyAlpha);
                 // A frozen layer is thawed here so the transparency change above takes effect; it
                 // also ends up unlocked in every case.
-                if (lt.IsFrozen) lt.IsFrozen = false; // Otherwise, we couldn't change the transparency
-                lt.IsLocked = false;
+                if (ltr.IsFrozen) ltr.IsFrozen = false; // Otherwise, we couldn't change the transparency
+                ltr.IsLocked = false;
 
                 acTrans.Commit();
             }
@@ -77,9 +77,9 @@ namespace faCADes
         {
             using (Transaction acTrans = acDb.TransactionManager.StartTransaction())
             {
-                // Assumes layerId points to a LayerTableRecord; any other id leaves lt null.
-                var lt = acTrans.GetObject(layerId, OpenMode.ForWrite) as LayerTableRecord;
-                lt.IsLocked = false;
+                // Assumes layerId points to a LayerTableRecord; any other id leaves ltr null.
+                var ltr = acTrans.GetObject(layerId, OpenMode.ForWrite) as LayerTableRecord;
+                ltr.IsLocked = false;
                 acTrans.Commit();
             }
         }
@@ -326,20 +326,20 @@ namespace faCADes
             return extents;
         }
 
-        internal static BlockReference FixNewBlock(Transaction acTrans, BlockTableRecord parent, string blockName, ObjectId layerId, Point3d point3d, double rotation, Scale3d? scale3d, BlockReference o, Dictionary<string, string> attrs = null, Dictionary<string, object> dynamicAttrs = null, ObjectIdCollection attrDefObjIds = null)
+        internal static BlockReference FixNewBlock(Transaction acTrans, BlockTableRecord parent, string blockName, ObjectId layerId, Point3d point3d, double rotation, Scale3d? scale3d, BlockReference acBlkRef, Dictionary<string, string> attrs = null, Dictionary<string, object> dynamicAttrs = null, ObjectIdCollection attrDefObjIds = null)
         {
-            parent.AppendEntity(o);
-            acTrans.AddNewlyCreatedDBObject(o, true);
+            parent.AppendEntity(acBlkRef);
+            acTrans.AddNewlyCreatedDBObject(acBlkRef, true);
             // Throws if the block was not registered through RegisterBlock first, since the
             // metadata lookup has no fallback.
             CADBlockMetadata bmd = BlockMetadata[blockName];
             // We don't set color, as we want flexibility for the user (but maybe not for block that differentiate NTC from THR) :(
-            o.LayerId = layerId;
+            acBlkRef.LayerId = layerId;
             // Rotation, position and scale from the metadata are offsets added on top of the
             // requested values.
-            o.Rotation = rotation + bmd.GetRotation();
-            o.Position = point3d + bmd.GetPosition3d(scale3d, rotation);
-            o.ScaleFactors = bmd.GetScaleFactors(scale3d);
+            acBlkRef.Rotation = rotation + bmd.GetRotation();
+            acBlkRef.Position = point3d + bmd.GetPosition3d(scale3d, rotation);
+            acBlkRef.ScaleFactors = bmd.GetScaleFactors(scale3d);
 
             // Apply block table record attribute definitions to this instance
             // Default scale of 1 is assumed down the line, unless instructed otherwise
@@ -349,7 +349,7 @@ namespace faCADes
             {
                 // When the caller passes no ids, they are read from the block definition; passing
                 // them avoids rescanning the definition for many insertions.
-                attrDefObjIds = GetBlockAttributeDefinitionIds(acTrans, o.BlockTableRecord);
+                attrDefObjIds = GetBlockAttributeDefinitionIds(acTrans, acBlkRef.BlockTableRecord);
             }
             foreach (ObjectId id in attrDefObjIds)
             {
@@ -359,9 +359,9 @@ namespace faCADes
                 AttributeReference attRef = new AttributeReference();
                 // Uses the block transform after position, rotation and scale are set, so the
                 // attributes land correctly.
-                attRef.SetAttributeFromBlock(attDef, o.BlockTransform);
+                attRef.SetAttributeFromBlock(attDef, acBlkRef.BlockTransform);
 
-                o.AttributeCollection.AppendAttribute(attRef);
+                acBlkRef.AttributeCollection.AppendAttribute(attRef);
                 acTrans.AddNewlyCreatedDBObject(attRef, true);
 
                 // Handle specific attribute values
@@ -371,7 +371,7 @@ namespace faCADes
             // Handle dynamic elements
             if (dynamicAttrs != null && dynamicAttrs.Count > 0)
             {
-                DynamicBlockReferencePropertyCollection dbrProps = o.DynamicBlockReferencePropertyCollection;
+                DynamicBlockReferencePropertyCollection dbrProps = acBlkRef.DynamicBlockReferencePropertyCollection;
                 foreach (DynamicBlockReferenceProperty prop in dbrProps)
                 {
                     // Dynamic properties not named in dynamicAttrs keep their current values, and
@@ -379,8 +379,8 @@ namespace faCADes
                     if (dynamicAttrs.ContainsKey(prop.PropertyName)) prop.Value = dynamicAttrs[prop.PropertyName];
                 }
             }
-            o.RecordGraphicsModified(true);
-            return o;
+            acBlkRef.RecordGraphicsModified(true);
+            return acBlkRef;
         }
 
         internal static Point2dCollection PolyTo2DCollection(Polygon polygon, Point origin)

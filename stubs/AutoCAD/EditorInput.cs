@@ -30,6 +30,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
         /// <summary>Nothing is picked before a command here, so the prompt is answered as a user typing ALL: all that the filter passes.</summary>
         public PromptSelectionResult GetSelection(SelectionFilter filter) => SelectAll(filter);
+        public PromptSelectionResult GetSelection() => GetSelection(null);
 
         public PromptSelectionResult SelectAll(SelectionFilter filter) => Select(filter, e => true);
 

@@ -321,11 +321,11 @@ namespace Brimeto.faCADes_lib
                 AddExtraAccessory(this.ClampBlock_Shared_Stop_Bottom, dataModel.ListingSettingsContainer.GetVariant(variant).Clamp_Screws.Selected, 1);
             // When clamps can be shared horizontally, each single clamp takes 2 screws; otherwise
             // it takes 1.
-            int singleClampCount = dataModel.SystemConfiguration.Variables.General.CanShareClampsHorizontally ? 2 : 1;
-            AddExtraAccessory(this.ClampBlock_Single_Middle, dataModel.ListingSettingsContainer.GetVariant(variant).Clamp_Screws.Selected, singleClampCount);
-            AddExtraAccessory(this.ClampBlock_Single_Stop_Top, dataModel.ListingSettingsContainer.GetVariant(variant).Clamp_Screws.Selected, singleClampCount);
+            int singleClampScrewCount = dataModel.SystemConfiguration.Variables.General.CanShareClampsHorizontally ? 2 : 1;
+            AddExtraAccessory(this.ClampBlock_Single_Middle, dataModel.ListingSettingsContainer.GetVariant(variant).Clamp_Screws.Selected, singleClampScrewCount);
+            AddExtraAccessory(this.ClampBlock_Single_Stop_Top, dataModel.ListingSettingsContainer.GetVariant(variant).Clamp_Screws.Selected, singleClampScrewCount);
             if (this.ClampBlock_Single_Stop_Top != this.ClampBlock_Single_Stop_Bottom)
-                AddExtraAccessory(this.ClampBlock_Single_Stop_Bottom, dataModel.ListingSettingsContainer.GetVariant(variant).Clamp_Screws.Selected, singleClampCount);
+                AddExtraAccessory(this.ClampBlock_Single_Stop_Bottom, dataModel.ListingSettingsContainer.GetVariant(variant).Clamp_Screws.Selected, singleClampScrewCount);
             #endregion
             #region Union elements
             // The union element lists slab bracket screws (2), its own anchors (2) and its own

@@ -206,28 +206,28 @@ namespace Brimeto.faCADes_lib
 
             // The match is made on the main variant only, with a case-insensitive substring test,
             // and the first match wins.
-            var setup_standard = dataModel.ListingSettingsContainer.MainVariant.AllAccessories.FirstOrDefault(a => a.Description.ToUpperInvariant().Contains("SIKATACK"));
-            if (setup_standard != null)
+            var adhesive = dataModel.ListingSettingsContainer.MainVariant.AllAccessories.FirstOrDefault(a => a.Description.ToUpperInvariant().Contains("SIKATACK"));
+            if (adhesive != null)
             {
-                double total_mid = 0;
+                double total_length = 0;
                 foreach (var it in profileRecount)
                 {
 
                     // L profiles count double and all other cut types single.
-                    var flags = (it.Key == ProfileCutType.L) ? 2 : 1;
+                    var factor = (it.Key == ProfileCutType.L) ? 2 : 1;
 
                     // Each entry maps a cut length to its count; e.g. L lengths {3000: 4} plus T
                     // lengths {2500: 2} give 2*12000 + 5000 = 29000.
-                    total_mid += flags * (it.Value.Select(it => it.Key * it.Value).Sum());
+                    total_length += factor * (it.Value.Select(it => it.Key * it.Value).Sum());
                 }
                 // Each adhesive unit is taken to cover this length; with 29000 from the example
                 // above, Ceiling(29000 / 15000) gives 2 units.
                 var row_length = 15000.0;
 
-                var total_count = (long)Math.Ceiling(total_mid / row_length);
+                var total_count = (long)Math.Ceiling(total_length / row_length);
 
                 if (total_count > 0)
-                    lst.Add(new Tuple<ListingAccessory, long>(setup_standard, total_count));
+                    lst.Add(new Tuple<ListingAccessory, long>(adhesive, total_count));
 
             }
 

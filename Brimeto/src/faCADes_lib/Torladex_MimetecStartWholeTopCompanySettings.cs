@@ -144,9 +144,7 @@ public override bool SupportsProfileCuttingLines => true;
     public override ListingAccessoryCandidates Clamp_Single_Stop_Bottom(SystemConfiguration system,
                                                                 ListingVariantSettings ls)
     {
-      var clamps = ls.ByType(AccessoryTypes.Clamp);
-      // Bottom stops reuse the top stop candidates; the clamps variable above is not used in the
-      // result.
+      // Bottom stops reuse the top stop candidates.
       return new ListingAccessoryCandidates(ls.Clamp_Single_Stop_Top.AllCandidates);
     }
 
@@ -174,9 +172,7 @@ public override bool SupportsProfileCuttingLines => true;
                                                                                         string variant)
     {
       // This system adds no extra accessories; an empty dictionary is returned, never null.
-      var res = new Dictionary<string, List<Tuple<ListingAccessory, long>>>();
-
-      return res;
+      return new Dictionary<string, List<Tuple<ListingAccessory, long>>>();
     }
 
 

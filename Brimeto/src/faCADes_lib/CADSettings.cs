@@ -249,7 +249,7 @@ namespace Brimeto.faCADes_lib
         {
             // The same reference-based Union removes a layer only when the same object appears
             // twice, not when two layers share a name.
-            var layers = new List<Layer>() { SingleMiddle_Clamps, SharedMiddle_Clamps, SingleStopBottom_Clamps, SingleStopTop_Clamps, SharedStopBottom_Clamps, SharedStopTop_Clamps, StructureIssues, StructureSlabFixPoints, StructureWallFixPoints, StructureSupportPoints, StructureProfileUnions, StructureContour, SlabLines }.Union(this.AllBeamLayers()); ;
+            var layers = new List<Layer>() { SingleMiddle_Clamps, SharedMiddle_Clamps, SingleStopBottom_Clamps, SingleStopTop_Clamps, SharedStopBottom_Clamps, SharedStopTop_Clamps, StructureIssues, StructureSlabFixPoints, StructureWallFixPoints, StructureSupportPoints, StructureProfileUnions, StructureContour, SlabLines }.Union(this.AllBeamLayers());
             if (dataModel.SystemConfiguration.CompanySettings.SupportsProfileCuttingLines)
             {
                 // The profile cutting lines layer is managed only when the company settings
@@ -268,8 +268,7 @@ namespace Brimeto.faCADes_lib
         {
             // StructureContour and SlabLines are left out, so cleaning does not touch the building
             // contour or the slabs.
-            var layers = new List<Layer>() { this.Config, this.SingleMiddle_Clamps, this.SharedMiddle_Clamps, this.SingleStopBottom_Clamps, this.SingleStopTop_Clamps, this.SharedStopBottom_Clamps, this.SharedStopTop_Clamps, this.StructureIssues, this.StructureSlabFixPoints, this.StructureWallFixPoints, this.StructureSupportPoints, this.StructureProfileUnions }.Union(this.AllBeamLayers());
-            return layers;
+            return new List<Layer>() { this.Config, this.SingleMiddle_Clamps, this.SharedMiddle_Clamps, this.SingleStopBottom_Clamps, this.SingleStopTop_Clamps, this.SharedStopBottom_Clamps, this.SharedStopTop_Clamps, this.StructureIssues, this.StructureSlabFixPoints, this.StructureWallFixPoints, this.StructureSupportPoints, this.StructureProfileUnions }.Union(this.AllBeamLayers());
         }
 
         /// <summary>
@@ -341,8 +340,7 @@ namespace Brimeto.faCADes_lib
             var deserializer = new DeserializerBuilder()
                 .WithNamingConvention(UnderscoredNamingConvention.Instance)
                 .Build();
-            var rc = deserializer.Deserialize<CADSettings>(yamlStream);
-            return rc;
+            return deserializer.Deserialize<CADSettings>(yamlStream);
         }
 
         /// <summary>

@@ -37,8 +37,7 @@ namespace Brimeto.faCADes_lib
                 .Build();
             // An empty YAML document yields null rather than an object filled with defaults, so
             // callers should check the result.
-            var var = deserializer.Deserialize<SystemVariables>(yamlStream);
-            return var;
+            return deserializer.Deserialize<SystemVariables>(yamlStream);
         }
 
         /// <summary>

@@ -49,9 +49,9 @@ namespace Brimeto.faCADes_lib
         public ProfileCutType BeamTypeFromLayer(string layerName)
         {
             // The comparison ignores case; the first matching entry in dictionary order wins.
-            foreach (var blk in this.BeamLayers)
+            foreach (var beamLayer in this.BeamLayers)
             {
-                if (blk.Value.Name.ToUpperInvariant() == layerName.ToUpperInvariant()) return blk.Key;
+                if (beamLayer.Value.Name.ToUpperInvariant() == layerName.ToUpperInvariant()) return beamLayer.Key;
             }
             // An unknown layer name maps to L and is not reported as an error.
             return ProfileCutType.L;

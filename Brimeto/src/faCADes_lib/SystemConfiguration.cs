@@ -286,7 +286,7 @@ namespace Brimeto.faCADes_lib
             // Only concrete types from this assembly that can be assigned to parentType are
             // considered.
             var cachedTypes = GetAllTypeCandidates(parentType).ToArray();
-            Type instance = null;
+            Type companyType = null;
             var candidateNames = new List<string>();
             // Candidates go from most to least specific: AppConfig+strategy+system,
             // AppConfig+system, AppConfig+strategy, AppConfig, then the Generic forms.
@@ -310,21 +310,21 @@ namespace Brimeto.faCADes_lib
                 // The match is on the end of the full type name after a dot, so namespaces are
                 // ignored; if two namespaces hold the same name, the first one in assembly order
                 // wins.
-                instance = cachedTypes.Where(t => t.FullName.EndsWith("." + candidateName)).FirstOrDefault();
-                if (instance != null)
+                companyType = cachedTypes.Where(t => t.FullName.EndsWith("." + candidateName)).FirstOrDefault();
+                if (companyType != null)
                 {
                     break;
                 }
             }
-            if (instance == null)
+            if (companyType == null)
             {
                 // When no candidate matches, defaultType is used, or parentType if no default was
                 // given. That fallback can be abstract, and Activator would then throw.
                 if (defaultType == null) defaultType = parentType;
-                instance = defaultType;
+                companyType = defaultType;
             }
 
-            return instance;
+            return companyType;
         }
 
         /// <summary>
@@ -333,8 +333,8 @@ namespace Brimeto.faCADes_lib
         /// <returns>List of Types</returns>
         internal static IEnumerable<Type> GetAllTypeCandidates(Type parentType)
         {
-            var callingAssembly = Assembly.GetExecutingAssembly();
-            return GetTypes(callingAssembly).Where(t => t != null && !t.IsAbstract && parentType.IsAssignableFrom(t));
+            var executingAssembly = Assembly.GetExecutingAssembly();
+            return GetTypes(executingAssembly).Where(t => t != null && !t.IsAbstract && parentType.IsAssignableFrom(t));
         }
 
         internal static IEnumerable<Type> GetTypes(Assembly assembly)

@@ -12,22 +12,22 @@ public class ListingAccessory
     public ListingAccessory(string l)
     {
         var tokenizer = Tokenizer.Create(l);
-        Section = tokenizer.Current();
-        Description = tokenizer.Current();
-        Brand = tokenizer.Current();
-        AccessoryType = tokenizer.Current();
-        AccessorySubtype = tokenizer.Current();
-        Code = tokenizer.Current();
-        Dimension = tokenizer.Current();
-        Material = tokenizer.Current();
-        Finish = tokenizer.Current();
-        Note = tokenizer.Current();
-        ClientCode = tokenizer.Current();
-        Gama = tokenizer.Current();
-        Units = tokenizer.Current();
+        Section = tokenizer.Next();
+        Description = tokenizer.Next();
+        Brand = tokenizer.Next();
+        AccessoryType = tokenizer.Next();
+        AccessorySubtype = tokenizer.Next();
+        Code = tokenizer.Next();
+        Dimension = tokenizer.Next();
+        Material = tokenizer.Next();
+        Finish = tokenizer.Next();
+        Note = tokenizer.Next();
+        ClientCode = tokenizer.Next();
+        Gama = tokenizer.Next();
+        Units = tokenizer.Next();
         // Price is the fourteenth column, rounded to two decimals, e.g. "12.345" gives 12.34 under
         // banker's rounding; unparsable text gives 0.
-        Price = tokenizer.CurrentDecimal(2);
+        Price = tokenizer.NextDecimal(2);
     }
 
     public string Section { get; set; }
@@ -83,20 +83,20 @@ public class ListingAccessory
             return new Tokenizer { ps = s.Split(['\t']), pos = 0 };
         }
 
-        public string Current()
+        public string Next()
         {
             // Advances only while columns remain, so every later read past the end also returns an
             // empty string.
             return pos < ps.Length ? ps[pos++] : "";
         }
 
-        public decimal CurrentDecimal(int decimalPlaces)
+        public decimal NextDecimal(int decimalPlaces)
         {
             try
             {
                 // Convert.ToDecimal parses with the current culture, so the decimal separator in
                 // the file must match it; an empty column throws and falls to the catch.
-                return decimal.Round(Convert.ToDecimal(Current()), decimalPlaces);
+                return decimal.Round(Convert.ToDecimal(Next()), decimalPlaces);
             }
             catch
             {

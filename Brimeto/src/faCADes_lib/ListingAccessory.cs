@@ -100,7 +100,7 @@ public class ListingAccessory
             }
             catch
             {
-                return decimal.Round(new decimal(0), 2);
+                return decimal.Round(new decimal(0), decimalPlaces);
             }
         }
     }

@@ -207,9 +207,9 @@ namespace Brimeto.faCADes_lib
                 HashSet<string> systemNames = new HashSet<string>();
                 foreach (KeyValuePair<string, string> item in customdirs.Concat(downloaddirs))
                 {
-                    string d1 = item.Value;
+                    string systemDir = item.Value;
                     string systemName = item.Key;
-                    if (!Directory.Exists(d1)) continue;
+                    if (!Directory.Exists(systemDir)) continue;
                     try
                     {
                         // A second directory with an already seen name is skipped; because custom
@@ -219,19 +219,19 @@ namespace Brimeto.faCADes_lib
                             Logger.Debug("Custom system for {SystemConfiguration} detected. Skipping remote configuration.", systemName);
                             continue;
                         }
-                        if (force_update || !CachedConfigurations.ContainsKey(d1))
+                        if (force_update || !CachedConfigurations.ContainsKey(systemDir))
                         {
-                            CachedConfigurations[d1] = SystemConfiguration.ReadSystemDirectory(d1);
+                            CachedConfigurations[systemDir] = SystemConfiguration.ReadSystemDirectory(systemDir);
                             // If the current selection was just re-read, point oldconfig at the
                             // new instance so the Contains check below still finds it.
-                            if (oldconfig?.FullName == systemName) oldconfig = CachedConfigurations[d1];
+                            if (oldconfig?.FullName == systemName) oldconfig = CachedConfigurations[systemDir];
                         }
                         systemNames.Add(systemName);
-                        sl.Add(CachedConfigurations[d1]);
+                        sl.Add(CachedConfigurations[systemDir]);
                     }
                     catch (Exception ex)
                     {
-                        Logger.Error(ex, "Could not read system: " + d1);
+                        Logger.Error(ex, "Could not read system: " + systemDir);
                         continue;
                     }
                 }

@@ -676,10 +676,10 @@ namespace Brimeto.faCADes_lib
             byte[] templateBytes = File.ReadAllBytes(templatePath);
             // The template bytes are copied into an expandable MemoryStream, because OpenXml needs
             // a writable, resizable stream to edit the package.
-            using (var _stream = new MemoryStream())
+            using (var stream = new MemoryStream())
             {
-                _stream.Write(templateBytes, 0, templateBytes.Length);
-                using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(_stream, true))
+                stream.Write(templateBytes, 0, templateBytes.Length);
+                using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(stream, true))
                 {
                     // Turns the template package into a normal document, so the saved file opens
                     // as a .docx and not as a new template.
@@ -721,7 +721,7 @@ namespace Brimeto.faCADes_lib
                     // parts.
                     doc.Save();
                 }
-                File.WriteAllBytes(docxPath, _stream.ToArray());
+                File.WriteAllBytes(docxPath, stream.ToArray());
             }
 
             string outPath = GUI.ProducePDFs(this);

@@ -745,8 +745,8 @@ namespace Brimeto.faCADes_lib
 
         private void DoSelectFacades(object o)
         {
-            GUIData pointSet = GUI.GetDataFromSelection(SystemConfiguration);
-            LoadGUIData(pointSet);
+            GUIData guiData = GUI.GetDataFromSelection(SystemConfiguration);
+            LoadGUIData(guiData);
         }
 
         private void DoDefinitionLines(object o)

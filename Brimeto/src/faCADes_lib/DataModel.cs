@@ -973,7 +973,7 @@ namespace Brimeto.faCADes_lib
             // Codes 65 to 90 are 'A' to 'Z'. Zip stops after 26 types, so any further types are
             // left out.
             IEnumerable<int> beamCodes = Enumerable.Range(65, 'Z' - 'A' + 1);
-            Dictionary<ListingAccessory, IEnumerable<FactoryProfile>> colPiecesPerProfileType = new Dictionary<ListingAccessory, IEnumerable<FactoryProfile>>();
+            Dictionary<ListingAccessory, IEnumerable<FactoryProfile>> factoryProfiles = new Dictionary<ListingAccessory, IEnumerable<FactoryProfile>>();
             bool lengthError = false;
             foreach (var it in sortedProfilesTypes.Zip(beamCodes, (beam_type, beam_code) => new { beam_type, beam_code }))
             {
@@ -1022,28 +1022,28 @@ namespace Brimeto.faCADes_lib
                     }
                     else
                     {
-                        FactoryProfile importTarget = assignedFactoryProfiles.Where(fp => fp.CanFitLength(pri.Length)).OrderByDescending(fp => fp.AvailableLength).FirstOrDefault();
-                        if (importTarget == null)
+                        FactoryProfile targetProfile = assignedFactoryProfiles.Where(fp => fp.CanFitLength(pri.Length)).OrderByDescending(fp => fp.AvailableLength).FirstOrDefault();
+                        if (targetProfile == null)
                         {
-                            importTarget = new FactoryProfile()
+                            targetProfile = new FactoryProfile()
                             {
                                 TypeCode = beamCodeStr,
                                 Code = ++counter,
                                 FullLength = profileLength,
                                 LossOnCut = SystemConfiguration.CompanySettings.ProfileLossOnCut
                             };
-                            assignedFactoryProfiles.Add(importTarget);
+                            assignedFactoryProfiles.Add(targetProfile);
                         }
-                        importTarget.SubProfiles.Add(pri);
+                        targetProfile.SubProfiles.Add(pri);
                     }
                 }
 
-                colPiecesPerProfileType.Add(profile, assignedFactoryProfiles);
+                factoryProfiles.Add(profile, assignedFactoryProfiles);
             }
 
-            GUI.DrawProfileDetails(this, colPiecesPerProfileType);
+            GUI.DrawProfileDetails(this, factoryProfiles);
             GUI.RegenAll();
-            ListingReport.GenerateProfileListing(colPiecesPerProfileType);
+            ListingReport.GenerateProfileListing(factoryProfiles);
 
             if (lengthError)
             {

@@ -61,7 +61,7 @@ namespace Brimeto.faCADes_lib
                     Calculation.CutPiecesHorizontally = _systemConfiguration.Variables.General.CutPiecesHorizontally;
                     Calculation.CutPiecesVertically = _systemConfiguration.Variables.General.CutPiecesVertically;
                     // Compute available measures from configuration
-                    List<Tuple<int, int>> measures = _systemConfiguration.Dimensions.OrderByDescending(it => it.Item1 * (long)87178291199 + 2 * it.Item2).ToList();
+                    List<Tuple<int, int>> measures = _systemConfiguration.Dimensions.OrderByDescending(it => it.Item1 * 87178291199 + 2 * it.Item2).ToList();
                     // avoid exceptions when there are not enough measures as expected; with none
                     // the pieces keep their sizes
                     int i1 = Math.Min(0, measures.Count() - 1);

@@ -401,13 +401,13 @@ namespace Brimeto.faCADes_lib
             if (String.IsNullOrWhiteSpace(json)) return;
             try
             {
-                var newobj = JsonConvert.DeserializeObject<Dictionary<string, string>>(json).Where(p => p.Key != p.Value);
-                foreach (var nn in newobj)
+                var renames = JsonConvert.DeserializeObject<Dictionary<string, string>>(json).Where(p => p.Key != p.Value);
+                foreach (var rename in renames)
                 {
-                    if (readColours.ContainsKey(nn.Key))
-                        readColours[nn.Key] = nn.Value;
+                    if (readColours.ContainsKey(rename.Key))
+                        readColours[rename.Key] = rename.Value;
                     else
-                        readColours.Add(nn.Key, nn.Value);
+                        readColours.Add(rename.Key, rename.Value);
                 }
             }
             catch { }

@@ -192,28 +192,28 @@ namespace Brimeto.faCADes_lib
         public static long MinJambGap = 50;
         public long ExtraJambWidth
         {
-            get => _extraJamb;
+            get => _extraJambWidth;
             set
             {
-                if (_extraJamb == value) return;
-                _extraJamb = value;
+                if (_extraJambWidth == value) return;
+                _extraJambWidth = value;
                 NotifyOfPropertyChange(nameof(ExtraJambWidth));
             }
         }
 
-        private long _extraJamb = MinJambGap;
+        private long _extraJambWidth = MinJambGap;
         public long InitialJambWidth
         {
-            get => _jambWidth;
+            get => _initialJambWidth;
             set
             {
-                if (_jambWidth == value) return;
-                _jambWidth = value;
+                if (_initialJambWidth == value) return;
+                _initialJambWidth = value;
                 NotifyOfPropertyChange(nameof(InitialJambWidth));
             }
         }
 
-        private long _jambWidth = MinJambGap;
+        private long _initialJambWidth = MinJambGap;
 
         // ========
         // Support style is referred to 

@@ -54,9 +54,9 @@ namespace Brimeto.faCADes_lib
 		/// An empty or whitespace path gives an empty name; otherwise it is the file name without
 		/// its folder and extension.
 		/// </summary>
-		public string Name { get { return SanitzeName(Path); } }
+		public string Name { get { return SanitizeName(Path); } }
 
-		private static string SanitzeName(string path)
+		private static string SanitizeName(string path)
 		{
 			if (String.IsNullOrWhiteSpace(path))
 				return "";

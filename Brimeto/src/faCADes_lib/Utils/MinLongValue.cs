@@ -50,12 +50,12 @@ namespace Brimeto.faCADes_lib.View
             try {
                 // Convert.ToInt64 rounds fractional numbers, so 2.5 passes as 2; null gives 0, and
                 // text that fails to parse lands in the catch.
-                var comprobacion = System.Convert.ToInt64(value);
-                if (comprobacion < MinValue) {
+                var num = System.Convert.ToInt64(value);
+                if (num < MinValue) {
                     return new ValidationResult(false, "Too small");
                 }
                 // Checked after the minimum, so with minimum 3 the input 2 reports "Too small".
-                if (MustBeEven && (comprobacion % 2) != 0) { 
+                if (MustBeEven && (num % 2) != 0) { 
                     return new ValidationResult(false, "Must be an even number");
                 }
                 return new ValidationResult(true, null);

@@ -209,8 +209,8 @@ public class FacadeLibTests
     {
         Polygon facade = Rect(0, 0, 1000, 1000);
         // A hole sticking out of its façade leaves an area outside it; one inside leaves none.
-        Assert.Equal(100 * 100, Rect(900, 100, 1100, 200).Substract(facade).GetArea());
-        Assert.Equal(0, Rect(100, 100, 200, 200).Substract(facade).GetArea());
+        Assert.Equal(100 * 100, Rect(900, 100, 1100, 200).Subtract(facade).GetArea());
+        Assert.Equal(0, Rect(100, 100, 200, 200).Subtract(facade).GetArea());
         Polygon overlapping = Rect(500, 500, 1500, 1500);
         Assert.Same(overlapping, Polygon.FirstPairwiseIntersection(new[] { Rect(2000, 0, 3000, 1000), overlapping, facade }));
         // Façades or holes that only share an edge do not overlap.

@@ -486,7 +486,7 @@ namespace Brimeto.faCADes_lib
             {
                 // A hole that sticks out past its façade contour is reported. Only the first such
                 // hole and the first overlapping pair of holes are kept.
-                if (offFacadeHole == null) offFacadeHole = facade.Holes.FirstOrDefault(h => Utils.IsGT(h.Substract(facade.Contour).GetArea(), 0));
+                if (offFacadeHole == null) offFacadeHole = facade.Holes.FirstOrDefault(h => Utils.IsGT(h.Subtract(facade.Contour).GetArea(), 0));
                 if (overlappingHole == null) overlappingHole = Polygon.FirstPairwiseIntersection(facade.Holes);
             }
             overlappingProfile = null;

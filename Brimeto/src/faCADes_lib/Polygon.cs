@@ -230,7 +230,7 @@ namespace Brimeto.faCADes_lib
             return false;
         }
 
-        public Polygon Substract(Polygon other)
+        public Polygon Subtract(Polygon other)
         {
             if (BoundingBox.IntersectsWith2D(other.BoundingBox))
             {
@@ -391,7 +391,7 @@ namespace Brimeto.faCADes_lib
             var retval = Points.Select(point => new ClipperLib.IntPoint(point.X * ClipperScalingFactor,
                                                     point.Y * ClipperScalingFactor)).ToList();
             // Forces the same winding for every polygon. The area sign comparisons in
-            // IntersectsWith and Substract rely on this.
+            // IntersectsWith and Subtract rely on this.
             if (!ClipperLib.Clipper.Orientation(retval)) retval.Reverse();
             return retval;
         }

@@ -434,7 +434,7 @@ namespace Brimeto.faCADes_lib
         }
 
         /// <summary>Only offset points that have an asymmetric degree of neighbours outside</summary>
-        internal static List<List<ClipperLib.IntPoint>> AssymOffsetClipper(List<ClipperLib.IntPoint> points, long offsetX, long offsetY)
+        internal static List<List<ClipperLib.IntPoint>> AsymOffsetClipper(List<ClipperLib.IntPoint> points, long offsetX, long offsetY)
         {
             // With a zero offset the input is returned as the only path without simplifying, and
             // the same list instance is shared.

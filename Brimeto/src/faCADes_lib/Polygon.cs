@@ -415,8 +415,8 @@ namespace Brimeto.faCADes_lib
                 // Shrinks the outline by 50 scaled units in each axis so the returned vertex sits
                 // off the boundary. If the shrink fails or the result is empty, the raw outline is
                 // used instead.
-                List<List<ClipperLib.IntPoint>> outside = OffsetClipper(ToScaledClipper(), -50, -50);
-                inside = outside.Count > 0 ? new Polygon(outside.First()) : this;
+                List<List<ClipperLib.IntPoint>> shrunk = OffsetClipper(ToScaledClipper(), -50, -50);
+                inside = shrunk.Count > 0 ? new Polygon(shrunk.First()) : this;
             }
             catch
             {

@@ -442,7 +442,7 @@ namespace Brimeto.faCADes_lib
             List<ClipperLib.IntPoint> outline = new();
             foreach (var point in points) {
                 // Probes one unit either side of the vertex along each axis. A result of 0 means
-                // outside, and anything above 0 means inside or on the boundary.
+                // outside, 1 inside and -1 on the boundary.
                 int xIn = ClipperLib.Clipper.PointInPolygon(new(point.X - 1, point.Y), points);
                 int xOut = ClipperLib.Clipper.PointInPolygon(new(point.X + 1, point.Y), points);
                 int yIn = ClipperLib.Clipper.PointInPolygon(new(point.X, point.Y - 1), points);

@@ -22,9 +22,9 @@ namespace Brimeto.faCADes_lib
         {
             long d = (long)Math.Round(offset), k = 2 * Math.Abs(d) + 1;
             if (d == 0) return paths;
-            Func<IntPoint, long, long, IntPoint> scale = (p, sx, sy) => alongX
-                ? new IntPoint(p.X, (long)Math.Round(1.0 * p.Y * sx / sy))
-                : new IntPoint((long)Math.Round(1.0 * p.X * sx / sy), p.Y);
+            Func<IntPoint, long, long, IntPoint> scale = (p, mul, div) => alongX
+                ? new IntPoint(p.X, (long)Math.Round(1.0 * p.Y * mul / div))
+                : new IntPoint((long)Math.Round(1.0 * p.X * mul / div), p.Y);
             ClipperOffset co = new ClipperOffset();
             co.AddPaths(paths.Select(p => p.Select(pt => scale(pt, k, 1)).ToList()).ToList(), JoinType.jtMiter, EndType.etClosedPolygon);
             List<List<IntPoint>> solution = new List<List<IntPoint>>();

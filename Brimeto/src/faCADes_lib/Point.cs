@@ -42,8 +42,7 @@ namespace Brimeto.faCADes_lib
                 Pt2 = p1;
             }
             double xFrac = 1.0 * (X - Pt1.X) / (Pt2.X - Pt1.X);
-            double yVal = Pt1.Y + xFrac * (Pt2.Y - Pt1.Y);
-            return yVal;
+            return Pt1.Y + xFrac * (Pt2.Y - Pt1.Y);
         }
         public bool IsEqual(Point po)
         {

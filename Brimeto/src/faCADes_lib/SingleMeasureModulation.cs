@@ -77,8 +77,7 @@ namespace Brimeto.faCADes_lib
             // by floating-point noise land in separate groups. Throws when there are no
             // candidates.
             var first = list.GroupBy(x => x.SizeDeviation).First();
-            var best = first.OrderBy(x => x.CutLength).First();
-            return best;
+            return first.OrderBy(x => x.CutLength).First();
         }
 
         public override LinearModulation ModulateForwards()

@@ -28,32 +28,32 @@ namespace Brimeto.faCADes_lib
             var vLines = defLines.Where(l => l.Orientation == Orientation.VERTICAL);
             // Vertical definition lines give the column x positions and horizontal ones the row y
             // positions. Both lists come back sorted and without duplicates.
-            var mmYs = GetModulatedCoordinates(vLines);
-            var mmXs = GetModulatedCoordinates(hLines);
+            var mmXs = GetModulatedCoordinates(vLines);
+            var mmYs = GetModulatedCoordinates(hLines);
             var clips = stoVentecRFacade.ToScaledClipper();
 
             var result = new List<Piece>();
             // Each row runs from one modulated y to the next, so rows tile the height without
             // gaps. The last coordinate only closes the final row.
-            double prevY = mmXs[0];
-            for (int iy = 0; iy < mmXs.Count - 1; iy++)
+            double prevY = mmYs[0];
+            for (int iy = 0; iy < mmYs.Count - 1; iy++)
             {
-                double y1 = mmXs[iy];
+                double y1 = mmYs[iy];
                 if(y1 < prevY)
                     continue;
 
                 bool isEven = iy % 2 == 0;
 
-                prevY = mmXs[iy + 1];
+                prevY = mmYs[iy + 1];
                 // The first and last rows are recorded in both the even and the odd boundary sets.
                 // The runs at every column then reach the outer edges, whichever stagger the
                 // column belongs to.
-                if (isEven || iy == mmXs.Count - 2)
+                if (isEven || iy == mmYs.Count - 2)
                 {
                     stoVentecRFacade.EvenTopYs.Add(prevY);
                     stoVentecRFacade.EvenBottomYs.Add(y1);
                 }
-                if (!isEven || iy == 0 || iy == mmXs.Count - 2)
+                if (!isEven || iy == 0 || iy == mmYs.Count - 2)
                 {
                     stoVentecRFacade.NotEvenTopYs.Add(prevY);
                     stoVentecRFacade.NotEvenBottomYs.Add(y1);
@@ -65,27 +65,27 @@ namespace Brimeto.faCADes_lib
                 // column wide. After that every piece spans two columns. With columns 0, 600, 1200
                 // and 1800, even rows give 0–1200 and 1200–1800, and odd rows give 0–600 and
                 // 600–1800.
-                int offset = Math.Min(isEven ? 2 : 1, mmYs.Count - 1);
-                double prevX = mmYs[0];
-                for (int ix = 0; ix < mmYs.Count; ix++)
+                int offset = Math.Min(isEven ? 2 : 1, mmXs.Count - 1);
+                double prevX = mmXs[0];
+                for (int ix = 0; ix < mmXs.Count; ix++)
                 {
-                    double x1 = mmYs[ix];
+                    double x1 = mmXs[ix];
                     // Columns covered by the previous piece are skipped, so each piece starts
                     // where the last one ended.
                     if(x1 < prevX)
                         continue;
 
-                    int addIndex = ix == 0 ? offset : Math.Min(mmYs.Count - 1, ix + 2);
-                    prevX = mmYs[addIndex];
+                    int addIndex = ix == 0 ? offset : Math.Min(mmXs.Count - 1, ix + 2);
+                    prevX = mmXs[addIndex];
                     var w = prevX - x1;
 
                     // The last column is recorded for both staggers because it closes the final
                     // piece of every row.
-                    if (isEven || addIndex == mmYs.Count - 1)
+                    if (isEven || addIndex == mmXs.Count - 1)
                     {
                         stoVentecRFacade.EvenXs.Add(x1);
                     }
-                    if (!isEven || ix == 0 || addIndex == mmYs.Count - 1)
+                    if (!isEven || ix == 0 || addIndex == mmXs.Count - 1)
                     {
                         stoVentecRFacade.NotEvenXs.Add(x1);
                     }

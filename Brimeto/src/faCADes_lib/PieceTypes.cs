@@ -112,9 +112,9 @@ namespace Brimeto.faCADes_lib
 
         private List<double> GetModulatedCoordinates(IEnumerable<DefinitionLine> dlines)
         {
-            var mmYs = new List<double>();
+            var coordinates = new List<double>();
             if (dlines.Count() < 1)
-                return mmYs;
+                return coordinates;
 
             // The test piece is half the standard width with no joints, so modulation steps at
             // half-panel spacing. Two such steps make up one full panel in the stagger.
@@ -162,17 +162,17 @@ namespace Brimeto.faCADes_lib
 
                 LinearModulation mres = controller.Modulate();
 
-                var modulatedYs = mres.Items.Select(i => mres.Position + i.MinPosition).ToList();
-                modulatedYs.Add(mres.Position + mres.ModulationLength);
+                var modulatedCoordinates = mres.Items.Select(i => mres.Position + i.MinPosition).ToList();
+                modulatedCoordinates.Add(mres.Position + mres.ModulationLength);
 
                 // Adjacent spans share their end coordinate, so it is kept only once. The
                 // comparison is exact.
-                mmYs.AddRange(modulatedYs.Where(p => !mmYs.Contains(p)));
+                coordinates.AddRange(modulatedCoordinates.Where(p => !coordinates.Contains(p)));
 
                 hockeyStickDefLine = hockeyBlade;
             }
 
-            return mmYs.OrderBy(x => x).ToList();
+            return coordinates.OrderBy(x => x).ToList();
         }
     }
 

@@ -195,9 +195,9 @@ namespace Brimeto.faCADes_lib
             int maxLen = dataModel.SystemConfiguration.Variables.General.MaxProfileLength_mm;
             var result = new List<VerticalStructureRun>();
 
-            var brecInt = Contour.BoundingBox;
-            double boundsYmin = brecInt.Min.Y * Polygon.ClipperScalingFactor;
-            double boundsYmax = brecInt.Max.Y * Polygon.ClipperScalingFactor;
+            var bounds = Contour.BoundingBox;
+            double boundsYmin = bounds.Min.Y * Polygon.ClipperScalingFactor;
+            double boundsYmax = bounds.Max.Y * Polygon.ClipperScalingFactor;
 
             var toClip = new List<List<IntPoint>>();
             // The outline is offset by 1 so that runs on the outer edge still intersect it.

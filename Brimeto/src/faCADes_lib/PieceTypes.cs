@@ -379,8 +379,8 @@ namespace Brimeto.faCADes_lib
                 Type = StructurePiece.PieceType.WallBracket
             };
 
-            long maxBottomLength = dataModel.SystemConfiguration.Variables.General.MaxSupportDistance_mm;
-            long minBottomLength = dataModel.SystemConfiguration.Variables.General.MinSupportDistance_mm;
+            long maxSupportDistance = dataModel.SystemConfiguration.Variables.General.MaxSupportDistance_mm;
+            long minSupportDistance = dataModel.SystemConfiguration.Variables.General.MinSupportDistance_mm;
             long minBottom = dataModel.MinBottomDistanceSupportProfileExtreme_mm;
             long minTop = dataModel.MinTopDistanceSupportProfileExtreme_mm;
             // A mobile bracket is placed on a side only if that side is at least the minimum
@@ -388,16 +388,16 @@ namespace Brimeto.faCADes_lib
             // fixation and keeps minBottom or minTop clear of the run end. For a run from 0 to
             // 3000, the fixation is at 1500, and with a maximum of 1200 and minBottom 100 the
             // bracket lands at 300.
-            if (Utils.IsLTE(minBottomLength, def.Fixation.Position - def.StructureRun.Y1))
+            if (Utils.IsLTE(minSupportDistance, def.Fixation.Position - def.StructureRun.Y1))
                 def.Accessories.Add(new StructurePiece()
                 {
-                    Position = def.Fixation.Position - Math.Min(maxBottomLength, def.Fixation.Position - def.StructureRun.Y1 - minBottom),
+                    Position = def.Fixation.Position - Math.Min(maxSupportDistance, def.Fixation.Position - def.StructureRun.Y1 - minBottom),
                     Type = StructurePiece.PieceType.MobileBracket
                 });
-            if (Utils.IsLTE(minBottomLength, def.StructureRun.Y2 - def.Fixation.Position))
+            if (Utils.IsLTE(minSupportDistance, def.StructureRun.Y2 - def.Fixation.Position))
                 def.Accessories.Add(new StructurePiece()
                 {
-                    Position = def.Fixation.Position + Math.Min(maxBottomLength, def.StructureRun.Y2 - def.Fixation.Position - minTop),
+                    Position = def.Fixation.Position + Math.Min(maxSupportDistance, def.StructureRun.Y2 - def.Fixation.Position - minTop),
                     Type = StructurePiece.PieceType.MobileBracket
                 });
 

@@ -306,15 +306,15 @@ public abstract class AbstractCalculation
     {
         // Matches panels by the first piece's design width and height within tolerance, so two
         // standard sizes with equal dimensions are counted together.
-        var piecesWithEqualHeight = OptimisedPieces.Where(piece => Utils.AreEqual(piece.Piece1.DesignHeight, referencePiece.DesignHeight) && Utils.AreEqual(piece.Piece1.DesignWidth, referencePiece.DesignWidth));
-        return piecesWithEqualHeight.Sum(p => p.SinglePieces.Count());
+        var piecesOfEqualSize = OptimisedPieces.Where(piece => Utils.AreEqual(piece.Piece1.DesignHeight, referencePiece.DesignHeight) && Utils.AreEqual(piece.Piece1.DesignWidth, referencePiece.DesignWidth));
+        return piecesOfEqualSize.Sum(p => p.SinglePieces.Count());
     }
 
     public long WholePieceRecount(Piece referencePiece)
     {
-        var piecesWithEqualHeight = OptimisedPieces.Where(piece => Utils.AreEqual(piece.Piece1.DesignHeight, referencePiece.DesignHeight) && Utils.AreEqual(piece.Piece1.DesignWidth, referencePiece.DesignWidth));
+        var piecesOfEqualSize = OptimisedPieces.Where(piece => Utils.AreEqual(piece.Piece1.DesignHeight, referencePiece.DesignHeight) && Utils.AreEqual(piece.Piece1.DesignWidth, referencePiece.DesignWidth));
         // Counts whole panels, whereas PieceRecount counts the single pieces cut from them.
-        return piecesWithEqualHeight.LongCount();
+        return piecesOfEqualSize.LongCount();
     }
 
     public IEnumerable<Piece> SinglePieces { get => OptimisedPieces.SelectMany(p => p.SinglePieces); }

@@ -98,7 +98,7 @@ namespace Brimeto.faCADes_lib
                 if (usedPieces.Count > 0)
                 {
                     // determine minimum of the widest widths per height
-                    double widerPieces = usedPieces.GroupBy(x => x.DesignHeight).Select(x => x.Max(y => y.DesignWidth)).Min();
+                    double widthCap = usedPieces.GroupBy(x => x.DesignHeight).Select(x => x.Max(y => y.DesignWidth)).Min();
                     Dictionary<double, List<double>> validMeasures = new Dictionary<double, List<double>>();
 
                     foreach (Piece p in usedPieces)
@@ -106,12 +106,12 @@ namespace Brimeto.faCADes_lib
                         if (!validMeasures.ContainsKey(p.DesignHeight))
                             validMeasures[p.DesignHeight] = new List<double>();
 
-                        if (p.DesignWidth > widerPieces)
+                        if (p.DesignWidth > widthCap)
                         {
                             // Capping Width while DesignWidth stays unchanged leaves the piece's
                             // nominal size intact, so it still matches the vertical modulation's
                             // design heights and other lookups by design size.
-                            p.Width = widerPieces;
+                            p.Width = widthCap;
                             // Once a width over the cap appears for this height, narrower widths
                             // already collected for the same height are kept and any wider ones
                             // are dropped.

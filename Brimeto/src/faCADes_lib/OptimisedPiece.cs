@@ -24,9 +24,9 @@ namespace Brimeto.faCADes_lib
         /// null check.
         /// </summary>
         private OptimisedPiece() { }
-        public OptimisedPiece(Piece verbatimPiece)
+        public OptimisedPiece(Piece firstPiece)
         {
-            Piece1 = verbatimPiece;
+            Piece1 = firstPiece;
         }
 
         public System.Collections.Generic.IEnumerable<Piece> SinglePieces
